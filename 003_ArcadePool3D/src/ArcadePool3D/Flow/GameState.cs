@@ -1,0 +1,1 @@
+namespace ArcadePool3D.Flow { public enum GameStateId { Matchmaking, TurnStart, Hitting, InMotion, Resolving, AITurn, Resetting, Win, Lose, Pause } }

@@ -1,0 +1,8 @@
+using FenmeLia.Shared.Views;
+
+namespace Billiards.Shell
+{
+    public sealed class ButtonShowHide : ButtonShowHideBase
+    {
+    }
+}

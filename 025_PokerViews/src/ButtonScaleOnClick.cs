@@ -1,0 +1,11 @@
+using FenmeLia.Shared.Views;
+
+namespace Poker.Views
+{
+    /// <summary>
+    /// 共有 <see cref="ButtonScaleOnClickBase"/> の Poker 用具象 component。
+    /// </summary>
+    public sealed class ButtonScaleOnClick : ButtonScaleOnClickBase
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Poker.Views
+{
+    // Poker 用の中央カメラシェイカー。ロジックは FenmeLia.Shared.Views.SimpleCameraShakeBase に集約。
+    public sealed class SimpleCameraShake : FenmeLia.Shared.Views.SimpleCameraShakeBase { }
+}

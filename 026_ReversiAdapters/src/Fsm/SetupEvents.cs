@@ -1,0 +1,8 @@
+namespace Reversi.Adapters.Fsm
+{
+    /// <summary>
+    /// Published by each outer state on Enter and Exit, carrying its own phase.
+    /// </summary>
+    public readonly struct PhaseEnter { public readonly ReversiPhase Phase; public PhaseEnter(ReversiPhase p) { Phase = p; } }
+    public readonly struct PhaseExit  { public readonly ReversiPhase Phase; public PhaseExit(ReversiPhase p) { Phase = p; } }
+}
