@@ -63,7 +63,7 @@ namespace Poker.Boundary
             {
                 type = "poker-result",
                 playerName = session.PlayerName,
-                mode = session.Mode == LaunchMode.PvP ? "pvp" : "cpu",
+                mode = session.Mode == LaunchMode.Pvp ? "pvp" : "cpu",
                 finalChips = result.FinalChips,
                 gain = result.Gain,
                 roundsPlayed = result.RoundsPlayed,

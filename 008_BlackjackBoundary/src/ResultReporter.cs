@@ -31,7 +31,7 @@ namespace Blackjack.Boundary
             {
                 type        = "blackjack-result",
                 playerName  = session.PlayerName,
-                mode        = session.Mode == LaunchMode.PvP ? "pvp" : "cpu",
+                mode        = session.Mode == LaunchMode.Pvp ? "pvp" : "cpu",
                 finalChips  = result.FinalChips,
                 gain        = result.Gain,
                 roundsPlayed = result.RoundsPlayed,

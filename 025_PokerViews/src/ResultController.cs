@@ -67,7 +67,7 @@ namespace Poker.Views
             var session = PendingResult.Session;
 
             if (modeText != null)
-                modeText.text = session.Mode == LaunchMode.PvP
+                modeText.text = session.Mode == LaunchMode.Pvp
                     ? string.Format(L10n.T("pvp_room"), session.RoomCode)
                     : L10n.T("");
 
@@ -165,8 +165,8 @@ namespace Poker.Views
 
         private static string BuildReasonLine(SessionEndReason reason) => reason switch
         {
-            SessionEndReason.OpponentBusted => L10n.T("end_reason_opponents_busted"),
-            SessionEndReason.SelfBusted     => L10n.T("end_reason_self_busted"),
+            SessionEndReason.OpponentsAllBusted => L10n.T("end_reason_opponents_busted"),
+            SessionEndReason.SelfBustedOut  => L10n.T("end_reason_self_busted"),
             SessionEndReason.Disconnected   => L10n.T("end_reason_disconnected"),
             _                               => "",
         };

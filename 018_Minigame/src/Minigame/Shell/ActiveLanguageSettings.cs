@@ -48,8 +48,8 @@ namespace Minigame.Shell
             var sceneLang = locale.Identifier.Code switch
             {
                 "ja"      => global::SceneLanguage.Japanese,
-                "zh-Hant" => global::SceneLanguage.ChineseTraditional,
-                "zh-Hans" => global::SceneLanguage.ChineseSimplified,
+                "zh-Hant" => global::SceneLanguage.TraditionalChinese,
+                "zh-Hans" => global::SceneLanguage.SimplifiedChinese,
                 "ko"      => global::SceneLanguage.Korean,
                 _         => global::SceneLanguage.English,
             };
