@@ -301,7 +301,7 @@ namespace Reversi.Adapters
             // least half a second.
             var secs = Mathf.Clamp(((long)deadlineMs - nowMs) / 1000f, 0.5f, 60f);
 
-            bus.Publish(new TurnBegin(color, IsOpponent: !isMine));
+            bus.Publish(new TurnBegin(color, opponent: !isMine));
             bus.Publish(new TurnIntroBegin(color));
             bus.Publish(new TurnIntroEnd(color));
             // The end time is given on Unity's Time.time clock, so the view counts down locally

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening.Core;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -57,19 +58,6 @@ namespace DG.Tweening
     }
 
     public abstract class Tweener : Tween { }
-
-    public sealed class TweenerCore<T> : Tweener
-    {
-        readonly DOGetter<T> getter;
-        readonly DOSetter<T> setter;
-        readonly Func<T, T, float, T> lerp;
-        readonly T endValue;
-        T startValue;
-        internal TweenerCore(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
-        { this.getter = getter; this.setter = setter; this.endValue = endValue; this.duration = duration; this.lerp = lerp; }
-        internal override void Begin() => startValue = getter();
-        internal override void Apply(float eased) => setter(lerp(startValue, endValue, eased));
-    }
 
     /// <summary>A shake: random offsets around the start value that fade out and end exactly on it.</summary>
     sealed class ShakeTweener : Tweener
@@ -374,5 +362,21 @@ namespace DG.Tweening
             core.ease = Ease.OutQuad;
             return TweenManager.Add(core);
         }
+    }
+}
+
+namespace DG.Tweening.Core
+{
+    public sealed class TweenerCore<T> : Tweener
+    {
+        readonly DOGetter<T> getter;
+        readonly DOSetter<T> setter;
+        readonly Func<T, T, float, T> lerp;
+        readonly T endValue;
+        T startValue;
+        internal TweenerCore(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
+        { this.getter = getter; this.setter = setter; this.endValue = endValue; this.duration = duration; this.lerp = lerp; }
+        internal override void Begin() => startValue = getter();
+        internal override void Apply(float eased) => setter(lerp(startValue, endValue, eased));
     }
 }

@@ -6,4 +6,7 @@ namespace Reversi.Adapters.Fsm
     /// </summary>
     public readonly struct WinnerBadgeBegin { public readonly int Winner; public WinnerBadgeBegin(int w) { Winner = w; } }
     public readonly struct WinnerBadgeEnd   { public readonly int Winner; public WinnerBadgeEnd(int w)   { Winner = w; } }
+    public readonly struct ShowdownBegin { }
+    public readonly struct ShowdownEnd { }
+    public readonly struct CountRevealBegin { }
 }

@@ -43,8 +43,8 @@ namespace Reversi.Views
 
         private void OnDiscPlaceEnd(DiscPlaceEnd ev)
         {
-            // Round フェーズ中の DiscPlace のみ振動。
-            if (fsm == null || fsm.CurrentPhase != ReversiPhase.Round) return;
+            // Playing フェーズ中の DiscPlace のみ振動。
+            if (fsm == null || fsm.CurrentPhase != ReversiPhase.Playing) return;
             // With no shake component in the scene, disc placement still works and only the shake
             // is skipped.
             if (cameraShake == null) return;

@@ -76,11 +76,11 @@ namespace Reversi.Views
         {
             switch (ev.Phase)
             {
-                case ReversiPhase.Opening:
-                case ReversiPhase.GameEnd:
+                case ReversiPhase.Setup:
+                case ReversiPhase.Showdown:
                     Hide();
                     break;
-                case ReversiPhase.Matching:
+                case ReversiPhase.Intermission:
                     ShowNeutral(L10n.T("next_game_label"));
                     break;
                 case ReversiPhase.Closed:

@@ -1,0 +1,3 @@
+namespace Reversi.Adapters.Fsm.Manual
+{
+}
