@@ -50,6 +50,12 @@ namespace Blackjack.Adapters
 
     // ---- Betting -------------------------------------------------------------
 
+    /// <summary>Bet buttons begin to appear.</summary>
+    public readonly struct BetButtonsRevealBegin { }
+
+    /// <summary>Bet buttons fully shown.</summary>
+    public readonly struct BetButtonsRevealEnd { }
+
     /// <summary>A chip add begins.</summary>
     public readonly struct BetChipAddBegin
     {
@@ -79,6 +85,9 @@ namespace Blackjack.Adapters
         public BetLockBegin(bool manual) { Manual = manual; }
     }
 
+    /// <summary>Bet lock finished.</summary>
+    public readonly struct BetLockEnd { }
+
     // ---- Round intro ---------------------------------------------------------
 
     /// <summary>Round intro begins; <c>DurationSec</c> is its length in seconds.</summary>
@@ -92,7 +101,16 @@ namespace Blackjack.Adapters
         public RoundStartIntroBegin(float durationSec) { DurationSec = durationSec; }
     }
 
+    /// <summary>Round intro finished.</summary>
+    public readonly struct RoundStartIntroEnd { }
+
     // ---- Card reveal ---------------------------------------------------------
+
+    /// <summary>Initial deal begins.</summary>
+    public readonly struct InitialDealBegin { }
+
+    /// <summary>Initial deal finished; action buttons may appear.</summary>
+    public readonly struct InitialDealEnd { }
 
     /// <summary>Card reveal begins.</summary>
     public readonly struct CardRevealBegin
@@ -114,7 +132,16 @@ namespace Blackjack.Adapters
         public CardRevealEnd(int playerIdx, int handIdx) { PlayerIdx = playerIdx; HandIdx = handIdx; }
     }
 
+    /// <summary>Action buttons begin to appear.</summary>
+    public readonly struct ActionButtonsRevealBegin { }
+
+    /// <summary>Action buttons fully shown.</summary>
+    public readonly struct ActionButtonsRevealEnd { }
+
     // ---- Insurance -----------------------------------------------------------
+
+    /// <summary>Insurance prompt opens.</summary>
+    public readonly struct InsurancePromptBegin { }
 
     /// <summary>Insurance prompt closed; <c>Accepted</c> tells whether it was taken.</summary>
     public readonly struct InsurancePromptEnd
@@ -128,6 +155,9 @@ namespace Blackjack.Adapters
     }
 
     // ---- Split ---------------------------------------------------------------
+
+    /// <summary>Split prompt opens.</summary>
+    public readonly struct SplitPromptBegin { }
 
     /// <summary>Split prompt closed; <c>Accepted</c> tells whether it was taken.</summary>
     public readonly struct SplitPromptEnd
@@ -146,6 +176,9 @@ namespace Blackjack.Adapters
         public readonly int PlayerIdx;
         public SplitDealBegin(int playerIdx) { PlayerIdx = playerIdx; }
     }
+
+    /// <summary>Split deal finished.</summary>
+    public readonly struct SplitDealEnd { }
 
     // ---- Player badges -------------------------------------------------------
 
@@ -188,6 +221,9 @@ namespace Blackjack.Adapters
         public HandAdvanceEnd(int newHandIdx) { NewHandIdx = newHandIdx; }
     }
 
+    /// <summary>This player's actions are done and other players are acting.</summary>
+    public readonly struct WaitOthersBegin { }
+
     /// <summary>Natural blackjack badge begins showing above the hand.</summary>
     public readonly struct NaturalBJBadgeBegin
     {
@@ -207,6 +243,12 @@ namespace Blackjack.Adapters
     }
 
     // ---- Dealer hand ---------------------------------------------------------
+
+    /// <summary>Dealer hole card flip begins.</summary>
+    public readonly struct HoleRevealBegin { }
+
+    /// <summary>Dealer hole card flipped.</summary>
+    public readonly struct HoleRevealEnd { }
 
     /// <summary>Dealer draw of one card begins.</summary>
     public readonly struct DealerDrawBegin
@@ -243,4 +285,24 @@ namespace Blackjack.Adapters
         public readonly string Badge;
         public DealerBadgeEnd(string badge) { Badge = badge; }
     }
+
+    /// <summary>Per-hand results begin showing.</summary>
+    public readonly struct ResolveDisplayBegin { }
+
+    /// <summary>Per-hand results shown.</summary>
+    public readonly struct ResolveDisplayEnd { }
+
+    // ---- Chips and sweep -----------------------------------------------------
+
+    /// <summary>Bet chips begin moving by result.</summary>
+    public readonly struct ChipAnimationBegin { }
+
+    /// <summary>Bet chip move finished.</summary>
+    public readonly struct ChipAnimationEnd { }
+
+    /// <summary>Cards begin to be swept off the table.</summary>
+    public readonly struct CardSweepBegin { }
+
+    /// <summary>Card sweep finished.</summary>
+    public readonly struct CardSweepEnd { }
 }

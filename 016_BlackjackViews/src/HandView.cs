@@ -240,7 +240,7 @@ namespace Blackjack.Views
                     // and after. This relies on new clones being appended under the same badge
                     // parent during the call.
                     int prevCount = parent.childCount;
-                    FeedbackGate.PlayKeepingVisuals(entry.player);
+                    FenmeLia.Shared.Views.FeedbackGate.PlayKeepingVisuals(entry.player);
                     for (int ci = prevCount; ci < parent.childCount; ci++)
                     {
                         var child = parent.GetChild(ci);
@@ -615,7 +615,7 @@ namespace Blackjack.Views
 
             var cardView = clone.AddComponent<CardView>();
             cardView.Initialize(instance, deckInstance);
-            cardView.SetFaceUp(faceUp, immediate: true);
+            cardView.SetFaceUp(faceUp, instant: true);
 
             cards.Add(cardView);
             cardData.Add(card);
@@ -659,7 +659,7 @@ namespace Blackjack.Views
             foreach (var cv in cards)
             {
                 if (cv == null || cv.IsFaceUp) continue;
-                cv.SetFaceUp(true, immediate: false, onComplete: () =>
+                cv.SetFaceUp(true, instant: false, onComplete: () =>
                 {
                     if (--remaining <= 0) onComplete?.Invoke();
                 });

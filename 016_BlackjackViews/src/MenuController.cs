@@ -91,7 +91,7 @@ namespace Blackjack.Views
                 playerName: PlayerName,
                 mode: Minigame.Shell.Boundary.LaunchMode.Pvp,
                 roomCode: "AUTO",
-                endpoint: DefaultEndpoint()
+                serverEndpoint: DefaultEndpoint()
             );
             Launch(session);
         }
@@ -158,7 +158,7 @@ namespace Blackjack.Views
                 playerName: PlayerName,
                 mode: Minigame.Shell.Boundary.LaunchMode.Pvp,
                 roomCode: roomCode,
-                endpoint: DefaultEndpoint()
+                serverEndpoint: DefaultEndpoint()
             );
             Launch(session);
         }

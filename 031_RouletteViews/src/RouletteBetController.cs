@@ -788,7 +788,7 @@ namespace Roulette.Views
                     // Number spots are named "high" followed by the number, so "high17" wires
                     // Single 17. Names whose suffix does not parse are ignored.
                     if (t.name.StartsWith("high", StringComparison.Ordinal) && int.TryParse(t.name.Substring(4), out var number))
-                        if (AddSpot(t, (int)BetType.Single, number)) wired++;
+                        if (AddSpot(t, (int)BetType.Straight, number)) wired++;
                 }
             }
 

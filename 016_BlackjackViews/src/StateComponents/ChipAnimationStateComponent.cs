@@ -34,18 +34,18 @@ namespace Blackjack.Views.StateComponents
             // SplitWin moves chips the same way as Win; Push and any other result leave the bet in
             // place.
             if (r0 == RoundResult.Win || r0 == RoundResult.SplitWin)
-                handsView.AnimatePlayerBetByResult(0, win: true);
+                handsView.AnimatePlayerBetByResult(0, isWin: true);
             else if (r0 == RoundResult.Lose)
-                handsView.AnimatePlayerBetByResult(0, win: false);
+                handsView.AnimatePlayerBetByResult(0, isWin: false);
 
             // 自分ハンド 1 (split)
             if (session.HandCount > 1)
             {
                 var r1 = session.GetHandResult(1);
                 if (r1 == RoundResult.Win || r1 == RoundResult.SplitWin)
-                    handsView.AnimatePlayerBetByResult(1, win: true);
+                    handsView.AnimatePlayerBetByResult(1, isWin: true);
                 else if (r1 == RoundResult.Lose)
-                    handsView.AnimatePlayerBetByResult(1, win: false);
+                    handsView.AnimatePlayerBetByResult(1, isWin: false);
             }
 
             // 他家席
@@ -57,9 +57,9 @@ namespace Blackjack.Views.StateComponents
                 var op = others[i];
                 var r = op.RoundResult;
                 if (r == RoundResult.Win || r == RoundResult.SplitWin)
-                    handsView.AnimateOtherSeatBetByResult(i, win: true);
+                    handsView.AnimateOtherSeatBetByResult(i, isWin: true);
                 else if (r == RoundResult.Lose)
-                    handsView.AnimateOtherSeatBetByResult(i, win: false);
+                    handsView.AnimateOtherSeatBetByResult(i, isWin: false);
 
                 // The split hand is resolved apart from the main hand; each can win or lose on its
                 // own.
@@ -67,9 +67,9 @@ namespace Blackjack.Views.StateComponents
                 {
                     var rs = op.SplitRoundResult;
                     if (rs == RoundResult.Win || rs == RoundResult.SplitWin)
-                        handsView.AnimateOtherSeatSplitBetByResult(i, win: true);
+                        handsView.AnimateOtherSeatSplitBetByResult(i, isWin: true);
                     else if (rs == RoundResult.Lose)
-                        handsView.AnimateOtherSeatSplitBetByResult(i, win: false);
+                        handsView.AnimateOtherSeatSplitBetByResult(i, isWin: false);
                 }
             }
         }

@@ -30,5 +30,13 @@ namespace Blackjack.Adapters.Fsm.Graph
         [TextArea(2, 6)]
         [Tooltip("グラフの説明。HSM 全体像のメモ / Outer-Inner 階層の補足等を書いておく。")]
         public string description = "Blackjack の演出 FSM (Outer 6 種)。\nOuter 遷移 trigger は server phase の粗マップ (session.OnPhaseEnter) のみ (server-authoritative)。";
+
+#if UNITY_EDITOR
+        /// <summary>Marks the asset changed so open graph views repaint the runtime highlight.</summary>
+        public void NotifyGraphChanged()
+        {
+            UnityEditor.EditorUtility.SetDirty(this);
+        }
+#endif
     }
 }
