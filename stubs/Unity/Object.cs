@@ -73,7 +73,7 @@ namespace UnityEngine
             if (tr != null) { tr.position = position; tr.rotation = rotation; }
             return copy;
         }
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so) return (T)(Object)so.CloneAsset();
@@ -126,6 +126,7 @@ namespace UnityEngine
                 var root = CloneTree(source, parent, map);
                 foreach (var pair in map)
                     if (pair.Key is Component src && !(src is Transform)) CopyFields(src, (Component)pair.Value, map);
+                foreach (var c in map.Values.OfType<Component>()) if (!(c is Transform)) EngineLoop.Added(c);
                 return root;
             }
             finally { EngineLoop.EndDeferredAwake(); }
