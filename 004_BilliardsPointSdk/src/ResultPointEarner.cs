@@ -19,7 +19,7 @@ namespace Billiards.PointSdk
 
             // The coroutine runs on this component, so disabling or destroying it stops the
             // pending credit.
-            StartCoroutine(ResultPointEarn.EarnWhenConnected(earner, gain, onBalanceBefore: onBalanceBefore, reason: "Billiards net profit", matchWon: matchWon));
+            StartCoroutine(ResultPointEarn.EarnWhenConnected(earner, gain, onBalanceBefore: onBalanceBefore, description: "Billiards net profit", matchWon: matchWon));
         }
     }
 }

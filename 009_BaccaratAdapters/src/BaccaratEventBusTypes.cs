@@ -19,11 +19,22 @@ namespace Baccarat.Adapters
     /// keep it itself.
     /// </summary>
     public readonly struct PhaseExit           { public readonly RoundPhase Phase; public PhaseExit(RoundPhase p) => Phase = p; }
+    public readonly struct MatchingDisplayBegin { }
+    public readonly struct MatchingDisplayEnd  { }
+    public readonly struct BetTimeIntroBegin   { }
+    public readonly struct BetTimeIntroEnd     { }
+    public readonly struct BetButtonRevealBegin { }
+    public readonly struct BetButtonRevealEnd  { }
     /// <summary>
     /// DeadlineMs is unsigned, so a negative deadline cannot be carried; a listener must not
     /// subtract from it without a check, since it wraps instead of going negative.
     /// </summary>
     public readonly struct BetAcceptingBegin   { public readonly uint DeadlineMs; public BetAcceptingBegin(uint d) => DeadlineMs = d; }
+    public readonly struct BetAcceptingEnd     { }
+    public readonly struct BetCloseBegin       { }
+    public readonly struct BetCloseEnd         { }
+    public readonly struct BetSummaryBegin     { }
+    public readonly struct BetSummaryEnd       { }
 
     // ---------- §3.3.3 Bet ----------
     public readonly struct BetPlaceBegin       { public readonly int Seat; public readonly BettingSide Side; public readonly int Amount; public BetPlaceBegin(int s, BettingSide sd, int a) { Seat = s; Side = sd; Amount = a; } }
@@ -46,6 +57,10 @@ namespace Baccarat.Adapters
     public readonly struct ChipPlaceAnimEnd    { public readonly int Seat; public readonly BettingSide Side; public readonly int Amount; public ChipPlaceAnimEnd(int s, BettingSide sd, int a) { Seat = s; Side = sd; Amount = a; } }
 
     // ---------- §3.3.4 Card ----------
+    public readonly struct DealBegin           { }
+    public readonly struct DealEnd             { }
+    public readonly struct ShoeIntroBegin      { }
+    public readonly struct ShoeIntroEnd        { }
     public readonly struct DealCardBegin       { public readonly bool IsBanker; public readonly int CardIdx; public readonly Card Card; public DealCardBegin(bool b, int i, Card c) { IsBanker = b; CardIdx = i; Card = c; } }
     /// <summary>
     /// Only the Begin event carries the Card; End and later card events give just side and index,
@@ -66,23 +81,40 @@ namespace Baccarat.Adapters
     public readonly struct CardRevealEnd       { public readonly bool IsBanker; public readonly int CardIdx;                  public CardRevealEnd(bool b, int i)      { IsBanker = b; CardIdx = i; } }
     public readonly struct CardSettleBegin     { public readonly bool IsBanker; public readonly int CardIdx;                  public CardSettleBegin(bool b, int i)    { IsBanker = b; CardIdx = i; } }
     public readonly struct CardSettleEnd       { public readonly bool IsBanker; public readonly int CardIdx;                  public CardSettleEnd(bool b, int i)      { IsBanker = b; CardIdx = i; } }
+    public readonly struct NaturalCheckBegin   { }
     /// <summary>
     /// Both flags are sent together because a natural on either hand decides the round; a listener
     /// should not assume at most one is true.
     /// </summary>
     public readonly struct NaturalCheckEnd     { public readonly bool PlayerNatural; public readonly bool BankerNatural;     public NaturalCheckEnd(bool p, bool b)   { PlayerNatural = p; BankerNatural = b; } }
+    public readonly struct PlayerThirdCheckBegin { }
     public readonly struct PlayerThirdCheckEnd { public readonly bool WillDraw;                                              public PlayerThirdCheckEnd(bool d)       { WillDraw = d; } }
     /// <summary>
     /// Skipped is carried on the Begin event, so a deal step that does not happen still sends Begin
     /// and listeners must check the flag before animating.
     /// </summary>
-    public readonly struct PlayerThirdDealBegin{ public readonly bool Skipped;                                               public PlayerThirdDealBegin(bool s)      { Skipped = s; } }
+    public readonly struct PlayerThirdDealBegin{ public readonly bool Skipped;                                               public PlayerThirdDealBegin(bool skipDeal) { Skipped = skipDeal; } }
+    public readonly struct PlayerThirdDealEnd  { }
+    public readonly struct BankerThirdCheckBegin { }
     public readonly struct BankerThirdCheckEnd { public readonly bool WillDraw;                                              public BankerThirdCheckEnd(bool d)       { WillDraw = d; } }
-    public readonly struct BankerThirdDealBegin{ public readonly bool Skipped;                                               public BankerThirdDealBegin(bool s)      { Skipped = s; } }
+    public readonly struct BankerThirdDealBegin{ public readonly bool Skipped;                                               public BankerThirdDealBegin(bool skipDeal) { Skipped = skipDeal; } }
+    public readonly struct BankerThirdDealEnd  { }
 
     // ---------- §3.3.5 Settle ----------
+    public readonly struct SettleBegin         { }
     public readonly struct SettleEnd           { public readonly int PlayerTotal; public readonly int BankerTotal; public readonly WinningSide Side; public SettleEnd(int p, int b, WinningSide s) { PlayerTotal = p; BankerTotal = b; Side = s; } }
+    public readonly struct ShowdownBegin       { }
+    public readonly struct ShowdownEnd         { }
+    public readonly struct TotalRevealBegin    { }
+    public readonly struct TotalRevealEnd      { }
     public readonly struct WinnerBadgeBegin    { public readonly WinningSide Side; public WinnerBadgeBegin(WinningSide s) => Side = s; }
+    public readonly struct WinnerBadgeEnd      { }
+    public readonly struct CommissionCalcBegin { }
+    public readonly struct CommissionCalcEnd   { }
+    public readonly struct PayoutFlightBegin   { }
+    public readonly struct PayoutFlightEnd     { }
+    public readonly struct CardExitBegin       { }
+    public readonly struct CardExitEnd         { }
     /// <summary>
     /// Settle chip events carry only the seat, so amounts for the payout animation must come from
     /// earlier bet or payout events.
@@ -97,7 +129,9 @@ namespace Baccarat.Adapters
     public readonly struct BustOutEnd          { public readonly int Seat; public BustOutEnd(int s)       => Seat = s; }
 
     // ---------- §3.3.6 Reconnect ----------
+    public readonly struct ReconnectBegin      { }
     public readonly struct ReconnectEnd        { public readonly bool Succeeded; public ReconnectEnd(bool s) => Succeeded = s; }
+    public readonly struct ReconnectSucceeded  { }
 
     // ---------- §3.3.7 Vfx (legacy) ----------
     public readonly struct BetPlayerChanged    { public readonly int Seat; public readonly int Amount; public BetPlayerChanged(int s, int a)  { Seat = s; Amount = a; } }
@@ -117,4 +151,8 @@ namespace Baccarat.Adapters
     /// Reason is a reference field, so a default value of this struct has a null Reason.
     /// </summary>
     public readonly struct ReconnectFailed     { public readonly string Reason; public ReconnectFailed(string r) => Reason = r; }
+
+    // ---------- Deal queue ----------
+    public readonly struct DealQueueBusy       { }
+    public readonly struct DealQueueDrained    { }
 }

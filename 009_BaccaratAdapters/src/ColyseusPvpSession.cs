@@ -653,13 +653,13 @@ namespace Baccarat.Adapters
         {
             switch (s)
             {
-                case "waiting":     return GamePhase.Wait;
-                case "betting":     return GamePhase.Bet;
+                case "waiting":     return GamePhase.Waiting;
+                case "betting":     return GamePhase.Betting;
                 case "dealing":     return GamePhase.Dealing;
-                case "showdown":    return GamePhase.Result;
+                case "showdown":    return GamePhase.Showdown;
                 case "intermission":return GamePhase.Intermission;
-                case "closed":      return GamePhase.End;
-                default:            return GamePhase.None;
+                case "closed":      return GamePhase.Finished;
+                default:            return GamePhase.NotStarted;
             }
         }
 
@@ -672,7 +672,7 @@ namespace Baccarat.Adapters
                 case "dealing":     return RoundPhase.Dealing;
                 case "showdown":    return RoundPhase.Showdown;
                 case "intermission":return RoundPhase.Intermission;
-                case "closed":      return RoundPhase.Closed;
+                case "closed":      return RoundPhase.Finished;
                 // Unknown or empty phase strings parse as Waiting, so a missing prevPhase maps to
                 // Waiting in the PhaseExit and OnRawPhaseChange arguments.
                 default:            return RoundPhase.Waiting;

@@ -9,6 +9,26 @@ namespace Baccarat.Logic
     }
 
     /// <summary>
+    /// Numeric values 1–13 are the wire values of CardSchema.rank (Ace = 1, King = 13).
+    /// </summary>
+    public enum Rank
+    {
+        Ace = 1,
+        Two,
+        Three,
+        Four,
+        Five,
+        Six,
+        Seven,
+        Eight,
+        Nine,
+        Ten,
+        Jack,
+        Queen,
+        King
+    }
+
+    /// <summary>
     /// Same stages as RoundPhase plus NotStarted, which has no round counterpart.
     /// </summary>
     public enum GamePhase

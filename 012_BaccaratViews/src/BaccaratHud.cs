@@ -74,7 +74,7 @@ namespace Baccarat.Views
             // relies on those ranks having enum values that equal their pips.
             string r = c.Rank == Rank.Ace ? "A" : c.Rank == Rank.Ten ? "10" : c.Rank == Rank.Jack ? "J" : c.Rank == Rank.Queen ? "Q" : c.Rank == Rank.King ? "K" : ((int)c.Rank).ToString();
             // Any suit other than the first three is drawn as clubs.
-            string s = c.Suit == Suit.Spades ? "♠" : c.Suit == Suit.Hearts ? "♥" : c.Suit == Suit.Diamonds ? "♦" : "♣";
+            string s = c.Suit == Suit.Spade ? "♠" : c.Suit == Suit.Heart ? "♥" : c.Suit == Suit.Diamond ? "♦" : "♣";
             return $"{r}{s}";
         }
     }

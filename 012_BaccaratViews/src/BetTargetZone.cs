@@ -122,7 +122,7 @@ namespace Baccarat.Views
             var s = game != null ? game.Session : null;
             // The win state comes from the FSM phase, not the session phase, so the highlight
             // follows the presentation timing.
-            bool isResultPhase = game != null && fsm != null && fsm.CurrentPhase == RoundPhase.Result;
+            bool isResultPhase = game != null && fsm != null && fsm.CurrentPhase == RoundPhase.Showdown;
             bool isWinner = isResultPhase && s != null && IsWinningSide(s.WinningSide, side);
 
             UpdateBetLabel(s);
@@ -132,8 +132,8 @@ namespace Baccarat.Views
 
         /// <summary>side と winningSide の一致を判定。</summary>
         private static bool IsWinningSide(WinningSide w, BettingSide side) =>
-            (w == WinningSide.PlayerWins && side == BettingSide.Player) ||
-            (w == WinningSide.BankerWins && side == BettingSide.Banker) ||
+            (w == WinningSide.Player && side == BettingSide.Player) ||
+            (w == WinningSide.Banker && side == BettingSide.Banker) ||
             (w == WinningSide.Tie && side == BettingSide.Tie);
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Baccarat.Views
 
             // The preview treats both Result and Payout as a win phase, while Update uses Result
             // only.
-            bool isResultWin = IsWinningSide(winningSide, side) && (phase == RoundPhase.Result || phase == RoundPhase.Payout);
+            bool isResultWin = IsWinningSide(winningSide, side) && (phase == RoundPhase.Showdown || phase == RoundPhase.Intermission);
             bool isBettingPhase = phase == RoundPhase.Betting;
 
             if (activeOnlyDuringBetting != null)

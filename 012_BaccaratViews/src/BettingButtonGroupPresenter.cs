@@ -76,7 +76,7 @@ namespace Baccarat.Views
             if (phase == prevPhase) return;
 
             // BettingOpen 離脱を捕捉して非表示に戻す。
-            if (prevPhase == RoundPhase.BettingOpen && phase != RoundPhase.BettingOpen)
+            if (prevPhase == RoundPhase.Betting && phase != RoundPhase.Betting)
             {
                 shown = false;
                 HideAll();

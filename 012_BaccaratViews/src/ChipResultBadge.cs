@@ -72,7 +72,7 @@ namespace Baccarat.Views
 
         public static bool IsResultWindow(RoundPhase phase)
         {
-            return phase == RoundPhase.Compare || phase == RoundPhase.PayFinish;
+            return phase == RoundPhase.Showdown || phase == RoundPhase.Intermission;
         }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace Baccarat.Views
             {
                 var previous = lastSeenPhase;
                 lastSeenPhase = phase;
-                if (phase == RoundPhase.AwaitingResult && previous != RoundPhase.AwaitingResult)
+                if (phase == RoundPhase.Betting && previous != RoundPhase.Betting)
                 {
                     ResetForNewRound();
                 }
@@ -270,7 +270,7 @@ namespace Baccarat.Views
             // queue が空 かつ server 手札に到達したら idle 通知
             bool hasPendingServerCards = s.PlayerHand.Count > enqueuedPlayerCount
                                       || s.BankerHand.Count > enqueuedBankerCount;
-            if (s.CurrentPhase != RoundPhase.AwaitingResult && !hasPendingServerCards)
+            if (s.CurrentPhase != RoundPhase.Betting && !hasPendingServerCards)
             {
                 NotifyBusyIfNeeded(false);
             }
@@ -412,7 +412,7 @@ namespace Baccarat.Views
             bool noQueue = renderQueue.Count == 0;
             bool noMorePlayer = s.PlayerHand.Count <= enqueuedPlayerCount;
             bool noMoreBanker = s.BankerHand.Count <= enqueuedBankerCount;
-            bool phaseSettled = s.CurrentPhase == RoundPhase.AwaitingResult;
+            bool phaseSettled = s.CurrentPhase == RoundPhase.Betting;
             return noQueue && noMorePlayer && noMoreBanker && !phaseSettled;
         }
 
@@ -424,7 +424,7 @@ namespace Baccarat.Views
         {
             if (s == null) return false;
             // AwaitingResult 中は最終カード扱いしない
-            if (s.CurrentPhase == RoundPhase.AwaitingResult) return false;
+            if (s.CurrentPhase == RoundPhase.Betting) return false;
             // queue に次 card がある → 反転しない
             if (renderQueue.Count > 0) return false;
             // server が enqueue 済みより多く手札を持っている = この card の次に追加カードがある → 反転しない

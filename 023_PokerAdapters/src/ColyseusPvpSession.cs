@@ -911,12 +911,12 @@ namespace Poker.Adapters {
             switch (phaseStr) {
                 case "waiting": return GamePhase.Waiting;
                 case "dealing": return GamePhase.Dealing;
-                case "draw": return GamePhase.Draw;
-                case "bet": return GamePhase.Bet;
+                case "draw": return GamePhase.Drawing;
+                case "bet": return GamePhase.Betting;
                 case "showdown": return GamePhase.Showdown;
                 case "intermission": return GamePhase.Intermission;
-                case "closed": return GamePhase.Closed;
-                default: return GamePhase.None;
+                case "closed": return GamePhase.Finished;
+                default: return GamePhase.NotStarted;
             }
         }
 
@@ -928,23 +928,23 @@ namespace Poker.Adapters {
                 case "bet": return RoundPhase.Bet;
                 case "showdown": return RoundPhase.Showdown;
                 case "intermission": return RoundPhase.Intermission;
-                case "closed": return RoundPhase.Closed;
+                case "closed": return RoundPhase.Finished;
                 // Unknown or empty phase strings map to Waiting here. MapToGamePhase maps them to
-                // None instead.
+                // NotStarted instead.
                 default: return RoundPhase.Waiting;
             }
         }
 
         /// <summary>
-        /// These byte codes are fixed by the server schema. Any value outside 1..4 maps to None.
+        /// These byte codes are fixed by the server schema. Any value outside 1..4 maps to Pending.
         /// </summary>
         static RoundResult MapRoundResult(byte value) {
             switch (value) {
                 case 1: return RoundResult.Win;
                 case 2: return RoundResult.Lose;
-                case 3: return RoundResult.Split;
-                case 4: return RoundResult.Fold;
-                default: return RoundResult.None;
+                case 3: return RoundResult.Tie;
+                case 4: return RoundResult.Folded;
+                default: return RoundResult.Pending;
             }
         }
     }

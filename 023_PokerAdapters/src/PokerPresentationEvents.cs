@@ -8,6 +8,7 @@ namespace Poker.Adapters
     public readonly struct PhaseEnter { public readonly RoundPhase Phase; public PhaseEnter(RoundPhase p) => Phase = p; }
     public readonly struct PhaseExit { public readonly RoundPhase Phase; public PhaseExit(RoundPhase p) => Phase = p; }
 
+    public readonly struct AnteCollectBegin { }
     /// <summary>
     /// PotAfter is the pot total once this seat's ante has been added.
     /// </summary>
@@ -16,6 +17,7 @@ namespace Poker.Adapters
 
     // ────── 发牌 ──────
     public readonly struct DealBegin { public readonly int[] ActiveSeats; public DealBegin(int[] s) => ActiveSeats = s; }
+    public readonly struct DealEnd { }
     /// <summary>
     /// HandIdx is the card's position within the seat's hand, not a seat number.
     /// </summary>
@@ -84,11 +86,13 @@ namespace Poker.Adapters
 
     // ────── 比牌 ──────
     public readonly struct ShowdownBegin { public readonly int[] ActiveSeats; public ShowdownBegin(int[] s) => ActiveSeats = s; }
+    public readonly struct ShowdownEnd { }
     public readonly struct RevealBegin { public readonly int Seat; public RevealBegin(int s) => Seat = s; }
     public readonly struct RevealEnd  { public readonly int Seat; public readonly HandRanking HandRank; public readonly string HandDescription; public RevealEnd(int s, HandRanking r, string d) { Seat = s; HandRank = r; HandDescription = d; } }
 
     // ────── 派奖 ──────
     public readonly struct PotDistributeBegin { public readonly int[] Winners; public readonly int TotalPot; public PotDistributeBegin(int[] w, int p) { Winners = w; TotalPot = p; } }
+    public readonly struct PotDistributeEnd { }
     /// <summary>
     /// ChipsAfter is the seat's chip count once Amount has been added.
     /// </summary>
@@ -106,36 +110,53 @@ namespace Poker.Adapters
     /// </summary>
     public readonly struct ReconnectEnd   { public readonly bool Success; public readonly string Reason; public ReconnectEnd(bool s, string r) { Success = s; Reason = r ?? ""; } }
     public readonly struct ReconnectFailed { public readonly string Reason; public ReconnectFailed(string r) => Reason = r; }
+    public readonly struct ReconnectSucceeded { }
 
     // ────── ChipFly ──────
     public readonly struct ChipsToWinnerBegin { public readonly int[] WinnerSeats; public readonly int TotalPot; public ChipsToWinnerBegin(int[] w, int p) { WinnerSeats = w; TotalPot = p; } }
     public readonly struct ChipsToWinnerEnd { public readonly int[] WinnerSeats; public ChipsToWinnerEnd(int[] w) => WinnerSeats = w; }
 
     // ── 開局動畫 ──
+    public readonly struct MatchingDisplayBegin { }
+    public readonly struct MatchingDisplayEnd { }
     public readonly struct PostMatchingDelayBegin { public readonly float Seconds; public PostMatchingDelayBegin(float s) => Seconds = s; }
+    public readonly struct PostMatchingDelayEnd { }
     public readonly struct StartIntroBegin        { public readonly float DurationSec; public StartIntroBegin(float s) => DurationSec = s; }
+    public readonly struct StartIntroEnd { }
     public readonly struct PreDealDelayBegin      { public readonly float Seconds; public PreDealDelayBegin(float s) => Seconds = s; }
+    public readonly struct PreDealDelayEnd { }
     public readonly struct PostDealDelayBegin     { public readonly float Seconds; public PostDealDelayBegin(float s) => Seconds = s; }
+    public readonly struct PostDealDelayEnd { }
 
     // ── 選牌動畫 ──
     public readonly struct CardSelectIntroBegin   { public readonly float DurationSec; public CardSelectIntroBegin(float s) => DurationSec = s; }
+    public readonly struct CardSelectIntroEnd { }
     public readonly struct DrawButtonRevealBegin  { public readonly float DelaySeconds; public DrawButtonRevealBegin(float s) => DelaySeconds = s; }
+    public readonly struct DrawButtonRevealEnd { }
 
     // ── 下注動畫 ──
     public readonly struct BetTimeIntroBegin      { public readonly float DurationSec; public BetTimeIntroBegin(float s) => DurationSec = s; }
+    public readonly struct BetTimeIntroEnd { }
     public readonly struct BetButtonRevealBegin   { public readonly float DelaySeconds; public BetButtonRevealBegin(float s) => DelaySeconds = s; }
+    public readonly struct BetButtonRevealEnd { }
     public readonly struct DuelBadgeBegin         { public readonly float DurationSec; public DuelBadgeBegin(float s) => DurationSec = s; }
+    public readonly struct DuelBadgeEnd { }
 
     // ── 比牌延遲 ──
     public readonly struct PreHandRankDelayBegin  { public readonly float Seconds; public PreHandRankDelayBegin(float s) => Seconds = s; }
+    public readonly struct PreHandRankDelayEnd { }
 
     // ── 贏牌/輸牌展示 ──
     public readonly struct HandRankRevealBegin    { public readonly float DurationSec; public HandRankRevealBegin(float s) => DurationSec = s; }
+    public readonly struct HandRankRevealEnd { }
     public readonly struct PreWinLoseDelayBegin   { public readonly float Seconds; public PreWinLoseDelayBegin(float s) => Seconds = s; }
+    public readonly struct PreWinLoseDelayEnd { }
     public readonly struct WinLoseRevealBegin     { public readonly int[] WinnerSeats; public WinLoseRevealBegin(int[] w) => WinnerSeats = w; }
+    public readonly struct WinLoseRevealEnd { }
 
     // ── 籌碼飛行 ──
     public readonly struct PreChipMoveDelayBegin  { public readonly float Seconds; public PreChipMoveDelayBegin(float s) => Seconds = s; }
+    public readonly struct PreChipMoveDelayEnd { }
     // Pot 淡出.
     public readonly struct ChipFadeOutBegin       { public readonly int Seat; public readonly int Denomination; public readonly bool IsPersistent; public ChipFadeOutBegin(int seat, int denom, bool persistent) { Seat = seat; Denomination = denom; IsPersistent = persistent; } }
     /// <summary>

@@ -120,7 +120,7 @@ namespace Poker.Views
         {
             // Searches the scene on every call instead of caching, so a session created after this
             // component still resolves.
-            var pg = UnityEngine.Object.FindAnyObjectByType<global::PokerGame>();
+            var pg = UnityEngine.Object.FindAnyObjectByType<global::Poker.Views.PokerGame>();
             return pg?.Session?.EventBus;
         }
     }

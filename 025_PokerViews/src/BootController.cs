@@ -52,7 +52,7 @@ namespace Poker.Views
                 // The gates receive closures over values captured now; later profile changes are
                 // not seen.
                 AudioGate.SetProviders(() => bgmOn, () => seOn);
-                FeedbackGate.SetProvider(() => mmfOn);
+                FenmeLia.Shared.Views.FeedbackGate.SetProvider(() => mmfOn);
             }
 
             // 前ゲームの残骸を排除し起動を決定論的にする。

@@ -73,7 +73,7 @@ namespace Poker.Views
             if (session == null)
             {
                 // Runs a scene search every frame until a session is bound.
-                var pg = UnityEngine.Object.FindAnyObjectByType<global::PokerGame>();
+                var pg = UnityEngine.Object.FindAnyObjectByType<global::Poker.Views.PokerGame>();
                 if (pg != null && pg.Session != null) Bind(pg.Session);
             }
         }

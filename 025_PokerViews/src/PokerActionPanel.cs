@@ -160,7 +160,7 @@ namespace Poker.Views
 
             // handCard クリック選択はこのフェーズかつ draw 未決定の間だけ許可する。
             if (selfHandView != null)
-                selfHandView.AllowClickSelection = session.CurrentPhase == RoundPhase.Reception && !session.DrawDecided;
+                selfHandView.AllowClickSelection = session.CurrentPhase == RoundPhase.Draw && !session.DrawDecided;
         }
 
         // ---- Ready ack (atomic per decision_id) ----
@@ -185,12 +185,12 @@ namespace Poker.Views
             // 責務: 1 件の決定要求に対する ButtonReady (Ack) を送信する。
             //   - ボタンの表示状態と decisionId を渡し、送信判定は ButtonReadyAcker に任せる。
             readyAcker.Tick(
-                unscaledNow: Time.unscaledTime,
+                nowUnscaled: Time.unscaledTime,
                 decisionId: session.MyDecisionId ?? "",
-                decisionStartedAtMs: session.MyDecisionStartedAtMs,
-                hasDecision: !string.IsNullOrEmpty(dty),
-                buttonVisible: btnVisible,
-                buttonFullyShown: btnFullyShown,
+                startedAtMs: session.MyDecisionStartedAtMs,
+                isHandledHere: !string.IsNullOrEmpty(dty),
+                targetEligible: btnVisible,
+                targetFullyShown: btnFullyShown,
                 sendAck: id => session.SendButtonReady(id));
         }
 

@@ -133,7 +133,7 @@ namespace Poker.Views
             {
                 switch (ev.Phase)
                 {
-                    case RoundPhase.DealHand:
+                    case RoundPhase.Dealing:
                         DrawButtonRevealed = false;
                         BetButtonRevealed = false;
                         OtherSeatDrawAnimInFlight = false;
@@ -142,14 +142,14 @@ namespace Poker.Views
                         drawReplaceExpected.Clear();
                         otherSeatChipAnimInFlight.Clear();
                         break;
-                    case RoundPhase.DrawEnd:
+                    case RoundPhase.Draw:
                         BetButtonRevealed = false;
                         break;
-                    case RoundPhase.BetStart:
+                    case RoundPhase.Bet:
                         DrawButtonRevealed = false;
                         break;
-                    case RoundPhase.BetEnd:
-                    case RoundPhase.DrawStart:
+                    case RoundPhase.Showdown:
+                    case RoundPhase.Intermission:
                         DrawButtonRevealed = false;
                         BetButtonRevealed = false;
                         break;

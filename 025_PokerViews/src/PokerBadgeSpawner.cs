@@ -259,7 +259,7 @@ namespace Poker.Views
             }
 
             // FeedbackGate 経由で spawn。null が返った場合は spawn skip。
-            GameObject spawned = FeedbackGate.PlayPrefab(b.badgePrefab, spawnPos, spawnRot, parent: null, autoPlay: false);
+            GameObject spawned = FeedbackGate.PlayPrefab(b.badgePrefab, spawnPos, spawnRot, parent: null, autoPlayMMF: false);
             if (spawned == null) return false;
 
             // Skips scaling when the multiplier is non-positive or within 0.001 of 1, so a zero or

@@ -624,7 +624,7 @@ namespace Poker.Views
                 if (card == null) continue;
                 var clickable = card.GetComponent<PokerCardClickable>();
                 if (clickable != null)
-                    clickable.SetSelected(isSelected: false, withCue: false);
+                    clickable.SetSelected(selected: false, animate: false);
             }
             OnDiscardMaskChanged?.Invoke(0);
         }
@@ -648,7 +648,7 @@ namespace Poker.Views
             {
                 var clickable = card.GetComponent<PokerCardClickable>();
                 if (clickable != null)
-                    clickable.SetSelected(nowSelected, withCue: true);
+                    clickable.SetSelected(nowSelected, animate: true);
             }
 
             OnDiscardMaskChanged?.Invoke(CurrentDiscardMask);

@@ -101,8 +101,8 @@ namespace Poker.Views
             session = sess;
             fsm = fsmRef;
             SubscribeAll();
-            // 既に PrechipMatching 中に bind された場合はマッチング表示をその場で開く
-            if (session != null && session.CurrentPhase == RoundPhase.PrechipMatching && !matchingDisplayOpen)
+            // 既に Waiting 中に bind された場合はマッチング表示をその場で開く
+            if (session != null && session.CurrentPhase == RoundPhase.Waiting && !matchingDisplayOpen)
                 OpenMatchingDisplay();
         }
 
@@ -287,11 +287,11 @@ namespace Poker.Views
 
             switch (ev.Phase)
             {
-                case RoundPhase.PrechipMatching:
+                case RoundPhase.Waiting:
                     // 新ラウンド開始 → マッチング表示を開く (idempotent)
                     OpenMatchingDisplay();
                     break;
-                case RoundPhase.Deal:
+                case RoundPhase.Dealing:
                     // 前ラウンドの Duel / ShowdownTail を止めてから、
                     // StartIntro を先に発火し、その後 PreDealDelayBegin → Deal Begin
                     dealEndObservedThisRound = false;
@@ -301,7 +301,7 @@ namespace Poker.Views
                     if (roundStartCoroutine != null) StopCoroutine(roundStartCoroutine);
                     roundStartCoroutine = StartCoroutine(RunRoundStartChain());
                     break;
-                case RoundPhase.BetTime:
+                case RoundPhase.Bet:
                     // RunBetIntroChain が内部で draw anim 終了まで wait する。
                     if (betIntroCoroutine != null) StopCoroutine(betIntroCoroutine);
                     betIntroCoroutine = StartCoroutine(RunBetIntroChain());

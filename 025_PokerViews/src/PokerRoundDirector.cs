@@ -97,7 +97,7 @@ namespace Poker.Views
             {
                 if (seats[i] == null) continue;
                 // display 0 = 自席として Inject する。
-                seats[i].Inject(registry, dealerOrigin, cueBus, isClientSeat: i == 0);
+                seats[i].Inject(registry, dealerOrigin, cueBus, self: i == 0);
             }
 
             ApplyEventContextToSeats();
@@ -271,7 +271,7 @@ namespace Poker.Views
 
             // The card is recorded in lastHandsSeat before this return, so redraws later in the
             // round patch the right slots even when nothing was shown yet.
-            if (session.CurrentPhase == RoundPhase.PreDealDelay) return;
+            if (session.CurrentPhase == RoundPhase.Dealing) return;
             // PreDealDelay 終了後、一斉 deal の開始前は触れない。
             if (preDealDelayEndReceivedThisRound && !dealAllSeatsKickedThisRound) return;
 
@@ -361,7 +361,7 @@ namespace Poker.Views
         private void SyncAllSeatHands()
         {
             // PreDealDelay 中は触れない。
-            if (session.CurrentPhase == RoundPhase.PreDealDelay) return;
+            if (session.CurrentPhase == RoundPhase.Dealing) return;
             // PreDealDelay 終了後、一斉 deal の開始前も触れない。
             if (preDealDelayEndReceivedThisRound && !dealAllSeatsKickedThisRound) return;
             if (SeatViewOf(session.MySeatIndex) != null)

@@ -480,9 +480,9 @@ namespace Poker.Views
                     chipsHeldThisShowdown = true;
                     return;
                 }
-                // Leaving via Dealing or Idle drops the hold, even if WinLoseRevealEnd never
+                // Leaving via Dealing or Waiting drops the hold, even if WinLoseRevealEnd never
                 // arrived.
-                if (ev.Phase == RoundPhase.Dealing || ev.Phase == RoundPhase.Idle)
+                if (ev.Phase == RoundPhase.Dealing || ev.Phase == RoundPhase.Waiting)
                 {
                     chipsHeldThisShowdown = false;
                     snapshotTakenThisShowdown = false;
@@ -507,7 +507,7 @@ namespace Poker.Views
         private void TakeChipsSnapshotForShowdown()
         {
             if (session == null) return;
-            // Only one snapshot is taken per showdown. The flag is reset on Dealing or Idle, so a
+            // Only one snapshot is taken per showdown. The flag is reset on Dealing or Waiting, so a
             // repeated Showdown PhaseEnter keeps the pre-payout values.
             if (snapshotTakenThisShowdown) return;
             snapshotTakenThisShowdown = true;

@@ -60,11 +60,11 @@ namespace Poker.Views
         // 「発火したかどうか」のみで検証する。
         private static readonly Dictionary<RoundPhase, string[]> ExpectedPerPhase = new Dictionary<RoundPhase, string[]>
         {
-            [RoundPhase.Matching] = new[]
+            [RoundPhase.Waiting] = new[]
             {
                 "MatchingDisplayBegin"
             },
-            [RoundPhase.Ante] = new[]
+            [RoundPhase.Dealing] = new[]
             {
                 "RoundBegin", "PostMatchingDelayBegin", "PostMatchingDelayEnd",
                 "AnteCollectBegin", "AnteCollectEnd",
@@ -80,18 +80,18 @@ namespace Poker.Views
                 "DrawSelectBegin", "DrawSelectEnd",
                 "TurnEndDisplayBegin", "TurnEndDisplayEnd"
             },
-            [RoundPhase.BetRound] = new[]
+            [RoundPhase.Bet] = new[]
             {
                 "BetTimeIntroBegin", "BetTimeIntroEnd",
                 "BetButtonRevealBegin", "BetButtonRevealEnd"
                 // BetTurnBegin/End + ChipPlace は bot 速度依存のため strict 検証から除く
             },
-            [RoundPhase.End] = new[]
+            [RoundPhase.Showdown] = new[]
             {
                 "ShowdownBegin", "DuelBadgeBegin", "DuelBadgeEnd",
                 "RevealBegin", "RevealEnd", "ShowdownEnd"
             },
-            [RoundPhase.Cleanup] = new[]
+            [RoundPhase.Intermission] = new[]
             {
                 "RoundEnd",
                 "PreHandRankDelayBegin", "PreHandRankDelayEnd",

@@ -55,7 +55,7 @@ namespace Poker.Views
                 {
                     case RoundPhase.Draw:
                         return "<color=#aaaaaa>" + string.Format(L10n.T("status_actor_drawing"), actorName) + "</color>";
-                    case RoundPhase.Betting:
+                    case RoundPhase.Bet:
                         return "<color=#aaaaaa>" + string.Format(L10n.T("status_actor_betting"), actorName) + "</color>";
                     default:
                         return "<color=#aaaaaa>" + string.Format(L10n.T("status_actor_acting"), actorName) + "</color>";
@@ -78,14 +78,14 @@ namespace Poker.Views
 
         /// <summary>
         /// Compute the secondary "other status" label shown in the top-right
-        /// corner. Only fires for waiting_matchmaking in the lobby phase.
+        /// corner. Only fires for waiting_matchmaking in the Waiting phase.
         /// </summary>
         public static string ComputeOtherStatusLabel(IGameSession session)
         {
             if (session == null) return "";
-            // Returns the matchmaking text only in the Lobby phase. Every other phase gives an
+            // Returns the matchmaking text only in the Waiting phase. Every other phase gives an
             // empty string, which hides the line in StatusBandUpdater.
-            if (session.CurrentPhase == RoundPhase.Lobby)
+            if (session.CurrentPhase == RoundPhase.Waiting)
                 return L10n.T("waiting_matchmaking");
             return "";
         }

@@ -48,6 +48,7 @@ namespace UnityEngine
                 else if (awoken) Send("OnDisable");
             }
         }
+        internal void SetEnabledSilently(bool value) => isEnabled = value;
         public bool isActiveAndEnabled => isEnabled && !destroyed && gameObject != null && gameObject.activeInHierarchy;
 
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();

@@ -150,7 +150,8 @@ namespace UnityEngine
 
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
-            for (var t = src.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+            if (src is Behaviour sb) ((Behaviour)dst).SetEnabledSilently(sb.enabled);
+            for (var t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly && f.FieldType.IsValueType) { f.SetValue(dst, f.GetValue(src)); continue; }

@@ -38,7 +38,7 @@ namespace ArcadePool3D
 			if ((selfIsMain || otherIsMain) && otherBall != null && MainBall.TryConsumeFirstImpact())
 			{
 				lastPlayTime = Time.unscaledTime;
-				GameControl.m_Current?.Fsm?.Raise(Billiards.Adapters.BilliardsEventKey.HitBallCueCompleted);
+				GameControl.m_Current?.Fsm?.Raise(Billiards.Adapters.BilliardsEventKey.FirstImpact);
 				return;
 			}
 

@@ -278,7 +278,7 @@ namespace ArcadePool3D
             ClearShotTracking();
             // CueBallReset is raised before TurnStart, so listeners see the reset before the next
             // turn begins.
-            _fsm.Raise(BilliardsEventKey.CueBallReset);
+            _fsm.Raise(BilliardsEventKey.CuePlaced);
             _fsm.RequestPhase(BilliardPhase.TurnStart);
         }
 
@@ -353,7 +353,7 @@ namespace ArcadePool3D
             get
             {
                 var s = PendingResult.Session;
-                return s != null && s.Mode == LaunchMode.OnlinePvp;
+                return s != null && s.Mode == LaunchMode.Pvp;
             }
         }
 
@@ -411,7 +411,7 @@ namespace ArcadePool3D
 
             var s = PendingResult.Session;
             // The session is replaced, not edited, so that IsPvp returns false from here on.
-            if (s != null) PendingResult.SetSessionOnly(new LauncherSession(s.PlayerName, LaunchMode.Npc, s.RoomCode, s.ServerEndpoint, s.LauncherCurrentPoint));
+            if (s != null) PendingResult.SetSessionOnly(new LauncherSession(s.PlayerName, LaunchMode.Solo, s.RoomCode, s.ServerEndpoint, s.LauncherCurrentPoint));
 
             if (_ctx != null) _ctx.Match = MatchContext.FromGameMode("SinglePlayer");
 
@@ -434,7 +434,7 @@ namespace ArcadePool3D
             _ctx.WinnerLabel = winnerLabel;
             // The event is raised before the phase request so listeners see the result before
             // EnterGameOver shows the UI.
-            _fsm.Raise(localWon ? BilliardsEventKey.Win : BilliardsEventKey.Lose);
+            _fsm.Raise(localWon ? BilliardsEventKey.GameWon : BilliardsEventKey.GameLost);
             RequestPhase(localWon ? BilliardPhase.Win : BilliardPhase.Lose);
         }
 
@@ -478,7 +478,7 @@ namespace ArcadePool3D
                 if (RemotePlaybackHold) return;
                 if (_ctx.Ball.AllStopped(_ctx))
                 {
-                    _fsm.Raise(BilliardsEventKey.MotionStopped);
+                    _fsm.Raise(BilliardsEventKey.BallsSettled);
                     _fsm.RequestPhase(BilliardPhase.Resolving);
                 }
             }

@@ -74,7 +74,7 @@ namespace ArcadePool3D
                 {
                     GameControl gc = GameControl.m_Current;
                     gc.m_HoledWhite = true;
-                    gc.Fsm?.Raise(BilliardsEventKey.CueBallPocketed);
+                    gc.Fsm?.Raise(BilliardsEventKey.CueScratch);
 
                     // 白を落としたら手球の速度を即座に止める。
                     var legacyCueBodyStop = other.gameObject.GetComponent<MainBall>().m_Body;

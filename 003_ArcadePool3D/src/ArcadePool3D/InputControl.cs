@@ -38,7 +38,7 @@ namespace ArcadePool3D
                 // Mouse input counts only while the game is Idle and turn 0 is up.
                 bool isPlayerTurn =
                     GameControl.m_Current != null
-                    && GameControl.m_Current.m_State == GameControl.State.Idle
+                    && GameControl.m_Current.m_State == GameControl.State.Hitting
                     && GameControl.m_Current.m_Turn == 0;
 
                 bool isSettingPower =

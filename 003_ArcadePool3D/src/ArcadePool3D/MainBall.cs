@@ -130,8 +130,8 @@ namespace ArcadePool3D
             if (go == null || go.Fsm == null) return;
             // On the first ball, FIRST_STRIKE is raised before CUE_STRIKE.
             if (go.isFirstBall)
-                go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.FIRST_STRIKE);
-            go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.CUE_STRIKE);
+                go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.BreakShot);
+            go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.ShotTaken);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace ArcadePool3D
         {
             // m_Hit works as a two-step toggle. The first press opens the power bar, and the
             // second shoots with the current fill.
-            if (GameControl.m_Current.m_State == GameControl.State.Idle && InputControl.m_Main.m_Hit)
+            if (GameControl.m_Current.m_State == GameControl.State.Hitting && InputControl.m_Main.m_Hit)
             {
                 if (!isSettingPower)
                 {

@@ -21,7 +21,7 @@ namespace ArcadePool3D
         // Update is called once per frame
         void Update()
         {
-            if (GameControl.m_Current.m_State == GameControl.State.Idle)
+            if (GameControl.m_Current.m_State == GameControl.State.Hitting)
             {
                 if (InputControl.m_Main.m_HoldClick)
                 {

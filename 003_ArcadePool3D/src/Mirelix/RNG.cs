@@ -68,5 +68,7 @@ namespace Mirelix
         }
     }
 
+#if MIRELIX_RNG_OWN_ENUM // Mirelix.RNGType is declared in TalnoTec/Enums.cs
     public enum RNGType { Unity, MersenneTwister }
+#endif
 }

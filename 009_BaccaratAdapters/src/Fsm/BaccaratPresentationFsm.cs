@@ -130,7 +130,7 @@ namespace Baccarat.Adapters.Fsm
             RoundPhase.Dealing    => new DealingOuter(),
             RoundPhase.Showdown   => new ShowdownOuter(),
             RoundPhase.Intermission => new IntermissionOuter(),
-            RoundPhase.Closed     => new ClosedOuter(),
+            RoundPhase.Finished   => new ClosedOuter(),
             _ => null
         };
     }

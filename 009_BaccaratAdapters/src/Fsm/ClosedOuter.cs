@@ -13,12 +13,12 @@ namespace Baccarat.Adapters.Fsm
         /// </summary>
         public override string Name => "Closed";
         public override string CurrentInnerName => "Final";
-        public override RoundPhase Phase => RoundPhase.Closed;
+        public override RoundPhase Phase => RoundPhase.Finished;
 
         /// <summary>
         /// Publishes only enter and exit events; teardown happens elsewhere.
         /// </summary>
-        public override void Enter(BaccaratPresentationFsm fsm) => fsm.Publish(new PhaseEnter(RoundPhase.Closed));
-        public override void Exit(BaccaratPresentationFsm fsm) => fsm.Publish(new PhaseExit(RoundPhase.Closed));
+        public override void Enter(BaccaratPresentationFsm fsm) => fsm.Publish(new PhaseEnter(RoundPhase.Finished));
+        public override void Exit(BaccaratPresentationFsm fsm) => fsm.Publish(new PhaseExit(RoundPhase.Finished));
     }
 }

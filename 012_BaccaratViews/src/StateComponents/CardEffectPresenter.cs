@@ -131,7 +131,7 @@ namespace Baccarat.Views.StateComponents
             {
                 // Backup zoom-out in case CardFlipEnd is not received; a second call just restarts
                 // the same tween back to default.
-                if (ev.Phase == Baccarat.Logic.RoundPhase.Result)
+                if (ev.Phase == Baccarat.Logic.RoundPhase.Showdown)
                 {
                     // Result 遷移でも防御的に zoom out を呼ぶ
                     StartZoomOut();

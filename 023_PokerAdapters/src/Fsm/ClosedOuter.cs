@@ -9,8 +9,8 @@ namespace Poker.Adapters.Fsm
     {
         public override string Name             => "Closed";
         public override string CurrentInnerName => "Final";
-        public override RoundPhase Phase        => RoundPhase.Closed;
-        public override void Enter(PokerPresentationFsm fsm) => fsm.Publish(new PhaseEnter(RoundPhase.Closed));
-        public override void Exit (PokerPresentationFsm fsm) => fsm.Publish(new PhaseExit (RoundPhase.Closed));
+        public override RoundPhase Phase        => RoundPhase.Finished;
+        public override void Enter(PokerPresentationFsm fsm) => fsm.Publish(new PhaseEnter(RoundPhase.Finished));
+        public override void Exit (PokerPresentationFsm fsm) => fsm.Publish(new PhaseExit (RoundPhase.Finished));
     }
 }

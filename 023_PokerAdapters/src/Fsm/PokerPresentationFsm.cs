@@ -157,7 +157,7 @@ namespace Poker.Adapters.Fsm
             RoundPhase.Bet => new BetOuter(),
             RoundPhase.Showdown => new ShowdownOuter(),
             RoundPhase.Intermission => new IntermissionOuter(),
-            RoundPhase.Closed => new ClosedOuter(),
+            RoundPhase.Finished => new ClosedOuter(),
             _ => null,
         };
     }

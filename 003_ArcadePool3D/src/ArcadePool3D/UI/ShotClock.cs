@@ -41,7 +41,7 @@ namespace ArcadePool3D.UI
         {
             GameControl gc = GameControl.m_Current;
             // PlayerTurn 以外では停止・非表示にし、次の手番で残り時間をリセットする。
-            if (gc == null || gc.Fsm == null || gc.Fsm.CurrentPhase != BilliardPhase.PlayerTurn)
+            if (gc == null || gc.Fsm == null || gc.Fsm.CurrentPhase != BilliardPhase.Hitting)
             {
                 running = false;
                 SetVisible(false);

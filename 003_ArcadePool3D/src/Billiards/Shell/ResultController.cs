@@ -80,7 +80,7 @@ namespace Billiards.Shell
                 currentPointText.text = sdkGain > 0
                     ? $"{before} → {before + sdkGain} {ptKr}"
                     : $"{before} {ptKr}";
-            }, winWhenStakeApplied: result.LocalWon);
+            }, matchWon: result.LocalWon);
         }
 
         private void OnBackClicked()

@@ -59,7 +59,7 @@ namespace ArcadePool3D.Flow.Feedback
         private void HandlePhaseEntered(BilliardPhase phase)
         {
             // Converts the phase to the state id used to key entries.
-            GameStateId state = phase;
+            GameStateId state = (GameStateId)phase;
             var entry = Find(state);
             // Fixed order: global begin, state begin, global end, state end; null players are
             // passed through to the gate.

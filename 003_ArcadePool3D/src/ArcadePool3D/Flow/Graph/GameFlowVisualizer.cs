@@ -43,14 +43,13 @@ namespace ArcadePool3D.Flow.Graph
             _fsm = gc.Fsm;
             _fsm.PhaseEntered += OnPhaseEntered;
             // Seeds the current phase at once, since PhaseEntered only fires on later transitions.
-            if (graph != null) graph.ActiveState = _fsm.CurrentPhase;
+            if (graph != null) graph.ActiveState = (GameStateId)_fsm.CurrentPhase;
         }
 
         private void OnPhaseEntered(BilliardPhase phase)
         {
-            // BilliardPhase is assigned straight to GameStateId, so it relies on a conversion
-            // between the two types.
-            if (graph != null) graph.ActiveState = phase;
+            // BilliardPhase is cast to GameStateId; the two enums share their ordinals.
+            if (graph != null) graph.ActiveState = (GameStateId)phase;
         }
     }
 }

@@ -208,7 +208,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
             // 打者でなく再生中でもなければ、球が止まっている限り turnReady を返す
             if (localWasShooter || gc == null || clipCo != null) return;
             EndPlayback();
-            if (gc.Fsm.CurrentPhase == BilliardPhase.Motion) return;
+            if (gc.Fsm.CurrentPhase == BilliardPhase.InMotion) return;
             session.SendTurnReady();
             return;
         }
@@ -261,7 +261,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
         // auto-match fallback.
         if (!matchStarted) { matchStarted = true; InGameUI.Current?.HideBanner(); }
 
-        gc.RequestPhase(BilliardPhase.BreakUp);
+        gc.RequestPhase(BilliardPhase.TurnStart);
     }
 
     /// <summary>公開状態スナップショットをローカル状態へ反映（権威適用）。</summary>
@@ -353,7 +353,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
     {
         float timeout = 5f;
         // After 5 s the shot is delivered even if the local state never reached Wait.
-        while (timeout > 0f && gc.Fsm.CurrentPhase != BilliardPhase.Wait)
+        while (timeout > 0f && gc.Fsm.CurrentPhase != BilliardPhase.AITurn)
         {
             timeout -= Time.unscaledDeltaTime;
             yield return null;
@@ -377,7 +377,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
         var phase = gc.Fsm.CurrentPhase;
 
         // 相手手番で何も届かない状態が続いたら切断扱い
-        if (matchStarted && phase == BilliardPhase.Wait && !playbackActive && clipCo == null)
+        if (matchStarted && phase == BilliardPhase.AITurn && !playbackActive && clipCo == null)
         {
             opponentSilence += Time.unscaledDeltaTime;
             if (opponentSilence >= OpponentSilenceTimeoutSec)
@@ -393,7 +393,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
         }
 
         // 自分のエイムを一定間隔で送信
-        if (phase == BilliardPhase.Aim && Stick.m_Current != null)
+        if (phase == BilliardPhase.Hitting && Stick.m_Current != null)
         {
             aimTimer -= Time.deltaTime;
             if (aimTimer <= 0f)
@@ -407,7 +407,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
         }
 
         // 相手のエイムへキューを滑らかに追従させる
-        if (phase == BilliardPhase.Wait && hasAimTarget && Stick.m_Current != null)
+        if (phase == BilliardPhase.AITurn && hasAimTarget && Stick.m_Current != null)
         {
             var stick = Stick.m_Current;
             stick.SetPos();
@@ -440,7 +440,7 @@ public sealed class PvpMatchDriver : MonoBehaviour
 
         // The first aim after a turn starts is applied at once; later ones are followed smoothly
         // in Update.
-        if (first && Stick.m_Current != null && gc.Fsm.CurrentPhase == BilliardPhase.Wait)
+        if (first && Stick.m_Current != null && gc.Fsm.CurrentPhase == BilliardPhase.AITurn)
         {
             Stick.m_Current.SetPos();
             Stick.m_Current.transform.forward = dir;

@@ -91,8 +91,8 @@ namespace ArcadePool3D.Flow.Rules
             ctx.LocalWon = localWon;
             ctx.WinnerLabel = winnerLabel;
             // The event is raised before the phase request so listeners see the result first.
-            ctx.Control.Fsm?.Raise(localWon ? BilliardsEventKey.EvtResultWin : BilliardsEventKey.EvtResultLose);
-            ctx.Control.RequestPhase(localWon ? BilliardPhase.ResultWin : BilliardPhase.ResultLose);
+            ctx.Control.Fsm?.Raise(localWon ? BilliardsEventKey.GameWon : BilliardsEventKey.GameLost);
+            ctx.Control.RequestPhase(localWon ? BilliardPhase.Win : BilliardPhase.Lose);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace ArcadePool3D.Flow.Rules
             if (!gc.m_HoledWhite && (gc.m_HoledStripe || gc.m_HoledSolid))
             {
                 if (gc.m_Turn == turnBefore)
-                    gc.Fsm?.Raise(BilliardsEventKey.EvtCueContinue);
+                    gc.Fsm?.Raise(BilliardsEventKey.PotContinue);
             }
         }
 
@@ -65,7 +65,7 @@ namespace ArcadePool3D.Flow.Rules
         {
             GameControl gc = ctx.Control;
             gc.m_Turn = gc.m_Turn == 0 ? 1 : 0;
-            gc.Fsm?.Raise(BilliardsEventKey.EvtTurnHandoff);
+            gc.Fsm?.Raise(BilliardsEventKey.TurnChanged);
         }
 
         public void SetPlayerColor(GameContext ctx)
@@ -117,7 +117,7 @@ namespace ArcadePool3D.Flow.Rules
                 gc.m_2ndPlayer = firstColor;
             }
 
-            gc.Fsm?.Raise(BilliardsEventKey.EvtFoulRedrawChoice);
+            gc.Fsm?.Raise(BilliardsEventKey.ColorAssigned);
         }
 
         public void CheckForFoul(GameContext ctx)
@@ -128,14 +128,14 @@ namespace ArcadePool3D.Flow.Rules
             // Potting the opponent's colour passes the turn even when own balls also dropped.
             if (currentColor == "Stripe" && gc.m_HoledSolid)
             {
-                gc.Fsm?.Raise(BilliardsEventKey.EvtScratchBallChoice);
+                gc.Fsm?.Raise(BilliardsEventKey.Foul);
                 SwitchTurns(ctx);
                 return;
             }
 
             if (currentColor == "Solid" && gc.m_HoledStripe)
             {
-                gc.Fsm?.Raise(BilliardsEventKey.EvtScratchBallChoice);
+                gc.Fsm?.Raise(BilliardsEventKey.Foul);
                 SwitchTurns(ctx);
             }
         }
