@@ -75,6 +75,7 @@ namespace Launcher
         {
             lock (this)
             {
+                if (amount <= 0) return new AddPointsResponse { newBalance = f.balance, error = $"amount must be positive (got {amount})" };
                 f.balance += amount; f.totalEarned += amount; Save();
                 return new AddPointsResponse { success = true, newBalance = f.balance };
             }
@@ -84,6 +85,7 @@ namespace Launcher
         {
             lock (this)
             {
+                if (amount <= 0) return new UsePointsResponse { newBalance = f.balance, error = $"amount must be positive (got {amount})" };
                 if (f.balance < amount) return new UsePointsResponse { newBalance = f.balance, error = $"insufficient points: balance {f.balance}, requested {amount}" };
                 f.balance -= amount; f.totalSpent += amount; Save();
                 return new UsePointsResponse { success = true, newBalance = f.balance };
