@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,20 @@ namespace Games.Tests
         {
             EngineLoop.Reset();
             PlayerPrefs.FilePath = Path.Combine(Dir, "prefs.json");
+        }
+
+        /// <summary>Steps frames, letting real time pass too (pipes and sockets answer on their own threads),
+        /// until the condition holds; tells whether it did within the time.</summary>
+        protected static bool WaitFor(Func<bool> condition, float realSeconds = 10f)
+        {
+            var end = DateTime.UtcNow.AddSeconds(realSeconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                EngineLoop.Step();
+                Thread.Sleep(5);
+            }
+            return true;
         }
 
         public virtual void Dispose()
