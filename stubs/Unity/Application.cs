@@ -211,6 +211,8 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
         public static void LoadScene(string name, LoadSceneMode mode)
         {
+            // Unity takes a scene's name or its path ("Assets/Scenes/Title.unity").
+            if (IndexOf(name) < 0 && name != null && name.EndsWith(".unity")) name = System.IO.Path.GetFileNameWithoutExtension(name);
             if (IndexOf(name) < 0) throw new ArgumentException($"Scene '{name}' couldn't be loaded because it has not been added to the build settings");
             if (EngineLoop.InFrame) pending = name;
             else Load(name);
