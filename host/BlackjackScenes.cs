@@ -85,8 +85,11 @@ namespace Host
             // The table: the player's hands, the dealer's and three other seats, as HandViews over card prefabs.
             var registry = CardRegistry();
             var table = Build.Go("Table").transform;
+            // Where won bets fly (the player's chips, near) and lost ones (the dealer's tray, far).
             var chipTray = Build.Go("ChipTray", table).transform;
+            chipTray.localPosition = new Vector3(0f, 0f, -1f);
             var dealerTray = Build.Go("DealerTray", table).transform;
+            dealerTray.localPosition = new Vector3(0f, 0f, 1f);
             var playerHand = Hand("PlayerHand", table, registry, "Player", chipTray, dealerTray, false);
             var playerHand2 = Hand("PlayerHand2", table, registry, "Player2", chipTray, dealerTray, false);
             playerHand2.gameObject.SetActive(false);
@@ -102,12 +105,13 @@ namespace Host
             {
                 var root = Build.Go("Seat" + (i + 1), table, false);
                 seatRoots[i] = root;
-                seatHands[i] = Hand($"Seat{i + 1}Hand", root.transform, registry, $"Seat{i + 1}", chipTray, dealerTray, true);
-                seatSplitHands[i] = Hand($"Seat{i + 1}SplitHand", root.transform, registry, $"Seat{i + 1}Split", chipTray, dealerTray, true);
+                var seatTray = Build.Go($"Seat{i + 1}Tray", root.transform).transform;
+                seatHands[i] = Hand($"Seat{i + 1}Hand", root.transform, registry, $"Seat{i + 1}", seatTray, dealerTray, true);
+                seatSplitHands[i] = Hand($"Seat{i + 1}SplitHand", root.transform, registry, $"Seat{i + 1}Split", seatTray, dealerTray, true);
                 seatSplitHands[i].gameObject.SetActive(false);
-                seatNames[i] = Build.Text($"Seat{i + 1}Name", root.transform);
-                seatChips[i] = Build.Text($"Seat{i + 1}Chips", root.transform);
-                seatBets[i] = Build.Text($"Seat{i + 1}Bet", root.transform);
+                seatNames[i] = Build.Text($"Seat{i + 1}NameText", root.transform);
+                seatChips[i] = Build.Text($"Seat{i + 1}ChipsText", root.transform);
+                seatBets[i] = Build.Text($"Seat{i + 1}BetText", root.transform);
             }
             var handsView = Build.Add<HandsView>(table.gameObject,
                 ("playerHand", playerHand), ("playerHand2", playerHand2), ("dealerHand", dealerHand),
@@ -201,7 +205,6 @@ namespace Host
 
             QuickChat(canvas);
             Build.Set(blackjackGame, ("orchestrator", orchestrator));
-
         }
 
         /// <summary>A button that shows and hides itself with ButtonShowHide; it starts hidden.</summary>

@@ -45,11 +45,25 @@ namespace Host
             if (handlers.Length == 0)
             {
                 foreach (var b in go.GetComponents<MonoBehaviour>()) b.SendMessage("OnMouseDown");
+                PressPointer(go);
                 return true;
             }
             var data = new PointerEventData(EventSystem.current) { pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position } };
             foreach (var h in handlers) h.OnPointerClick(data);
             return true;
+        }
+
+        /// <summary>A mouse press over an object in the world (not UI): the pointer moves to its point on the main camera's
+        /// screen and the left button is down for one frame, for games that read the Input System's mouse.</summary>
+        static void PressPointer(GameObject go)
+        {
+            var cam = Camera.main;
+            var mouse = UnityEngine.InputSystem.Mouse.current;
+            if (cam == null || mouse == null || go.transform is RectTransform) return;
+            mouse.position.Set(cam.WorldToScreenPoint(go.transform.position));
+            mouse.leftButton.isPressed = mouse.leftButton.wasPressedThisFrame = true;
+            EngineLoop.Step();
+            mouse.leftButton.isPressed = mouse.leftButton.wasPressedThisFrame = false;
         }
 
         public static bool Type(string name, string text, TextWriter output = null)
@@ -69,13 +83,21 @@ namespace Host
             return true;
         }
 
-        /// <summary>Prints every active text with something in it.</summary>
+        /// <summary>Prints every active text with something in it that is not faded out.</summary>
         public static void Texts(TextWriter output)
         {
             foreach (var t in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
-                if (!string.IsNullOrEmpty(t.text)) output.WriteLine($"  {t.name}: {t.text}");
+                if (!string.IsNullOrEmpty(t.text) && Visible(t)) output.WriteLine($"  {t.name}: {t.text}");
             foreach (var t in UnityEngine.Object.FindObjectsByType<Text>(FindObjectsSortMode.None))
-                if (!string.IsNullOrEmpty(t.text)) output.WriteLine($"  {t.name}: {t.text}");
+                if (!string.IsNullOrEmpty(t.text) && Visible(t)) output.WriteLine($"  {t.name}: {t.text}");
+        }
+
+        /// <summary>False when a CanvasGroup on the text or above it is faded out to nothing.</summary>
+        static bool Visible(Component c)
+        {
+            for (var t = c.transform; t != null; t = t.parent)
+                if (t.GetComponent<CanvasGroup>() is CanvasGroup g && g.alpha <= 0f) return false;
+            return true;
         }
     }
 }

@@ -7,18 +7,18 @@ namespace Host
     /// <summary>Hands the scenario file to the game-server stand-in, whose room then runs on the frame loop.</summary>
     public static class Scenario
     {
-        static bool pumping;
-
         public static void Use(string file)
         {
             ScenarioServer.Use(file);
-            if (pumping) return;
-            pumping = true;
-            EngineLoop.Tick += () =>
-            {
-                try { ScenarioServer.Advance(Time.deltaTime); }
-                catch (Exception e) { Debug.LogException(e); }
-            };
+            // Hooked again on each use: resetting the engine (as tests do) drops the frame loop's subscribers.
+            EngineLoop.Tick -= Pump;
+            EngineLoop.Tick += Pump;
+        }
+
+        static void Pump()
+        {
+            try { ScenarioServer.Advance(Time.deltaTime); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 }

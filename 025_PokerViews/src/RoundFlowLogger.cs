@@ -348,10 +348,8 @@ namespace Poker.Views
         }
 
         /// <summary>
-        /// This never adds the event name to observedThisPhase. The name passed in is used only for
-        /// the log text, so validation can only see events that are added elsewhere. As the code
-        /// stands, the expected lists are therefore satisfied only by names added in OnPhaseEnter
-        /// and OnPhaseExit.
+        /// Each event's name is added to observedThisPhase, which the expected lists are checked
+        /// against on the next phase change.
         /// </summary>
         private void Sub<T>(
             string evName,
@@ -363,6 +361,7 @@ namespace Poker.Views
             {
                 // round lifecycle
                 if (isRoundBegin) { roundIndex++; roundStartTime = Time.time; }
+                observedThisPhase.Add(evName);
 
                 if (logEnabled)
                 {

@@ -120,10 +120,11 @@ namespace DG.Tweening
     static class TweenManager
     {
         internal static readonly List<Tween> tweens = new List<Tween>();
-        static bool hooked;
         internal static T Add<T>(T t) where T : Tween
         {
-            if (!hooked) { hooked = true; EngineLoop.Tick += Update; }
+            // Hooked again on each add: resetting the engine (as tests do) drops the frame loop's subscribers.
+            EngineLoop.Tick -= Update;
+            EngineLoop.Tick += Update;
             tweens.Add(t);
             return t;
         }

@@ -52,9 +52,10 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
+        /// <summary>One state with fullScreenMode, as in Unity: setting either one changes the other.</summary>
+        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set { if (value != fullScreen) fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
+        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 

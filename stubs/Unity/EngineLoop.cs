@@ -179,6 +179,7 @@ namespace UnityEngine
             foreach (var go in GameObject.all.ToArray()) if (go.transform.parent == null) go.DestroyTree();
             GameObject.all.Clear();
             ScriptableObject.all.Clear();
+            Resources.Reset();
             pendingAwake.Clear(); pendingStart.Clear(); pendingDestroy.Clear(); scheduled.Clear();
             deferDepth = 0;
             QuitRequested = false;
@@ -186,6 +187,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             Application.Reset();
+            Localization.Settings.LocalizationSettings.ResetState();
             context.Clear();
         }
 

@@ -37,6 +37,8 @@ namespace UnityEngine
         }
 
         public bool CompareTag(string t) => tag == t;
+        /// <summary>Calls the named method with one argument on every behaviour of this object (the engine delivers physics messages so).</summary>
+        public void SendMessage(string methodName, object value) { foreach (var c in components.ToArray()) (c as Behaviour)?.Send(methodName, value); }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)

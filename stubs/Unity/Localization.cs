@@ -165,6 +165,9 @@ namespace UnityEngine.Localization.Settings
             }
         }
         public static AsyncOperationHandle<Locale> SelectedLocaleAsync => new AsyncOperationHandle<Locale>(SelectedLocale);
+
+        /// <summary>A fresh start (EngineLoop.Reset): startup locale again, tables read anew from the search paths.</summary>
+        internal static void ResetState() { selected = null; database = null; }
     }
 }
 

@@ -29,6 +29,7 @@ namespace Mirelix
         [SerializeField] private float reelStopDelay = 0.3f;
         [Tooltip("Seconds a win is shown before the slot goes back to idle")]
         [SerializeField] private float winShowTime = 2f;
+        [SerializeField] private bool logSpins;
 
         public UnityEvent StartFreeGamesEvent = new UnityEvent();
         public UnityEvent EndFreeGamesEvent = new UnityEvent();
@@ -170,6 +171,7 @@ namespace Mirelix
             long coins = winController.WinCoins;
             int spins = winController.WinSpins;
             bool win = coins > 0 || spins > 0;
+            if (logSpins) Debug.Log("[Slot] " + ShownSymbols() + " -> win " + coins + " coins, " + spins + " free spins");
             if (win)
             {
                 if (spins > 0) FreeSpinWinEvent?.Invoke(spins);
@@ -237,6 +239,21 @@ namespace Mirelix
         {
             yield return reelSpin;
             done();
+        }
+
+        /// <summary>
+        /// The icons on screen row by row, top first, e.g. "K Q J / Seven Seven Seven / J Cherry Q".
+        /// </summary>
+        private string ShownSymbols()
+        {
+            List<string> rows = new List<string>();
+            for (int row = 0; row < slotGroupsBeh[0].RayCasters.Length; row++)
+            {
+                List<string> names = new List<string>();
+                foreach (SlotGroupBehavior reel in slotGroupsBeh) names.Add(slotIcons[reel.RayCasters[row].Symbol.IconID].iconSprite.name);
+                rows.Add(string.Join(" ", names));
+            }
+            return string.Join(" / ", rows);
         }
 
         private void SetState(State<SlotController> next)

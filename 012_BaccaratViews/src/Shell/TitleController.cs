@@ -36,7 +36,7 @@ namespace Baccarat.Shell
 
         private void OnExit()
         {
-            ResultReporter.ReportExit(null);
+            ResultReporter.ReportExit(LauncherBridge.ReadSession());
             Application.Quit();
         }
     }
