@@ -21,7 +21,7 @@ namespace Host
                 case "click": Click(Rest(1), output); return true;
                 case "type": Type(parts.ElementAtOrDefault(1), Rest(2), output); return true;
                 case "slide": Slide(parts.ElementAtOrDefault(1), Rest(2), output); return true;
-                case "wait": EngineLoop.Run(float.Parse(Rest(1), CultureInfo.InvariantCulture)); return true;
+                case "wait": Program.Run(float.Parse(Rest(1), CultureInfo.InvariantCulture)); return true;
                 case "texts": Texts(output); return true;
                 case "quit": return false;
                 default: output.WriteLine($"unknown command '{parts[0]}' (click, type, slide, wait, texts, quit)"); return true;

@@ -22,7 +22,7 @@ namespace Poker.Views
             int m = NormalizeSeat(myPhysicalSeat);
             // Adding SeatCount before the second modulo keeps the result non-negative; e.g. seat 1
             // seen from seat 4 gives (1-4)%6 = -3, then (-3+6)%6 = 3, the top centre.
-            return ((m - p) % SeatCount + SeatCount) % SeatCount;
+            return ((p - m) % SeatCount + SeatCount) % SeatCount;
         }
 
         // 表示 seat → 物理 seat

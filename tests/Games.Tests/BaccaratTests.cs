@@ -29,7 +29,6 @@ namespace Games.Tests
         {
             ScenarioServer.Reset();
             // The host hooks the room pump on its first scenario only; a fresh engine needs it again.
-            typeof(Host.Scenario).GetField("pumping", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, false);
             LauncherProfile.Clear();
             Host.BaccaratScenes.PointPipe = "bac-test-" + Guid.NewGuid().ToString("N");
             lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();

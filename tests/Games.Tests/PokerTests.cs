@@ -67,8 +67,11 @@ namespace Games.Tests
         [Fact]
         public void AHandIsAntedDealtDrawnBetAndShownDown()
         {
-            Play();
+            Play(url: null);
+            Assert.True(Until(() => Shown("playButton"), 3));
+            Click("playButton");
             Assert.True(Until(() => Shown("Btn_DRAW")));
+            Assert.Equal("AUTO", ScenarioServer.LastRoom.Options["code"]?.ToString());
             Assert.Equal(("95", "5", "Bob"), (Text("Seat_0/ChipsText"), Text("Seat_0/BetText"), Text("Seat_3/NameText")));
             Assert.Equal(10, Labels.Count(l => l.Contains(" of ")));
             PickCards(2, 3, 4);

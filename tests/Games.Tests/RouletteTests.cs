@@ -21,12 +21,7 @@ namespace Games.Tests
 
         public RouletteTests() { ScenarioServer.Reset(); LauncherProfile.Clear(); }
 
-        static void Start(string scenario, string url = Url)
-        {
-            ScenarioServer.Use(scenario);
-            EngineLoop.Tick += () => ScenarioServer.Advance(Time.deltaTime);
-            Host.Program.Start("roulette", url);
-        }
+        static void Start(string scenario, string url = Url) => Host.Program.Start("roulette", url, scenario);
 
         static RouletteGame Game => UnityEngine.Object.FindFirstObjectByType<RouletteGame>();
         static GameObject Find(string name) => Host.Input.Find(name);

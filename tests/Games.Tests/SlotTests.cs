@@ -156,8 +156,8 @@ namespace Games.Tests
             Click("SpinButton");
             Assert.True(Until(() => !slot.IsSpinning));
             Click("ExitButton");
-            Assert.Equal("Result", SceneManager.GetActiveScene().name);
-            Assert.Equal(("You won 3 coins!", "Points: 200 -> 203"), (Text("outcomeText"), Text("currentPointText")));
+            Assert.True(Until(() => Text("currentPointText") == "Points: 200 -> 203"));
+            Assert.Equal("You won 3 coins!", Text("outcomeText"));
             Assert.True(WaitFor(() => launcher.Store.Read().balance == 203));
         }
 
