@@ -147,9 +147,12 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKey(KeyCode key) => Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        // The mouse buttons are the Input System mouse's (the device the host presses), as both input backends read one device.
+        public static bool GetMouseButton(int button) => MouseButton(button)?.isPressed ?? false;
+        public static bool GetMouseButtonDown(int button) => MouseButton(button)?.wasPressedThisFrame ?? false;
+        public static bool GetMouseButtonUp(int button) => MouseButton(button)?.wasReleasedThisFrame ?? false;
+        static InputSystem.ButtonControl MouseButton(int button)
+            => button == 0 ? InputSystem.Mouse.current?.leftButton : button == 1 ? InputSystem.Mouse.current?.rightButton : null;
         public static float GetAxis(string axis) => 0f;
         public static bool anyKeyDown => Down.Count > 0;
     }

@@ -13,6 +13,8 @@ namespace Mirelix
         [Tooltip("Message window used by ShowMessage without a prefab")]
         [SerializeField] private WarningMessController warningMessPrefab;
 
+        private Transform Parent => guiParent ? guiParent : transform;
+
         private void Awake()
         {
             Instance = this;
@@ -29,7 +31,7 @@ namespace Mirelix
         public void ShowMessage(WarningMessController prefab, string caption, string message, float showTime)
         {
             if (!prefab) return;
-            WarningMessController mess = Instantiate(prefab, guiParent ? guiParent : transform);
+            WarningMessController mess = Instantiate(prefab, Parent);
             mess.SetTexts(caption, message);
             Destroy(mess.gameObject, showTime);
         }
@@ -42,7 +44,7 @@ namespace Mirelix
         public void ShowPopUp(PopUpsController prefab)
         {
             if (!prefab) return;
-            Instantiate(prefab, guiParent ? guiParent : transform);
+            Instantiate(prefab, Parent);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Mirelix
             if (button) button.onClick.AddListener(Click);
         }
 
-        public void Click()
+        private void Click()
         {
             ClickEvent?.Invoke();
         }

@@ -111,7 +111,7 @@ namespace Mirelix
         /// Starts a spin from idle: a free spin while any are left, else a paid one. False when the slot
         /// is busy or the coins do not cover the bet.
         /// </summary>
-        public bool Spin()
+        internal bool Spin()
         {
             if (IsSpinning || ActivityObject) return false;
             bool free = controls.HasFreeSpin;
@@ -124,7 +124,7 @@ namespace Mirelix
         /// <summary>
         /// Stops the running reels at once on their drawn stops.
         /// </summary>
-        public void StopReels()
+        internal void StopReels()
         {
             manualStop = true;
         }
