@@ -81,13 +81,13 @@ namespace Host
             Build.Add<PokerRoundDirector>(Build.Go("RoundDirector"), ("seats", seats), ("registry", registry), ("dealerOrigin", deck), ("cueBus", cueBus));
 
             var rankBadges = new GameObject[10];
-            for (int i = 0; i < rankBadges.Length; i++) rankBadges[i] = Badge("Badge_Rank_" + (i + 1), ((HandRanking)(i + 1)).DisplayName());
+            for (int i = 0; i < rankBadges.Length; i++) rankBadges[i] = TextPrefab("Badge_Rank_" + (i + 1), ((HandRanking)(i + 1)).DisplayName());
             Build.Add<PokerBadgeSpawner>(Build.Go("BadgeSpawner"), ("cueBus", cueBus), ("tableCenter", Build.Go("TableCenter").transform),
                 ("tableView", table), ("tableViewForPhaseBadge", table), ("seats", seats), ("rankBadges", rankBadges),
                 ("bindings", new[]
                 {
-                    new PokerBadgeSpawner.BadgeBinding { cue = PokerCueBus.Cue.WinnerAnnounce, badgePrefab = Badge("Badge_Win", "WIN"), anchor = PokerBadgeSpawner.BadgeAnchor.WinnerSeats, lifetimeSeconds = 2.5f },
-                    new PokerBadgeSpawner.BadgeBinding { cue = PokerCueBus.Cue.WinnerAnnounce, badgePrefab = Badge("Badge_Lose", "LOSE"), anchor = PokerBadgeSpawner.BadgeAnchor.LoserSeats, lifetimeSeconds = 2.5f },
+                    new PokerBadgeSpawner.BadgeBinding { cue = PokerCueBus.Cue.WinnerAnnounce, badgePrefab = TextPrefab("Badge_Win", "WIN"), anchor = PokerBadgeSpawner.BadgeAnchor.WinnerSeats, lifetimeSeconds = 2.5f },
+                    new PokerBadgeSpawner.BadgeBinding { cue = PokerCueBus.Cue.WinnerAnnounce, badgePrefab = TextPrefab("Badge_Lose", "LOSE"), anchor = PokerBadgeSpawner.BadgeAnchor.LoserSeats, lifetimeSeconds = 2.5f },
                 }));
             Build.Add<PokerTurnActionBadge>(Build.Go("TurnActionBadge"), ("seats", seats));
             Build.Add<PokerEventMmfBinder>(Build.Go("EventMmfBinder"));
@@ -125,13 +125,13 @@ namespace Host
             var entries = new List<CardPrefabRegistry.Entry>();
             foreach (Suit suit in Enum.GetValues(typeof(Suit)))
                 foreach (Rank rank in Enum.GetValues(typeof(Rank)))
-                    entries.Add(new CardPrefabRegistry.Entry { suit = suit, rank = rank, prefab = Badge($"Card_{rank}_{suit}", $"{rank} of {suit}") });
+                    entries.Add(new CardPrefabRegistry.Entry { suit = suit, rank = rank, prefab = TextPrefab($"Card_{rank}_{suit}", $"{rank} of {suit}") });
             return Build.Set(ScriptableObject.CreateInstance<CardPrefabRegistry>(),
                 ("entries", entries.ToArray()), ("deckPrefab", EngineLoop.CreatePrefab("CardBack")));
         }
 
         /// <summary>A prefab holding one 3D text, as the badge and card prefabs do.</summary>
-        static GameObject Badge(string name, string text)
+        static GameObject TextPrefab(string name, string text)
             => EngineLoop.CreatePrefab(name, go => Build.Go("Label", go.transform).AddComponent<TextMeshPro>().text = text);
 
         static void QuickChat(Transform canvas)
