@@ -18,8 +18,6 @@ namespace Host
     {
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "005_BaccaratSettings", "012_BaccaratViews" };
-        /// <summary>Pipe the Boot scene's PointEarner connects to (the launcher's default; tests use their own).</summary>
-        public static string PointPipe = "LauncherPointSystem";
 
         public static void Register()
         {
@@ -31,11 +29,8 @@ namespace Host
 
         static void Boot()
         {
-            // The point SDK lives on from Boot (PointSdkPersistent) so Result finds its PointEarner.
-            var sdk = Build.Go("PointSDK");
-            Build.Add<PointEarner>(sdk, ("pipeName", PointPipe));
-            Build.Add<PointSdkPersistent>(sdk);
-            Build.Add<BootController>(Build.Go("Boot"), ("gameIdentity", Resources.Load<GameIdentity>("GameIdentity")));
+            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
+            Build.PointSdk();
         }
 
         static void Title()

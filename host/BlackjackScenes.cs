@@ -18,8 +18,6 @@ namespace Host
     {
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "015_Blackjack" };
-        /// <summary>Pipe the Boot scene's PointEarner connects to (the launcher's default; tests use their own).</summary>
-        public static string PointPipe = "LauncherPointSystem";
 
         public static void Register()
         {
@@ -31,40 +29,15 @@ namespace Host
 
         static void Boot()
         {
-            Build.Add<BootController>(Build.Go("Boot"), ("gameIdentity", Resources.Load<GameIdentity>("GameIdentity")));
-            // PointSDKPersistent: the launcher connection that lives across scenes (Title and Result find its PointEarner).
-            var sdk = Build.Go("PointSDKPersistent");
-            sdk.AddComponent<PointSdkPersistent>();
-            Build.Add<PointEarner>(sdk, ("pipeName", PointPipe));
-            sdk.AddComponent<LauncherProfilePipeSync>();
+            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
+            Build.PointSdk();
         }
 
         static void Title()
         {
             var canvas = Build.Canvas().transform;
-            var menu = Build.Ui("Menu", canvas);
-            var main = Build.Ui("mainPanel", menu.transform);
-            var friend = Build.Ui("friendPanel", menu.transform, false);
-            Build.Add<MenuController>(menu,
-                ("mainPanel", main),
-                ("playButton", Build.Button("playButton", main.transform, "Play")),
-                ("friendPlayButton", Build.Button("friendPlayButton", main.transform, "Play with a friend")),
-                ("exitButton", Build.Button("exitButton", main.transform, "Exit")),
-                ("friendPanel", friend),
-                ("roomCodeInput", Build.Ui("roomCodeInput", friend.transform).AddComponent<TMP_InputField>()),
-                ("generateButton", Build.Button("generateButton", friend.transform, "Generate")),
-                ("copyButton", Build.Button("copyButton", friend.transform, "Copy")),
-                ("joinButton", Build.Button("joinButton", friend.transform, "Join")),
-                ("backButton", Build.Button("backButton", friend.transform, "Back")),
-                ("feedbackText", Build.Text("feedbackText", friend.transform)));
-            var band = Build.Ui("LauncherInfoBand", canvas);
-            Build.Add<TitleLauncherDisplay>(Build.Ui("TitleLauncherDisplay", canvas),
-                ("launcherInfoBand", band),
-                ("launcherNameText", Build.Text("launcherNameText", band.transform)),
-                ("launcherPointText", Build.Text("launcherPointText", band.transform)),
-                ("launcherRankText", Build.Text("launcherRankText", band.transform)));
-            var lang = Build.Button("LanguageButton", canvas);
-            Build.Add<LanguageSwitcher>(lang.gameObject, ("button", lang), ("label", Build.Text("LanguageLabel", lang.transform)));
+            Build.Menu<MenuController>(canvas);
+            Build.TitleBand<TitleLauncherDisplay, LanguageSwitcher>(canvas);
         }
 
         static void Result()

@@ -18,8 +18,6 @@ namespace Host
     {
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "007_Poker", "025_PokerViews" };
-        /// <summary>Pipe the Boot scene's PointEarner connects to (the launcher's default; tests use their own).</summary>
-        public static string PointPipe = "LauncherPointSystem";
 
         public static void Register()
         {
@@ -31,33 +29,15 @@ namespace Host
 
         static void Boot()
         {
-            Build.Add<BootController>(Build.Go("Boot"), ("gameIdentity", Resources.Load<GameIdentity>("GameIdentity")));
-            var sdk = Build.Go("PointSDKPersistent");
-            Build.Add<PointSdkPersistent>(sdk);
-            Build.Add<PointEarner>(sdk, ("gameIdentifier", "Poker"), ("pipeName", PointPipe));
-            Build.Add<LauncherProfilePipeSync>(sdk);
+            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
+            Build.PointSdk();
         }
 
         static void Title()
         {
             var canvas = Build.Canvas().transform;
-            var menu = Build.Ui("Menu", canvas);
-            var main = Build.Ui("mainPanel", menu.transform);
-            var friend = Build.Ui("friendPanel", menu.transform);
-            var code = Build.Ui("roomCodeInput", friend.transform).AddComponent<TMP_InputField>();
-            code.textComponent = Build.Text("Text", code.transform);
-            Build.Add<MenuController>(menu,
-                ("mainPanel", main), ("friendPanel", friend), ("roomCodeInput", code),
-                ("playButton", Build.Button("playButton", main.transform, "PLAY")),
-                ("friendPlayButton", Build.Button("friendPlayButton", main.transform, "PLAY WITH A FRIEND")),
-                ("exitButton", Build.Button("exitButton", main.transform, "QUIT")),
-                ("generateButton", Build.Button("generateButton", friend.transform, "NEW CODE")),
-                ("copyButton", Build.Button("copyButton", friend.transform, "COPY")),
-                ("joinButton", Build.Button("joinButton", friend.transform, "JOIN")),
-                ("backButton", Build.Button("backButton", friend.transform, "BACK")),
-                ("feedbackText", Build.Text("feedbackText", friend.transform)));
-            Build.Fill(Build.Add<TitleLauncherDisplay>(Build.Ui("LauncherInfo", canvas)));
-            Build.Fill(Build.Add<LanguageSwitcher>(Build.Ui("LanguageSwitcher", canvas)));
+            Build.Menu<MenuController>(canvas);
+            Build.TitleBand<TitleLauncherDisplay, LanguageSwitcher>(canvas);
         }
 
         static void Game()

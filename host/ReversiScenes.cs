@@ -28,40 +28,15 @@ namespace Host
 
         static void Boot()
         {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Resources.Load<GameIdentity>("GameIdentity")));
-            // Point SDK kept across scenes (the Title band and the Result's point award find it).
-            var sdk = Build.Go("PointSDK");
-            Build.Add<PointEarner>(sdk);
-            Build.Add<PointSdkPersistent>(sdk);
-            Build.Add<LauncherProfilePipeSync>(sdk);
+            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
+            Build.PointSdk();
         }
 
         static void Title()
         {
             var canvas = Build.Canvas().transform;
-            var main = Build.Ui("MainPanel", canvas);
-            var friend = Build.Ui("FriendPanel", canvas);
-            Build.Add<MenuController>(Build.Go("Menu"),
-                ("mainPanel", main),
-                ("playButton", Build.Button("playButton", main.transform, "Single Play")),
-                ("friendPlayButton", Build.Button("friendPlayButton", main.transform, "Friend Play")),
-                ("exitButton", Build.Button("exitButton", main.transform, "Exit")),
-                ("friendPanel", friend),
-                ("roomCodeInput", Build.Ui("roomCodeInput", friend.transform).AddComponent<TMP_InputField>()),
-                ("generateButton", Build.Button("generateButton", friend.transform, "Generate")),
-                ("copyButton", Build.Button("copyButton", friend.transform, "Copy")),
-                ("joinButton", Build.Button("joinButton", friend.transform, "Join")),
-                ("backButton", Build.Button("backButton", friend.transform, "Back")),
-                ("feedbackText", Build.Text("feedbackText", friend.transform)));
-
-            var band = Build.Ui("LauncherInfoBand", canvas);
-            Build.Add<ReversiTitleLauncherDisplay>(Build.Go("TitleLauncherDisplay"), ("launcherInfoBand", band),
-                ("launcherNameText", Build.Text("LauncherNameText", band.transform)),
-                ("launcherPointText", Build.Text("LauncherPointText", band.transform)),
-                ("launcherRankText", Build.Text("LauncherRankText", band.transform)));
-
-            Build.Add<LanguageSwitcher>(Build.Go("LanguageSwitcher"),
-                ("button", Build.Button("languageButton", canvas)), ("label", Build.Text("languageLabel", canvas)));
+            Build.Menu<MenuController>(canvas);
+            Build.TitleBand<ReversiTitleLauncherDisplay, LanguageSwitcher>(canvas);
         }
 
         static void Game()

@@ -27,40 +27,15 @@ namespace Host
 
         static void Boot()
         {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Resources.Load<GameIdentity>("GameIdentity")));
-            // Point SDK kept across scenes (the Title band and the Result's point award find it).
-            var sdk = Build.Go("PointSDK");
-            Build.Add<PointEarner>(sdk);
-            Build.Add<PointSdkPersistent>(sdk);
-            Build.Add<LauncherProfilePipeSync>(sdk);
+            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
+            Build.PointSdk();
         }
 
         static void Title()
         {
             var canvas = Build.Canvas().transform;
-            var main = Build.Ui("MainPanel", canvas);
-            var friend = Build.Ui("FriendPanel", canvas);
-            Build.Add<MenuController>(Build.Go("Menu"),
-                ("mainPanel", main),
-                ("playButton", Build.Button("playButton", main.transform, "Play")),
-                ("friendPlayButton", Build.Button("friendPlayButton", main.transform, "Play with friends")),
-                ("exitButton", Build.Button("exitButton", main.transform, "Exit")),
-                ("friendPanel", friend),
-                ("roomCodeInput", Build.Ui("roomCodeInput", friend.transform).AddComponent<TMP_InputField>()),
-                ("generateButton", Build.Button("generateButton", friend.transform, "Generate")),
-                ("copyButton", Build.Button("copyButton", friend.transform, "Copy")),
-                ("joinButton", Build.Button("joinButton", friend.transform, "Join")),
-                ("backButton", Build.Button("backButton", friend.transform, "Back")),
-                ("feedbackText", Build.Text("feedbackText", friend.transform)));
-
-            var band = Build.Ui("LauncherInfoBand", canvas);
-            Build.Text("LauncherNameText", band.transform);
-            Build.Text("LauncherPointText", band.transform);
-            Build.Text("LauncherRankText", band.transform);
-            Build.Add<RouletteTitleLauncherDisplay>(Build.Go("TitleLauncherDisplay"), ("launcherInfoBand", band));
-
-            Build.Add<LanguageSwitcher>(Build.Go("LanguageSwitcher"),
-                ("button", Build.Button("languageButton", canvas)), ("label", Build.Text("languageLabel", canvas)));
+            Build.Menu<MenuController>(canvas);
+            Build.TitleBand<RouletteTitleLauncherDisplay, LanguageSwitcher>(canvas);
         }
 
         static void Game()

@@ -18,7 +18,6 @@ namespace Host
     {
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "003_ArcadePool3D", "032_SlotPointSdk" };
-        public static string PointPipe = "LauncherPointSystem";
 
         /// <summary>The slot's sprites by icon id (SlotBonusController finds its symbols by these names).</summary>
         public static readonly string[] Icons = { "Seven", "K", "Q", "J", "Cherry", "Free-Spins", "RePlay", "Jackpot" };
@@ -49,10 +48,7 @@ namespace Host
                 ("gameId", "slot"), ("displayName", "Slot"), ("localizationTable", "SlotStrings"), ("initialChips", 100));
             Build.Add<BootController>(Build.Go("Boot"), ("gameIdentity", identity));
             // The point SDK lives on from Boot: the stake's reader and escrow and Result's earner find it.
-            var sdk = Build.Go("PointSDK");
-            Build.Add<PointEarner>(sdk, ("pipeName", PointPipe));
-            Build.Add<PointConsumer>(sdk, ("pipeName", PointPipe));
-            Build.Add<PointSdkPersistent>(sdk);
+            Build.PointSdk(typeof(PointConsumer));
         }
 
         static void Title()

@@ -30,7 +30,6 @@ namespace Games.Tests
             ScenarioServer.Reset();
             // The host hooks the room pump on its first scenario only; a fresh engine needs it again.
             LauncherProfile.Clear();
-            Host.BaccaratScenes.PointPipe = "bac-test-" + Guid.NewGuid().ToString("N");
             lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
         }
 
@@ -182,7 +181,7 @@ namespace Games.Tests
         [Fact]
         public void TheClosedTableIsReportedShownAndItsGainEarnsPoints()
         {
-            using var launcher = new Launcher.LauncherServer(Host.BaccaratScenes.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
+            using var launcher = new Launcher.LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
             Play(Betting + """
                 , { "after": 0.5, "set": { "phase": "intermission", "players.$session.chips": 130 } },
                   { "after": 0.5, "set": { "phase": "closed" } }

@@ -29,7 +29,6 @@ namespace Games.Tests
             ScenarioServer.Reset();
             LauncherProfile.Clear();
             BilliardsWinStreak.Reset();
-            Host.BilliardsScenes.PointPipe = "billiards-test-" + Guid.NewGuid().ToString("N");
             lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
         }
 
@@ -193,7 +192,7 @@ namespace Games.Tests
         [Fact]
         public void TwoWinsShowTheStreakAndTheResultReportsAndEarnsItsPoints()
         {
-            using var launcher = new Launcher.LauncherServer(Host.BilliardsScenes.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
+            using var launcher = new Launcher.LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
             StartSolo();
             for (int match = 1; match <= 2; match++)
             {

@@ -22,7 +22,6 @@ namespace Games.Tests
         {
             ScenarioServer.Reset();
             LauncherProfile.Clear();
-            Host.BlackjackScenes.PointPipe = "bj-test-" + Guid.NewGuid().ToString("N");
             lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
         }
 
@@ -164,7 +163,7 @@ namespace Games.Tests
         [Fact]
         public void TheClosedMatchIsReportedShownAndItsGainEarnsPoints()
         {
-            using var launcher = new Launcher.LauncherServer(Host.BlackjackScenes.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
+            using var launcher = new Launcher.LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
             Play($$"""
                 { "state": { "phase": "waiting", {{Me}} }, "steps": [
                 { "after": 1, "set": { "phase": "intermission", "roundIndex": 1, "players.$session.chips": 130 } },

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Games.Tests
 {
-    /// <summary>A fresh engine for each test: no objects, time at zero, PlayerPrefs in a file of the test's own.</summary>
+    /// <summary>A fresh engine for each test: no objects, time at zero, PlayerPrefs in a file and a launcher pipe of the test's own.</summary>
     public abstract class EngineTest : IDisposable
     {
         protected readonly string Dir = Directory.CreateTempSubdirectory("games-test-").FullName;
@@ -17,6 +17,8 @@ namespace Games.Tests
         {
             EngineLoop.Reset();
             PlayerPrefs.FilePath = Path.Combine(Dir, "prefs.json");
+            // A pipe of the test's own, so no launcher running on this machine answers the scenes' Point SDK.
+            Host.Build.PointPipe = "games-test-" + Guid.NewGuid().ToString("N");
         }
 
         /// <summary>Steps frames, letting real time pass too (pipes and sockets answer on their own threads),

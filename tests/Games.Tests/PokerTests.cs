@@ -30,7 +30,6 @@ namespace Games.Tests
             // The host hooks the room pump on its first scenario only; a fresh engine needs it again.
             typeof(Host.Scenario).GetField("pumping", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, false);
             LauncherProfile.Clear();
-            Host.PokerScenes.PointPipe = "poker-test-" + Guid.NewGuid().ToString("N");
             lock (Debug.Lines) Debug.Lines.Clear();
         }
 
@@ -149,7 +148,7 @@ namespace Games.Tests
         [Fact]
         public void TheResultIsReportedShownAndItsGainEarnsPoints()
         {
-            using var launcher = new Launcher.LauncherServer(Host.PokerScenes.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
+            using var launcher = new Launcher.LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
             Play(Table("""
                 { "after": 1, "set": { "phase": "intermission", "roundIndex": 1, "players.$session.chips": 130, "players.bob": { "chips": 0, "bustedOut": true } } },
                 { "after": 1, "set": { "phase": "closed" } }

@@ -161,7 +161,7 @@ namespace Games.Tests
         [Fact]
         public void DroppedConnectionGoesToResultWhichReportsAndEarnsPoints()
         {
-            using var launcher = new Launcher.LauncherServer(dataFile: Path.Combine(Dir, "points.json"), startPoints: 1000).Start();
+            using var launcher = new Launcher.LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), 1000).Start();
             Start(@"{ ""room"": ""roulette"", ""sessionId"": ""me"",
                 ""state"": { ""phase"": ""betting"", ""roundIndex"": 3, ""players.$session"": { ""sessionId"": ""me"", ""chips"": 130 } } }");
             ToBetting();

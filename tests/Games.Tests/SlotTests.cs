@@ -25,7 +25,7 @@ namespace Games.Tests
 
         public SlotTests()
         {
-            Host.SlotScenes.PointPipe = pipe;
+            Host.Build.PointPipe = pipe;
             LauncherProfile.Clear();
             lock (Debug.Lines) Debug.Lines.Clear();
         }
