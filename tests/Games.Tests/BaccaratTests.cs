@@ -203,8 +203,8 @@ namespace Games.Tests
             Click("chatButton");
             Click("Phrase_qc_greet_1");
             Assert.Equal("\"qc_greet_1\"", Assert.Single(Sent("qc")));
-            Assert.Equal("qc_greet_1", Text("Anchor_local/Bubble_local/Label"));
-            Assert.True(Until(() => Text("Anchor_seat_2/Bubble_seat_2/Label") == "qc_react_1", 2));
+            Assert.Equal("Hello!", Text("Anchor_local/Bubble_local/Label"));
+            Assert.True(Until(() => Text("Anchor_seat_2/Bubble_seat_2/Label") == "Wow!", 2));
         }
 
         // ---- rules the jobs rest on ----

@@ -202,9 +202,9 @@ namespace Games.Tests
             Click("chatButton");
             Click("Phrase_qc_win_1");
             Assert.Equal(new[] { "\"qc_win_1\"" }, Sent("qc"));
-            Assert.Equal("qc_win_1", Host.Input.Find("Bubble_local")?.GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Well played!", Host.Input.Find("Bubble_local")?.GetComponentInChildren<TMP_Text>().text);
             Assert.True(Until(() => Host.Input.Find("Bubble_seat_0") != null, 2));
-            Assert.Equal("qc_react_1", Host.Input.Find("Bubble_seat_0").GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Wow!", Host.Input.Find("Bubble_seat_0").GetComponentInChildren<TMP_Text>().text);
         }
 
         [Fact]

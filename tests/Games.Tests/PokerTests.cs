@@ -175,10 +175,10 @@ namespace Games.Tests
             Click("chatButton");
             Click("Phrase_qc_win_1");
             Assert.Equal(new[] { "\"qc_win_1\"" }, Sent("qc"));
-            Assert.Equal("qc_win_1", Host.Input.Find("Bubble_local")?.GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Well played!", Host.Input.Find("Bubble_local")?.GetComponentInChildren<TMP_Text>().text);
             // Bob sits three seats on from me: his bubble is at relative seat 3.
             Assert.True(Until(() => Host.Input.Find("Bubble_seat_3") != null, 2));
-            Assert.Equal("qc_react_1", Host.Input.Find("Bubble_seat_3").GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Wow!", Host.Input.Find("Bubble_seat_3").GetComponentInChildren<TMP_Text>().text);
         }
 
         // ---- rules the jobs rest on ----

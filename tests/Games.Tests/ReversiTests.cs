@@ -150,8 +150,8 @@ namespace Games.Tests
             Host.Input.Click("chatButton");
             Host.Input.Click("Phrase_qc_greet_1");
             Assert.Equal("\"qc_greet_1\"", Assert.Single(Sent("qc")).Payload.ToJsonString());
-            Assert.Equal("qc_greet_1", Text("Canvas/Game/LocalSeat/Bubble_local/Text"));
-            Assert.True(Until(() => Text("Canvas/Game/OpponentSeat/Bubble_opponent/Text") == "qc_react_1", 2f));
+            Assert.Equal("Hello!", Text("Canvas/Game/LocalSeat/Bubble_local/Text"));
+            Assert.True(Until(() => Text("Canvas/Game/OpponentSeat/Bubble_opponent/Text") == "Wow!", 2f));
         }
 
         [Fact]

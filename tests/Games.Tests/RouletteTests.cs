@@ -180,13 +180,13 @@ namespace Games.Tests
             Start(Table);
             ToBetting();
             EngineLoop.Run(1.2f);
-            Assert.Equal("qc_greet_1", Text("Seat2BubbleAnchor/Bubble_seat_2/Text"));
+            Assert.Equal("Hello!", Text("Seat2BubbleAnchor/Bubble_seat_2/Text"));
             Click("ChatButton");
             Click("Phrase_qc_cheer_1");
             Assert.Equal("\"qc_cheer_1\"", ScenarioServer.LastRoom.Sent.Single(m => m.Type == "qc").Payload.ToJsonString());
-            Assert.Equal("qc_cheer_1", Text("LocalBubbleAnchor/Bubble_local/Text"));
+            Assert.Equal("Nice move!", Text("LocalBubbleAnchor/Bubble_local/Text"));
             EngineLoop.Run(0.7f);
-            Assert.Equal("qc_react_1", Text("Seat2BubbleAnchor/Bubble_seat_2/Text"));
+            Assert.Equal("Wow!", Text("Seat2BubbleAnchor/Bubble_seat_2/Text"));
         }
 
         [Fact]
