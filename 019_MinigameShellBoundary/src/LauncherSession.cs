@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Minigame.Shell.Boundary
 {
-    public enum LaunchMode { Solo, Pvp, AutoMatch, CreateRoom }
+    public enum LaunchMode { Solo, Pvp, CreateRoom }
 
     /// <summary>
     /// Launcher から受領したセッション情報。

@@ -86,7 +86,7 @@ namespace Poker.Views
         private void OnPlayClicked()
         {
             // Quick play uses the fixed room key AUTO instead of a generated code.
-            var session = new LauncherSession(PlayerName, LaunchMode.AutoMatch, "AUTO", DefaultEndpoint());
+            var session = new LauncherSession(PlayerName, LaunchMode.Pvp, "AUTO", DefaultEndpoint());
             Launch(session);
         }
 
@@ -130,7 +130,7 @@ namespace Poker.Views
                 if (feedbackText != null) feedbackText.text = L10n.T("enter_room_code_msg");
                 return;
             }
-            var session = new LauncherSession(PlayerName, LaunchMode.AutoMatch, code, DefaultEndpoint());
+            var session = new LauncherSession(PlayerName, LaunchMode.Pvp, code, DefaultEndpoint());
             Launch(session);
         }
 
