@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Baccarat.Adapters;
 using Baccarat.Logic;
@@ -25,13 +24,6 @@ namespace Games.Tests
                              "\"players.bob\": { \"sessionId\": \"bob\", \"name\": \"Bob\", \"seatIndex\": 2, \"chips\": 100 }";
         const string Betting = "{ \"after\": 0.1, \"set\": { \"phase\": \"betting\", \"roundIndex\": 1 } }";
 
-        public BaccaratTests()
-        {
-            ScenarioServer.Reset();
-            // The host hooks the room pump on its first scenario only; a fresh engine needs it again.
-            LauncherProfile.Clear();
-            lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
-        }
 
         static void Play(string steps, string state = "", string options = "", string url = Url) =>
             Host.Program.Start("baccarat", url, $$"""{ "room": "baccarat", {{options}} "state": { "phase": "waiting", {{Seats}} {{state}} }, "steps": [ {{steps}} ] }""");

@@ -26,10 +26,7 @@ namespace Games.Tests
 
         public BilliardsTests()
         {
-            ScenarioServer.Reset();
-            LauncherProfile.Clear();
             BilliardsWinStreak.Reset();
-            lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
         }
 
         public override void Dispose()

@@ -18,12 +18,6 @@ namespace Games.Tests
         const string Me = "\"players.$session\": { \"sessionId\": \"$session\", \"name\": \"You\", \"chips\": 100, \"seatIndex\": 0 }";
         const string Bob = "\"players.bob\": { \"sessionId\": \"bob\", \"name\": \"Bob\", \"chips\": 100, \"seatIndex\": 1 }";
 
-        public BlackjackTests()
-        {
-            ScenarioServer.Reset();
-            LauncherProfile.Clear();
-            lock (UnityEngine.Debug.Lines) UnityEngine.Debug.Lines.Clear();
-        }
 
         static void Play(string scenario, string url = Url) => Host.Program.Start("blackjack", url, scenario);
         /// <summary>A scenario whose player is already seated and bet (20 of 100) in round 1, dealt these cards.</summary>

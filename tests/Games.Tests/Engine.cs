@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Games.Tests
 {
-    /// <summary>A fresh engine for each test: no objects, time at zero, PlayerPrefs in a file and a launcher pipe of the test's own.</summary>
+    /// <summary>A fresh engine for each test: no objects, time at zero, PlayerPrefs in a file and a launcher pipe of the test's own, no rooms, no profile, an empty log.</summary>
     public abstract class EngineTest : IDisposable
     {
         protected readonly string Dir = Directory.CreateTempSubdirectory("games-test-").FullName;
@@ -19,6 +19,10 @@ namespace Games.Tests
             PlayerPrefs.FilePath = Path.Combine(Dir, "prefs.json");
             // A pipe of the test's own, so no launcher running on this machine answers the scenes' Point SDK.
             Host.Build.PointPipe = "games-test-" + Guid.NewGuid().ToString("N");
+            // A fresh process would start with no game-server rooms, no captured launcher profile and an empty log.
+            Colyseus.ScenarioServer.Reset();
+            Minigame.Shell.Boundary.LauncherProfile.Clear();
+            lock (Debug.Lines) Debug.Lines.Clear();
         }
 
         /// <summary>Steps frames, letting real time pass too (pipes and sockets answer on their own threads),

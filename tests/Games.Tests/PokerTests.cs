@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Colyseus;
 using Minigame.Shell.Boundary;
@@ -24,14 +23,6 @@ namespace Games.Tests
         const string Me = "\"players.$session\": { \"sessionId\": \"$session\", \"name\": \"Ann\", \"seatIndex\": 0, \"chips\": 100 }";
         const string Bob = "\"players.bob\": { \"sessionId\": \"bob\", \"name\": \"Bob\", \"seatIndex\": 3, \"isNpc\": true, \"chips\": 100 }";
 
-        public PokerTests()
-        {
-            ScenarioServer.Reset();
-            // The host hooks the room pump on its first scenario only; a fresh engine needs it again.
-            typeof(Host.Scenario).GetField("pumping", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, false);
-            LauncherProfile.Clear();
-            lock (Debug.Lines) Debug.Lines.Clear();
-        }
 
         static void Play(string scenario = null, string url = Url) => Host.Program.Start("poker", url, scenario ?? Shipped);
         /// <summary>Ann and Bob seated, then the given steps.</summary>

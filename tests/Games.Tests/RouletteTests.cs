@@ -19,8 +19,6 @@ namespace Games.Tests
         const string Url = "http://localhost/roulette/?mode=pvp&player=Ann&room=R1";
         static readonly string Table = Path.Combine(Host.Program.RepoRoot, "host", "scenarios", "roulette.json");
 
-        public RouletteTests() { ScenarioServer.Reset(); LauncherProfile.Clear(); }
-
         static void Start(string scenario, string url = Url) => Host.Program.Start("roulette", url, scenario);
 
         static RouletteGame Game => UnityEngine.Object.FindFirstObjectByType<RouletteGame>();

@@ -20,15 +20,7 @@ namespace Games.Tests
     /// the bonus features and the result, through the game's own classes; the launcher runs on a pipe of the test's own.</summary>
     public class SlotTests : EngineTest
     {
-        readonly string pipe = "slot-test-" + Guid.NewGuid().ToString("N");
         LauncherServer launcher;
-
-        public SlotTests()
-        {
-            Host.Build.PointPipe = pipe;
-            LauncherProfile.Clear();
-            lock (Debug.Lines) Debug.Lines.Clear();
-        }
 
         public override void Dispose()
         {
@@ -40,7 +32,7 @@ namespace Games.Tests
         /// The bonus rolls are switched off unless a test turns them on.</summary>
         SlotController Play(long points = -1)
         {
-            if (points >= 0) launcher = new LauncherServer(pipe, Path.Combine(Dir, "points.json"), points, "Ann").Start();
+            if (points >= 0) launcher = new LauncherServer(Host.Build.PointPipe, Path.Combine(Dir, "points.json"), points, "Ann").Start();
             Host.Program.Start("slot");
             EngineLoop.Run(0.5f);
             if (launcher != null) Assert.True(WaitFor(() => UnityEngine.Object.FindFirstObjectByType<PointEarner>().IsConnected));
