@@ -8,7 +8,6 @@ using Minigame.Shell;
 using PointSDK;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -19,19 +18,7 @@ namespace Host
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "005_BaccaratSettings", "012_BaccaratViews" };
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Title, Game, Result);
 
         static void Title()
         {

@@ -11,7 +11,6 @@ using MoreMountains.Feedbacks;
 using PointSDK;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -24,26 +23,7 @@ namespace Host
         public static readonly string[] Parts = { "013_BilliardsAdapters" };
         const float R = 0.28f;
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
-
-        static void Title()
-        {
-            var canvas = Build.Canvas().transform;
-            Build.Menu<MenuController>(canvas);
-            Build.TitleBand<BilliardsTitleLauncherDisplay, LanguageSwitcher>(canvas);
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Build.Title<MenuController, BilliardsTitleLauncherDisplay, LanguageSwitcher>, Game, Result);
 
         static void Game()
         {

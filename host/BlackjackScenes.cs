@@ -19,26 +19,7 @@ namespace Host
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "015_Blackjack" };
 
-        public static void Register()
-        {
-            UnityEngine.SceneManagement.SceneManager.RegisterScene("Boot", Boot);
-            UnityEngine.SceneManagement.SceneManager.RegisterScene("Title", Title);
-            UnityEngine.SceneManagement.SceneManager.RegisterScene("Game", Game);
-            UnityEngine.SceneManagement.SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
-
-        static void Title()
-        {
-            var canvas = Build.Canvas().transform;
-            Build.Menu<MenuController>(canvas);
-            Build.TitleBand<TitleLauncherDisplay, LanguageSwitcher>(canvas);
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Build.Title<MenuController, TitleLauncherDisplay, LanguageSwitcher>, Game, Result);
 
         static void Result()
         {

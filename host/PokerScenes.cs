@@ -8,7 +8,6 @@ using Poker.Views;
 using Poker.Views.StateComponents;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -19,26 +18,7 @@ namespace Host
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "007_Poker", "025_PokerViews" };
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
-
-        static void Title()
-        {
-            var canvas = Build.Canvas().transform;
-            Build.Menu<MenuController>(canvas);
-            Build.TitleBand<TitleLauncherDisplay, LanguageSwitcher>(canvas);
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Build.Title<MenuController, TitleLauncherDisplay, LanguageSwitcher>, Game, Result);
 
         static void Game()
         {

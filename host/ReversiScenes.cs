@@ -6,7 +6,6 @@ using Reversi.Shell;
 using Reversi.Views;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -18,26 +17,7 @@ namespace Host
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "001_ReversiSettings", "028_Reversi" };
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
-
-        static void Title()
-        {
-            var canvas = Build.Canvas().transform;
-            Build.Menu<MenuController>(canvas);
-            Build.TitleBand<ReversiTitleLauncherDisplay, LanguageSwitcher>(canvas);
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Build.Title<MenuController, ReversiTitleLauncherDisplay, LanguageSwitcher>, Game, Result);
 
         static void Game()
         {

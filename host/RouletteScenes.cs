@@ -6,7 +6,6 @@ using Roulette.Adapters;
 using Roulette.Views;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -17,26 +16,7 @@ namespace Host
         public const string FirstScene = "Boot";
         public static readonly string[] Parts = { "031_RouletteViews" };
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
-
-        static void Boot()
-        {
-            Build.Add<BootController>(Build.Go("BootController"), ("gameIdentity", Build.Identity()));
-            Build.PointSdk();
-        }
-
-        static void Title()
-        {
-            var canvas = Build.Canvas().transform;
-            Build.Menu<MenuController>(canvas);
-            Build.TitleBand<RouletteTitleLauncherDisplay, LanguageSwitcher>(canvas);
-        }
+        public static void Register() => Build.Scenes(Build.Boot<BootController>, Build.Title<MenuController, RouletteTitleLauncherDisplay, LanguageSwitcher>, Game, Result);
 
         static void Game()
         {

@@ -7,7 +7,6 @@ using PointSDK;
 using Slot.Shell;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -33,13 +32,7 @@ namespace Host
         /// <summary>Paylines as the row (0 = top) of each reel: middle, top, bottom, V, inverted V.</summary>
         static readonly int[][] Lines = { new[] { 1, 1, 1 }, new[] { 0, 0, 0 }, new[] { 2, 2, 2 }, new[] { 0, 1, 2 }, new[] { 2, 1, 0 } };
 
-        public static void Register()
-        {
-            SceneManager.RegisterScene("Boot", Boot);
-            SceneManager.RegisterScene("Title", Title);
-            SceneManager.RegisterScene("Game", Game);
-            SceneManager.RegisterScene("Result", Result);
-        }
+        public static void Register() => Build.Scenes(Boot, Title, Game, Result);
 
         static void Boot()
         {
