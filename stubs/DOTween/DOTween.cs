@@ -106,11 +106,6 @@ namespace DG.Tweening
                 if (at <= local && at > localDone) cb?.Invoke();
             localDone = local;
         }
-        internal override void Goto(float time)
-        {
-            if (time >= delay && !started && callbacks.Any(c => c.at == 0f)) { localDone = -1f; }
-            base.Goto(time);
-        }
         internal void CompleteChildren()
         {
             foreach (var (_, t) in items) if (t.active && !t.completed) { t.completed = true; t.onComplete?.Invoke(); }
@@ -317,17 +312,17 @@ namespace DG.Tweening
         public static TweenerCore<Vector3> DOScale(this Transform tr, float end, float duration) => tr.DOScale(Vector3.one * end, duration);
         public static TweenerCore<Vector3> DOScaleX(this Transform tr, float end, float duration)
             => tr.DOScale(new Vector3(end, tr.localScale.y, tr.localScale.z), duration);
-        public static TweenerCore<Vector3> DORotate(this Transform tr, Vector3 end, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener DORotate(this Transform tr, Vector3 end, float duration, RotateMode mode = RotateMode.Fast)
         {
             var start = tr.eulerAngles;
             float k = 0f;
-            return DOTween.To(() => k, x => { k = x; tr.rotation = Quaternion.Euler(start + (Target(start, end, mode) - start) * x); }, 1f, duration).On(tr).AsV3(tr);
+            return DOTween.To(() => k, x => { k = x; tr.rotation = Quaternion.Euler(start + (Target(start, end, mode) - start) * x); }, 1f, duration).On(tr);
         }
-        public static TweenerCore<Vector3> DOLocalRotate(this Transform tr, Vector3 end, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tweener DOLocalRotate(this Transform tr, Vector3 end, float duration, RotateMode mode = RotateMode.Fast)
         {
             var start = tr.localEulerAngles;
             float k = 0f;
-            return DOTween.To(() => k, x => { k = x; tr.localRotation = mode == RotateMode.LocalAxisAdd ? Quaternion.Euler(start) * Quaternion.Euler(end * x) : Quaternion.Euler(start + (Target(start, end, mode) - start) * x); }, 1f, duration).On(tr).AsV3(tr);
+            return DOTween.To(() => k, x => { k = x; tr.localRotation = mode == RotateMode.LocalAxisAdd ? Quaternion.Euler(start) * Quaternion.Euler(end * x) : Quaternion.Euler(start + (Target(start, end, mode) - start) * x); }, 1f, duration).On(tr);
         }
         public static TweenerCore<Quaternion> DORotateQuaternion(this Transform tr, Quaternion end, float duration)
             => DOTween.To(() => tr.rotation, v => tr.rotation = v, end, duration).On(tr);
@@ -350,18 +345,6 @@ namespace DG.Tweening
         {
             if (mode != RotateMode.Fast) return mode == RotateMode.FastBeyond360 ? end : start + end;
             return new Vector3(start.x + Mathf.DeltaAngle(start.x, end.x), start.y + Mathf.DeltaAngle(start.y, end.y), start.z + Mathf.DeltaAngle(start.z, end.z));
-        }
-
-        /// <summary>Rotation tweens run on a 0..1 driver; they are handed back as Vector3 tweeners like the real ones.</summary>
-        static TweenerCore<Vector3> AsV3(this TweenerCore<float> driver, Transform tr)
-        {
-            TweenManager.Remove(driver);
-            var core = new TweenerCore<Vector3>(() => Vector3.zero, v => driver.Goto(driver.delay + v.x * driver.duration), Vector3.one, driver.duration, Vector3.LerpUnclamped) { ease = Ease.Linear };
-            driver.ease = Ease.Linear;
-            driver.duration = 1f;
-            core.target = tr;
-            core.ease = Ease.OutQuad;
-            return TweenManager.Add(core);
         }
     }
 }

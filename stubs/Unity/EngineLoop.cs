@@ -146,8 +146,8 @@ namespace UnityEngine
                 var list = pendingStart.ToArray();
                 pendingStart.Clear();
                 foreach (var b in list)
+                    // One disabled before its first frame gets its Start when it is enabled again.
                     if (!b.destroyed && !b.started && b.isActiveAndEnabled) { b.started = true; b.Send("Start"); }
-                    else if (!b.destroyed && !b.started) { /* waits for its next enable */ }
             }
         }
 
