@@ -189,7 +189,6 @@ namespace DG.Tweening
     public static class DOTween
     {
         public static LogBehaviour logBehaviour { get; set; }
-        public static bool defaultAutoPlay = true;
         public static Sequence Sequence() => TweenManager.Add(new Sequence());
         public static TweenerCore<float> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
             => TweenManager.Add(new TweenerCore<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t));
@@ -220,21 +219,13 @@ namespace DG.Tweening
             foreach (var t in list) t.Kill(complete);
             return list.Length;
         }
-        public static int CompleteAll() { var list = TweenManager.tweens.ToArray(); foreach (var t in list) t.Complete(); return list.Length; }
-        public static bool IsTweening(object target) => TweenManager.tweens.Any(t => t.active && Equals(t.target, target));
         public static void Init() { }
-        public static void SetTweensCapacity(int tweeners, int sequences) { }
     }
 
     public static class DOVirtual
     {
         public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
             => DOTween.Sequence().AppendInterval(delay).OnComplete(callback).SetUpdate(ignoreTimeScale);
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            float v = from;
-            return DOTween.To(() => v, x => { v = x; onVirtualUpdate(x); }, to, duration);
-        }
     }
     public delegate void TweenCallback<in T>(T value);
 
@@ -257,7 +248,6 @@ namespace DG.Tweening
         }
         public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsPlaying(this Tween t) => t != null && t.active && !t.completed;
-        public static bool IsComplete(this Tween t) => t != null && t.completed;
         public static float Duration(this Tween t, bool includeLoops = true) => includeLoops ? t.FullDuration - t.delay : t.duration;
         public static float Elapsed(this Tween t, bool includeLoops = true) => Math.Max(0f, t.elapsed - t.delay);
         public static T Play<T>(this T t) where T : Tween => t;
@@ -336,8 +326,6 @@ namespace DG.Tweening
             => DOTween.Shake(() => tr.localEulerAngles, v => tr.localEulerAngles = v, duration, strength, fadeOut).On(tr);
         public static TweenerCore<Color> DOFade(this Material m, float end, float duration)
             => DOTween.To(() => m.color, c => m.color = c, new Color(m.color.r, m.color.g, m.color.b, end), duration).On(m);
-        public static TweenerCore<Color> DOColor(this Material m, Color end, float duration)
-            => DOTween.To(() => m.color, c => m.color = c, end, duration).On(m);
         public static int DOKill(this Component c, bool complete = false) => DOTween.Kill(c, complete);
         public static int DOKill(this Material m, bool complete = false) => DOTween.Kill(m, complete);
 

@@ -54,9 +54,6 @@ namespace MoreMountains.Feedbacks
         public virtual void PlayFeedbacks(Vector3 position, float intensity = 1f) => PlayFeedbacks();
         public virtual void StopFeedbacks() => IsPlaying = false;
         public virtual void StopFeedbacks(bool stopAllFeedbacks) => StopFeedbacks();
-        public virtual void ResetFeedbacks() { }
-        public virtual void Initialization() { }
-        public virtual void SkipToTheEnd() { if (IsPlaying) Finish(); }
 
         protected virtual void Update() { if (IsPlaying && Time.time >= endsAt) Finish(); }
 
@@ -72,6 +69,5 @@ namespace MoreMountains.Feedbacks
         public List<MMF_Feedback> FeedbacksList = new List<MMF_Feedback>();
         public override float TotalDuration => FeedbacksList.Where(f => f != null && f.Active).Select(f => f.TotalDuration).DefaultIfEmpty(0f).Max();
         public T GetFeedbackOfType<T>() where T : MMF_Feedback => FeedbacksList.OfType<T>().FirstOrDefault();
-        public void AddFeedback(MMF_Feedback feedback) => FeedbacksList.Add(feedback);
     }
 }

@@ -8,9 +8,7 @@ using System.Text.Json;
 namespace UnityEngine
 {
     public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Japanese = 22, Korean = 23, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, WebGLPlayer = 17, WindowsEditor = 7 }
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
     {
@@ -19,24 +17,14 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static string productName { get; set; } = "Games";
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "games-data");
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
             if (EngineLoop.QuitRequested) return;
-            if (wantsToQuit != null && wantsToQuit.GetInvocationList().Cast<Func<bool>>().Any(f => !f())) return;
             EngineLoop.SendQuit();
             quitting?.Invoke();
             EngineLoop.QuitRequested = true;
@@ -44,14 +32,13 @@ namespace UnityEngine
         }
         public static void OpenURL(string url) => Debug.Log("[Application] OpenURL " + url);
 
-        internal static void Reset() { quitting = null; wantsToQuit = null; focusChanged = null; absoluteURL = ""; }
+        internal static void Reset() { quitting = null; absoluteURL = ""; }
     }
 
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         /// <summary>One state with fullScreenMode, as in Unity: setting either one changes the other.</summary>
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set { if (value != fullScreen) fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
@@ -90,8 +77,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float def = 0f) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : def;
         public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def;
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             var dir = Path.GetDirectoryName(filePath);
@@ -104,7 +89,6 @@ namespace UnityEngine
     {
         /// <summary>Every line logged, for tests to read (stand-in only).</summary>
         public static readonly List<string> Lines = new List<string>();
-        public static bool isDebugBuild => true;
         static void Write(string kind, object message)
         {
             var line = kind + (message?.ToString() ?? "Null");
@@ -113,18 +97,14 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("[warning] ", message);
         public static void LogWarning(object message, Object context) => Write("[warning] ", message);
-        public static void LogWarningFormat(string format, params object[] args) => Write("[warning] ", string.Format(format, args));
         public static void LogError(object message) => Write("[error] ", message);
         public static void LogError(object message, Object context) => Write("[error] ", message);
-        public static void LogErrorFormat(string format, params object[] args) => Write("[error] ", string.Format(format, args));
         public static void LogException(Exception e) => Write("[exception] ", e);
         public static void LogException(Exception e, Object context) => Write("[exception] ", e);
         public static void Assert(bool condition, string message = null) { if (!condition) Write("[assert] ", message); }
         public static void DrawLine(Vector3 a, Vector3 b, Color c, float d = 0f) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c, float t = 0f) { }
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, A = 97, D = 100, R = 114, S = 115, W = 119, UpArrow = 273, DownArrow, RightArrow, LeftArrow, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, LeftShift = 304, Mouse0 = 323 }
@@ -145,16 +125,11 @@ namespace UnityEngine
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => default;
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-        public static bool GetKey(KeyCode key) => Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => false;
         // The mouse buttons are the Input System mouse's (the device the host presses), as both input backends read one device.
         public static bool GetMouseButton(int button) => MouseButton(button)?.isPressed ?? false;
         public static bool GetMouseButtonDown(int button) => MouseButton(button)?.wasPressedThisFrame ?? false;
-        public static bool GetMouseButtonUp(int button) => MouseButton(button)?.wasReleasedThisFrame ?? false;
         static InputSystem.ButtonControl MouseButton(int button)
             => button == 0 ? InputSystem.Mouse.current?.leftButton : button == 1 ? InputSystem.Mouse.current?.rightButton : null;
-        public static float GetAxis(string axis) => 0f;
-        public static bool anyKeyDown => Down.Count > 0;
     }
 
     public sealed class Event
@@ -177,8 +152,6 @@ namespace UnityEngine.SceneManagement
         public string name => sceneName;
         public string path => sceneName == null ? "" : "Assets/Scenes/" + sceneName + ".unity";
         public bool IsValid() => !string.IsNullOrEmpty(sceneName);
-        public bool isLoaded => IsValid();
-        public int buildIndex => SceneManager.IndexOf(sceneName);
         public override bool Equals(object o) => o is Scene s && s.sceneName == sceneName;
         public override int GetHashCode() => sceneName?.GetHashCode() ?? 0;
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName;
@@ -197,8 +170,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-        public static int sceneCount => ActiveSceneName == null ? 0 : 1;
-        public static int sceneCountInBuildSettings => scenes.Count;
 
         /// <summary>Registers the builder of a scene (stand-in only: the host's part).</summary>
         public static void RegisterScene(string name, Action build)
@@ -209,7 +180,6 @@ namespace UnityEngine.SceneManagement
         internal static int IndexOf(string name) => scenes.FindIndex(s => s.name == name);
 
         public static Scene GetActiveScene() => new Scene(ActiveSceneName);
-        public static Scene GetSceneByName(string name) => name == ActiveSceneName ? new Scene(name) : default;
 
         public static void LoadScene(int index) => LoadScene(scenes[index].name);
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
@@ -238,7 +208,6 @@ namespace UnityEngine.SceneManagement
             if (old.IsValid()) sceneUnloaded?.Invoke(old);
             ActiveSceneName = name;
             Debug.Log($"[SceneManager] Load {name}");
-            Time.LevelLoaded();
             EngineLoop.Build(scenes[IndexOf(name)].build);
             var scene = GetActiveScene();
             sceneLoaded?.Invoke(scene, LoadSceneMode.Single);

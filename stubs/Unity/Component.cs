@@ -87,9 +87,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> routines = new List<Coroutine>();
-        readonly List<(string method, float at, float repeat)> invokes = new List<(string, float, float)>();
-
-        public bool useGUILayout { get; set; }
+        readonly List<(string method, float at)> invokes = new List<(string, float)>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -119,8 +117,7 @@ namespace UnityEngine
             routines.Clear();
         }
 
-        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
+        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time));
         public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
         public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
@@ -133,7 +130,6 @@ namespace UnityEngine
             {
                 if (inv.at > Time.time || !invokes.Contains(inv)) continue;
                 invokes.Remove(inv);
-                if (inv.repeat > 0f) invokes.Add((inv.method, inv.at + inv.repeat, inv.repeat));
                 Send(inv.method);
             }
         }
@@ -147,7 +143,5 @@ namespace UnityEngine
                 if (c.Done) routines.Remove(c);
             }
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

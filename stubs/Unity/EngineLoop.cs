@@ -218,14 +218,10 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static double realtimeSinceStartupAsDouble => unscaledTime;
-        public static double timeAsDouble => time;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        static float levelLoadTime;
 
         internal static void Advance(float dt)
         {
@@ -235,7 +231,6 @@ namespace UnityEngine
             unscaledDeltaTime = dt;
             unscaledTime += dt;
         }
-        internal static void LevelLoaded() => levelLoadTime = time;
-        internal static void Reset() { time = 0f; deltaTime = 0f; unscaledTime = 0f; unscaledDeltaTime = 0f; frameCount = 0; timeScale = 1f; levelLoadTime = 0f; }
+        internal static void Reset() { time = 0f; deltaTime = 0f; unscaledTime = 0f; unscaledDeltaTime = 0f; frameCount = 0; timeScale = 1f; }
     }
 }

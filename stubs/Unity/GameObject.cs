@@ -158,7 +158,5 @@ namespace UnityEngine
                           .FirstOrDefault(t => t != null)?.gameObject;
             return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy && !g.isAsset);
         }
-        public static GameObject FindWithTag(string tag) => all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy && !g.isAsset);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 }

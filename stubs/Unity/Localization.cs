@@ -22,10 +22,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsValid() => true;
         public TObject Result => result;
         public AsyncOperationStatus Status => AsyncOperationStatus.Succeeded;
-        public float PercentComplete => 1f;
         public TObject WaitForCompletion() => result;
         public System.Threading.Tasks.Task<TObject> Task => System.Threading.Tasks.Task.FromResult(result);
-        public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;
         void IEnumerator.Reset() { }
@@ -45,7 +43,6 @@ namespace UnityEngine.Localization
     public class Locale : ScriptableObject
     {
         public LocaleIdentifier Identifier { get; set; }
-        public string LocaleName { get => name; set => name = value; }
         public static Locale CreateLocale(string code)
         {
             var l = CreateInstance<Locale>();
@@ -76,7 +73,6 @@ namespace UnityEngine.Localization
         {
             public string Key { get; set; }
             public string Value { get; set; }
-            public string LocalizedValue => Value;
             public string GetLocalizedString(params object[] args) => args == null || args.Length == 0 ? Value : string.Format(Value, args);
         }
         public class StringTable : ScriptableObject
@@ -137,8 +133,6 @@ namespace UnityEngine.Localization.Settings
             => GetLocalizedString(table, entry, LocalizationSettings.SelectedLocale, arguments);
         public string GetLocalizedString(TableReference table, TableEntryReference entry, Locale locale, params object[] arguments)
             => GetTable(table, locale).GetEntry(entry.Key)?.GetLocalizedString(arguments) ?? "";
-        public AsyncOperationHandle<string> GetLocalizedStringAsync(TableReference table, TableEntryReference entry, params object[] arguments)
-            => new AsyncOperationHandle<string>(GetLocalizedString(table, entry, arguments));
     }
 
     public class LocalizationSettings : ScriptableObject
@@ -164,7 +158,6 @@ namespace UnityEngine.Localization.Settings
                 SelectedLocaleChanged?.Invoke(value);
             }
         }
-        public static AsyncOperationHandle<Locale> SelectedLocaleAsync => new AsyncOperationHandle<Locale>(SelectedLocale);
 
         /// <summary>A fresh start (EngineLoop.Reset): startup locale again, tables read anew from the search paths.</summary>
         internal static void ResetState() { selected = null; database = null; }
@@ -183,7 +176,6 @@ namespace UnityEngine.InputSystem
     {
         public bool isPressed { get; set; }
         public bool wasPressedThisFrame { get; set; }
-        public bool wasReleasedThisFrame { get; set; }
     }
     public class Vector2Control : InputControl<Vector2> { public void Set(Vector2 v) => value = v; }
     public class TouchControl : InputControl<Vector2>
@@ -191,7 +183,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control position { get; } = new Vector2Control();
         public ButtonControl press { get; } = new ButtonControl();
     }
-    public class KeyControl : ButtonControl { }
 
     /// <summary>Devices hold state that the host sets; nothing is read from hardware.</summary>
     public class Mouse
@@ -210,9 +201,5 @@ namespace UnityEngine.InputSystem
     public class Keyboard
     {
         public static Keyboard current { get; set; } = new Keyboard();
-        public KeyControl escapeKey { get; } = new KeyControl();
-        public KeyControl spaceKey { get; } = new KeyControl();
-        public KeyControl enterKey { get; } = new KeyControl();
-        public KeyControl f11Key { get; } = new KeyControl();
     }
 }

@@ -14,14 +14,12 @@ namespace UnityEngine
     public enum ForceMode { Force, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum SimulationMode { FixedUpdate, Update, Script }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         static readonly List<Camera> cameras = new List<Camera>();
         public static Camera main => cameras.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault(c => c && c.isActiveAndEnabled);
         public static Camera[] allCameras => cameras.Where(c => c && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
         void Awake() => cameras.Add(this);
         void OnDestroy() => cameras.Remove(this);
 
@@ -31,13 +29,7 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float aspect { get; set; } = 16f / 9f;
         public float depth { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; } = Color.black;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -56,8 +48,6 @@ namespace UnityEngine
             var far = ScreenToWorldPoint(new Vector3(s.x, s.y, 1f));
             return orthographic ? new Ray(ScreenToWorldPoint(new Vector3(s.x, s.y, 0f)), transform.forward) : new Ray(transform.position, far - transform.position);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 v) => ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z));
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
     }
 
     public sealed class Canvas : Behaviour
@@ -66,10 +56,6 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float planeDistance { get; set; } = 100f;
-        public Canvas rootCanvas => GetComponentInParent<Canvas>() ?? this;
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -80,7 +66,7 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public sealed class CanvasRenderer : Component { public void SetAlpha(float a) { } public float GetAlpha() => 1f; }
+    public sealed class CanvasRenderer : Component { }
 
     public class Shader : Object
     {
@@ -103,11 +89,7 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; pixels = new Color32[width * height]; }
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
 
     public sealed class RenderTexture : Texture { public RenderTexture(int w, int h, int depth) { width = w; height = h; } }
@@ -133,7 +115,6 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; CopyPropertiesFromMaterial(source); name = source.name; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get; set; }
         public int renderQueue { get; set; } = 2000;
         public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.props) props[p.Key] = p.Value; foreach (var p in m.idProps) idProps[p.Key] = p.Value; }
         public bool HasProperty(string name) => props.ContainsKey(name) || name == "_Color" || name == "_MainTex";
@@ -154,8 +135,6 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string name) => props.TryGetValue(name + "_ST", out var v) && v is Vector2 o ? o : Vector2.zero;
         public void SetTextureOffset(int id, Vector2 o) => idProps[id] = o;
         public void SetTextureOffset(string name, Vector2 o) => props[name + "_ST"] = o;
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
     }
 
     public class Renderer : Component
@@ -165,47 +144,32 @@ namespace UnityEngine
         public Material sharedMaterial { get => mat; set => mat = value; }
         public Material material { get => mat ??= new Material((Shader)null); set => mat = value; }
         public Material[] materials { get => new[] { material }; set => mat = value.FirstOrDefault(); }
-        public Material[] sharedMaterials { get => new[] { mat }; set => mat = value.FirstOrDefault(); }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
     public sealed class MeshRenderer : Renderer { }
-    public sealed class SkinnedMeshRenderer : Renderer { }
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
     public sealed class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public void SetPosition(int index, Vector3 p) => points[index] = p;
-        public Vector3 GetPosition(int index) => points[index];
     }
-    public sealed class MeshFilter : Component { }
 
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isEmitting => isPlaying;
         public void Play() => isPlaying = true;
         public void Play(bool withChildren) => isPlaying = true;
         public void Stop() => isPlaying = false;
         public void Stop(bool withChildren) => isPlaying = false;
         public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) => isPlaying = false;
         public void Clear() { }
-        public void Emit(int count) { }
     }
 
     public sealed class Animator : Behaviour
@@ -219,11 +183,7 @@ namespace UnityEngine
         public void CrossFade(string stateName, float duration) => CurrentState = stateName;
         public void CrossFadeInFixedTime(string stateName, float duration) => CurrentState = stateName;
         public void CrossFadeInFixedTime(string stateName, float duration, int layer) => CurrentState = stateName;
-        public void SetTrigger(string name) { }
-        public void ResetTrigger(string name) { }
-        public void SetBool(string name, bool v) { }
         public void SetFloat(string name, float v) { }
-        public void SetInteger(string name, int v) { }
     }
 
     public sealed class AudioClip : Object
@@ -245,19 +205,15 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float time { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         /// <summary>The clips played, for tests to read (stand-in only).</summary>
         public readonly List<AudioClip> Played = new List<AudioClip>();
         public bool isPlaying => clip != null && (loop ? playingUntil >= 0f : Time.time < playingUntil);
         public void Play() { if (clip == null) return; Played.Add(clip); playingUntil = Time.time + clip.length / Math.Max(0.01f, Math.Abs(pitch)); }
-        public void PlayDelayed(float delay) => Play();
         public void Stop() => playingUntil = -1f;
         public void Pause() => playingUntil = -1f;
-        public void UnPause() => Play();
         public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
         public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) Played.Add(c); }
     }
-    public sealed class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
 
     public sealed class Rigidbody : Component
     {
@@ -265,10 +221,7 @@ namespace UnityEngine
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public float linearDamping { get; set; }
-        public float angularDamping { get; set; } = 0.05f;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
@@ -277,19 +230,13 @@ namespace UnityEngine
             if (isKinematic) return;
             linearVelocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : force * Time.fixedDeltaTime / (mode == ForceMode.Acceleration ? 1f : mass);
         }
-        public void AddTorque(Vector3 torque) { }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
         public void Sleep() { linearVelocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
-        public bool IsSleeping() => linearVelocity == Vector3.zero && angularVelocity == Vector3.zero;
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public sealed class BoxCollider : Collider
@@ -304,8 +251,6 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * 2f * radius * transform.lossyScale.x);
     }
-    public sealed class MeshCollider : Collider { }
-    public sealed class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; }
 
     public class Collision
     {
@@ -313,15 +258,12 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; set; }
         public GameObject gameObject => collider?.gameObject;
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     /// <summary>No physics is solved: queries answer from the colliders' bounds, Simulate does nothing.</summary>
     public static class Physics
     {
         public static SimulationMode simulationMode { get; set; }
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool autoSyncTransforms { get; set; }
         public static void Simulate(float step) { }
         public static void SyncTransforms() { }
         public static Collider[] OverlapSphere(Vector3 position, float radius)
@@ -366,7 +308,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 a, Vector3 b) { }
     }
 
@@ -397,7 +338,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object { }
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();

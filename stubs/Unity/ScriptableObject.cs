@@ -75,8 +75,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
             => Object.Live<T>(true).Concat(registered.Values.OfType<T>()).Distinct().ToArray();
 
-        public static void UnloadUnusedAssets() { }
-
         internal static void Reset() { registered.Clear(); loaded.Clear(); SearchPaths.Clear(); }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
         public IEnumerator GetEnumerator() => Children.ToArray().GetEnumerator();
-        public int GetSiblingIndex() => parentTr == null ? 0 : parentTr.Children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentTr == null) return;
@@ -26,7 +25,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform other) { for (var t = this; t != null; t = t.parentTr) if (t == other) return true; return false; }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -58,7 +56,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
 
         internal void CopyLocal(Transform other)
         {
@@ -98,11 +95,8 @@ namespace UnityEngine
             var v = Quaternion.Inverse(localRotation) * (local - localPosition);
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void Translate(Vector3 delta) => localPosition += delta;
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -118,7 +112,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public Vector2 anchoredPosition { get => new Vector2(localPosition.x, localPosition.y); set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -135,8 +128,5 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-            => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        public enum Axis { Horizontal, Vertical }
     }
 }

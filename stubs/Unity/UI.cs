@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => 0;
         internal UnityEventBase CloneEmpty() => (UnityEventBase)Activator.CreateInstance(GetType());
         protected void Fire(params object[] args)
         {
@@ -63,9 +62,7 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public Vector3 worldPosition;
-        public Vector2 screenPosition;
         public float distance;
-        public bool isValid => gameObject != null;
     }
     public class PointerEventData : BaseEventData
     {
@@ -75,22 +72,11 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public InputButton button { get; set; }
         public int pointerId { get; set; }
-        public int clickCount { get; set; } = 1;
-        public GameObject pointerPress { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
     }
 
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public class EventSystem : UIBehaviour
     {
@@ -103,24 +89,12 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() => PointerOverUI;
         public bool IsPointerOverGameObject(int pointerId) => PointerOverUI;
         public void SetSelectedGameObject(GameObject go) => currentSelectedGameObject = go;
-        public void RaycastAll(PointerEventData data, List<RaycastResult> results) { }
     }
     public class BaseInputModule : UIBehaviour { }
     public class StandaloneInputModule : BaseInputModule { }
     public class BaseRaycaster : UIBehaviour { }
     public class PhysicsRaycaster : BaseRaycaster { }
 
-    public static class ExecuteEvents
-    {
-        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
-        public static EventFunction<IPointerClickHandler> pointerClickHandler => (h, d) => h.OnPointerClick((PointerEventData)d);
-        public static bool Execute<T>(GameObject target, BaseEventData data, EventFunction<T> functor) where T : IEventSystemHandler
-        {
-            var handlers = target.GetComponents<T>();
-            foreach (var h in handlers) functor(h, data);
-            return handlers.Length > 0;
-        }
-    }
 }
 
 namespace UnityEngine.UI
@@ -136,31 +110,20 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
-        public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) => color = target;
-        public virtual void SetNativeSize() { }
     }
-    public class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
+    public class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin360 { Bottom, Right, Top, Left }
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get => sprite; set => sprite = value; }
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public int fillOrigin { get; set; }
         float fill = 1f;
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
-        public bool fillClockwise { get; set; } = true;
         public bool preserveAspect { get; set; }
     }
 
@@ -216,8 +179,6 @@ namespace UnityEngine.UI
     {
         public bool allowSwitchOff { get; set; }
         internal readonly List<Toggle> toggles = new List<Toggle>();
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true) { foreach (var t in toggles.ToArray()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
@@ -232,15 +193,17 @@ namespace UnityEngine.UI
             get => grp;
             set { grp?.toggles.Remove(this); grp = value; grp?.toggles.Add(this); }
         }
-        public bool isOn { get => on; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-        void Set(bool value, bool notify)
+        public bool isOn
         {
-            if (on == value) return;
-            on = value;
-            if (value && grp != null) foreach (var t in grp.toggles.ToArray()) if (t != this && t.on) t.isOn = false;
-            if (graphic != null) graphic.enabled = value;
-            if (notify) onValueChanged.Invoke(value);
+            get => on;
+            set
+            {
+                if (on == value) return;
+                on = value;
+                if (value && grp != null) foreach (var t in grp.toggles.ToArray()) if (t != this && t.on) t.isOn = false;
+                if (graphic != null) graphic.enabled = value;
+                onValueChanged.Invoke(value);
+            }
         }
         public void OnPointerClick(PointerEventData eventData)
         {
@@ -262,42 +225,36 @@ namespace UnityEngine.UI
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
         public bool wholeNumbers { get; set; }
-        public float normalizedValue { get => maxValue == minValue ? 0f : (val - minValue) / (maxValue - minValue); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
-        public float value { get => val; set => Set(value, true); }
-        public void SetValueWithoutNotify(float v) => Set(v, false);
-        void Set(float v, bool notify)
+        public float value
         {
-            v = Mathf.Clamp(v, minValue, maxValue);
-            if (wholeNumbers) v = Mathf.Round(v);
-            if (val == v) return;
-            val = v;
-            if (notify) onValueChanged.Invoke(v);
+            get => val;
+            set
+            {
+                var v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (val == v) return;
+                val = v;
+                onValueChanged.Invoke(v);
+            }
         }
     }
-
-    public class Scrollbar : Selectable { public float value { get; set; } public float size { get; set; } }
 
     public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         float h, v = 1f;
         public float horizontalNormalizedPosition { get => h; set { h = value; onValueChanged.Invoke(normalizedPosition); } }
-        public float verticalNormalizedPosition { get => v; set { v = value; onValueChanged.Invoke(normalizedPosition); } }
         public Vector2 normalizedPosition { get => new Vector2(h, v); set { h = value.x; v = value.y; onValueChanged.Invoke(value); } }
-        public void StopMovement() { }
     }
 
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
         public ScaleMode uiScaleMode { get; set; }
-        public ScreenMatchMode screenMatchMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public float matchWidthOrHeight { get; set; }
     }
@@ -307,37 +264,12 @@ namespace UnityEngine.UI
     {
         public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1, -1);
-        public bool useGraphicAlpha { get; set; } = true;
     }
     public class Outline : Shadow { }
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class LayoutElement : UIBehaviour
-    {
-        public float preferredWidth { get; set; } = -1f; public float preferredHeight { get; set; } = -1f;
-        public float minWidth { get; set; } = -1f; public float minHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f; public float flexibleHeight { get; set; } = -1f;
-        public bool ignoreLayout { get; set; }
-    }
-    public class LayoutGroup : UIBehaviour { public RectOffset padding { get; set; } = new RectOffset(); public TextAnchor childAlignment { get; set; } }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true; public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true; public bool childControlHeight { get; set; } = true;
-    }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize { get; set; } public Vector2 spacing { get; set; } }
+    public class Mask : UIBehaviour { }
+    public class LayoutGroup : UIBehaviour { public RectOffset padding { get; set; } = new RectOffset(); }
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; } public FitMode verticalFit { get; set; }
-    }
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform rect) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }
 

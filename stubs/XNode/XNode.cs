@@ -62,7 +62,6 @@ namespace XNode
             return node;
         }
         public T AddNode<T>() where T : Node => (T)AddNode(typeof(T));
-        public virtual void RemoveNode(Node node) => nodes.Remove(node);
         public virtual void Clear() => nodes.Clear();
     }
 }
