@@ -26,6 +26,7 @@ namespace Host
             Build.Add<TitleController>(panel, ("playButton", Build.Button("playButton", panel.transform, "Play")),
                 ("roomCodeInput", Build.Ui("roomCodeInput", panel.transform).AddComponent<TMP_InputField>()),
                 ("exitButton", Build.Button("exitButton", panel.transform, "Exit")));
+            Build.TitleSettings(panel.transform);
         }
 
         static void Result()

@@ -21,10 +21,12 @@ namespace Host
                 case "click": Click(Rest(1), output); return true;
                 case "type": Type(parts.ElementAtOrDefault(1), Rest(2), output); return true;
                 case "slide": Slide(parts.ElementAtOrDefault(1), Rest(2), output); return true;
+                case "key": Key(Rest(1), output); return true;
+                case "drag": Drag(parts.ElementAtOrDefault(1), Rest(2), output); return true;
                 case "wait": Program.Run(float.Parse(Rest(1), CultureInfo.InvariantCulture)); return true;
                 case "texts": Texts(output); return true;
                 case "quit": return false;
-                default: output.WriteLine($"unknown command '{parts[0]}' (click, type, slide, wait, texts, quit)"); return true;
+                default: output.WriteLine($"unknown command '{parts[0]}' (click, type, slide, key, drag, wait, texts, quit)"); return true;
             }
         }
 
@@ -54,16 +56,45 @@ namespace Host
         }
 
         /// <summary>A mouse press over an object in the world (not UI): the pointer moves to its point on the main camera's
-        /// screen and the left button is down for one frame, for games that read the Input System's mouse.</summary>
-        static void PressPointer(GameObject go)
+        /// screen and the left button goes down for one frame, or, for a drag, stays down while the pointer moves
+        /// <paramref name="dx"/> pixels across a few frames; it is released on the next frame.</summary>
+        static bool PressPointer(GameObject go, float dx = 0f)
         {
             var cam = Camera.main;
             var mouse = UnityEngine.InputSystem.Mouse.current;
-            if (cam == null || mouse == null || go.transform is RectTransform) return;
-            mouse.position.Set(cam.WorldToScreenPoint(go.transform.position));
+            if (cam == null || mouse == null || go.transform is RectTransform) return false;
+            Vector2 at = cam.WorldToScreenPoint(go.transform.position);
+            mouse.position.Set(at);
             mouse.leftButton.isPressed = mouse.leftButton.wasPressedThisFrame = true;
             EngineLoop.Step();
-            mouse.leftButton.isPressed = mouse.leftButton.wasPressedThisFrame = false;
+            mouse.leftButton.wasPressedThisFrame = false;
+            const int frames = 10;
+            for (int i = 1; dx != 0f && i <= frames; i++)
+            {
+                mouse.position.Set(at + new Vector2(dx * i / frames, 0f));
+                EngineLoop.Step();
+            }
+            mouse.leftButton.isPressed = false;
+            return true;
+        }
+
+        /// <summary>Drags the mouse from an object in the world <paramref name="dx"/> pixels sideways, then lets go.</summary>
+        public static bool Drag(string name, string dx, TextWriter output = null)
+        {
+            var go = Find(name);
+            if (go == null) { output?.WriteLine($"no active object '{name}'"); return false; }
+            if (!PressPointer(go, float.Parse(dx, CultureInfo.InvariantCulture))) { output?.WriteLine($"'{name}' is not under the main camera"); return false; }
+            return true;
+        }
+
+        /// <summary>Presses a key (a KeyCode's name, e.g. F11) for one frame.</summary>
+        public static bool Key(string name, TextWriter output = null)
+        {
+            if (!Enum.TryParse(name, out KeyCode key)) { output?.WriteLine($"unknown key '{name}'"); return false; }
+            UnityEngine.Input.Down.Add(key);
+            EngineLoop.Step();
+            UnityEngine.Input.Down.Remove(key);
+            return true;
         }
 
         public static bool Type(string name, string text, TextWriter output = null)

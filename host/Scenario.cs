@@ -4,12 +4,12 @@ using UnityEngine;
 
 namespace Host
 {
-    /// <summary>Hands the scenario file to the game-server stand-in, whose room then runs on the frame loop.</summary>
+    /// <summary>Hands the scenario file (if any) to the game-server stand-in, whose rooms and failed joins then run on the frame loop.</summary>
     public static class Scenario
     {
         public static void Use(string file)
         {
-            ScenarioServer.Use(file);
+            if (file != null) ScenarioServer.Use(file);
             // Hooked again on each use: resetting the engine (as tests do) drops the frame loop's subscribers.
             EngineLoop.Tick -= Pump;
             EngineLoop.Tick += Pump;

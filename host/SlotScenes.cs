@@ -54,6 +54,7 @@ namespace Host
             Build.Button("NeonSlotButton", scroll.transform, "NEON SLOT").onClick.AddListener(() => lobby.SceneLoad(2));
             var lang = Build.Button("LanguageButton", canvas);
             Build.Add<Slot.Shell.LanguageSwitcher>(lang.gameObject, ("button", lang), ("label", Build.Text("LanguageLabel", lang.transform)));
+            Build.TitleSettings(canvas);
         }
 
         static void Result() => Build.Fill(Build.Add<ResultController>(Build.Ui("Result", Build.Canvas().transform)));

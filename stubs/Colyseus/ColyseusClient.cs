@@ -16,12 +16,18 @@ namespace Colyseus
 
         public ColyseusClient(string endpoint) { Endpoint = endpoint; }
 
-        /// <summary>Joins a new room of the current scenario; faults like an unreachable server when none is set.</summary>
+        /// <summary>Joins a new room of the current scenario; faults like an unreachable server when none is set,
+        /// on the next pump of the rooms (a later frame), as a socket's failure comes after the call.</summary>
         public Task<ColyseusRoom<T>> JoinOrCreate<T>(string roomName, Dictionary<string, object> options = null,
             Dictionary<string, string> headers = null) where T : Schema.Schema
         {
             try { return Task.FromResult(ScenarioServer.Join<T>(this, roomName, options)); }
-            catch (Exception e) { return Task.FromException<ColyseusRoom<T>>(e); }
+            catch (Exception e)
+            {
+                var failed = new TaskCompletionSource<ColyseusRoom<T>>();
+                ScenarioServer.Post(() => failed.SetException(e));
+                return failed.Task;
+            }
         }
 
         /// <summary>Rejoins the room the token names (same session, same state) as a new room object.</summary>

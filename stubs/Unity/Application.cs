@@ -39,10 +39,18 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
+        static FullScreenMode mode = FullScreenMode.Windowed;
         /// <summary>One state with fullScreenMode, as in Unity: setting either one changes the other.</summary>
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set { if (value != fullScreen) fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        /// <summary>Nothing is drawn: a change of the window is logged, so a run shows it.</summary>
+        public static FullScreenMode fullScreenMode { get => mode; set { if (value != mode) SetResolution(width, height, value); } }
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            width = w; height = h; Screen.mode = mode;
+            Debug.Log($"[Screen] {mode} {w}x{h}");
+        }
+        /// <summary>A fresh start (EngineLoop.Reset): the player's window as it opens.</summary>
+        internal static void Reset() { width = 1920; height = 1080; mode = FullScreenMode.Windowed; }
         public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
 
@@ -120,8 +128,9 @@ namespace UnityEngine
     /// <summary>The legacy input manager: state that the host sets; nothing is read from a device.</summary>
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        public static Vector3 mousePosition { get; set; }
+        /// <summary>The keys pressed this frame (stand-in only: the host sets them for one frame).</summary>
+        public static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
+        public static Vector3 mousePosition => InputSystem.Mouse.current?.position.ReadValue() ?? Vector2.zero;
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => default;
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);

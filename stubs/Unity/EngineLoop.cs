@@ -187,6 +187,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             Application.Reset();
+            Screen.Reset();
             Localization.Settings.LocalizationSettings.ResetState();
             context.Clear();
         }

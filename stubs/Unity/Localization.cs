@@ -1,7 +1,8 @@
 // Stand-in for Unity's Localization, Addressables handles and Input System packages.
 // Locales are English, Japanese, Chinese (Traditional, Simplified) and Korean; string tables are read from
-// Localization/<table>.json under Resources.SearchPaths ({"en": {"key": "text"}, "ja": {...}}); a missing
-// table or entry gives an empty string, which the callers treat as "use the key".
+// Localization/<table>.json under Resources.SearchPaths ({"en": {"key": "text"}, "ja": {...}}); an entry missing
+// from the selected locale's table gives the English table's (the fallback locale), one missing from both an
+// empty string, which the callers treat as "use the key".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -132,7 +133,8 @@ namespace UnityEngine.Localization.Settings
         public string GetLocalizedString(TableReference table, TableEntryReference entry, params object[] arguments)
             => GetLocalizedString(table, entry, LocalizationSettings.SelectedLocale, arguments);
         public string GetLocalizedString(TableReference table, TableEntryReference entry, Locale locale, params object[] arguments)
-            => GetTable(table, locale).GetEntry(entry.Key)?.GetLocalizedString(arguments) ?? "";
+            => (GetTable(table, locale).GetEntry(entry.Key) ?? GetTable(table, LocalizationSettings.AvailableLocales.GetLocale("en")).GetEntry(entry.Key))
+                ?.GetLocalizedString(arguments) ?? "";
     }
 
     public class LocalizationSettings : ScriptableObject

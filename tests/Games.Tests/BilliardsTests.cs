@@ -85,6 +85,7 @@ namespace Games.Tests
             Assert.True(Until(() => Gc?.Fsm != null && Phase == BilliardPhase.Hitting, 3));
             Assert.True(Logged("[PvpMatchDriver] 対戦相手が見つからないため NPC 戦へフォールバック"));
             Assert.IsType<NpcPlayerAgent>(Gc.AgentForSeat(1));
+            Assert.Null(Host.Input.Find("Turn/TurnText")); // the wait for an opponent is over
             Assert.True(Until(() => Text("YourTurnBadge/Label") == "あなたの番", 3));
         }
 

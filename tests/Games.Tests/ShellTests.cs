@@ -39,7 +39,7 @@ namespace Games.Tests
             Resources.SearchPaths.Add(Dir);
             Directory.CreateDirectory(Path.Combine(Dir, "Localization"));
             File.WriteAllText(Path.Combine(Dir, "Localization", "ShellStrings.json"),
-                "{\"en\": {\"title\": \"Card Night\"}, \"ja\": {\"title\": \"カードの夜\"}}");
+                "{\"en\": {\"title\": \"Card Night\", \"deal\": \"Deal\"}, \"ja\": {\"title\": \"カードの夜\"}}");
             File.WriteAllText(Path.Combine(Dir, "Localization", "QuickChatStrings.json"),
                 "{\"en\": {\"qc_greet_1\": \"Hello!\", \"qc_win_1\": \"Well played!\"}}");
             CommandLine("Game");
@@ -51,7 +51,6 @@ namespace Games.Tests
             base.Dispose();
             FreshProcess();
             Object.DestroyImmediate(identity); // GameIdentity.Active loads afresh for whoever comes next
-            Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
         }
 
         /// <summary>The shell's statics as a new player process has them (EngineLoop.Reset clears only the engine).</summary>
@@ -197,6 +196,7 @@ namespace Games.Tests
             LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("ja"); // the player's choice
             Assert.Equal("カードの夜", title.text);
             Assert.Same(cjk, title.font);
+            Assert.Equal("Deal", L10n.T("deal")); // not in the Japanese table: the fallback locale's (English) entry
             var m = title.fontSharedMaterial;
             Assert.StartsWith("NotoCJK Outline", m.name); // the outline preset carried over to the new font
             Assert.Equal(0.3f, m.GetFloat("_OutlineWidth"));
@@ -239,7 +239,6 @@ namespace Games.Tests
             Application.Quit();
 
             Restart();
-            Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
             window = Boot();
             Assert.True(Screen.fullScreen);
             Assert.False(EngineLoop.QuitRequested);
