@@ -82,7 +82,13 @@ namespace Host
 
             var timerBar = Build.Ui("TimerBar", canvas);
             Build.Add<TimerBarView>(timerBar, ("fill", Build.Ui("Fill", timerBar.transform).AddComponent<Image>()), ("group", timerBar.AddComponent<CanvasGroup>()));
-            Build.Fill(Build.Add<BaccaratExitButton>(Build.Ui("Exit", canvas)));
+            // The exit's confirmation panel holds its question and its Yes and No.
+            var exit = Build.Ui("Exit", canvas);
+            var confirm = Build.Ui("confirmPanel", exit.transform);
+            Build.Text("confirmText", confirm.transform, L10n.T("exit_confirm_msg"));
+            Build.Fill(Build.Add<BaccaratExitButton>(exit, ("confirmPanel", confirm),
+                ("confirmYesButton", Build.Button("confirmYesButton", confirm.transform, "YES")),
+                ("confirmNoButton", Build.Button("confirmNoButton", confirm.transform, "NO"))));
             Build.Fill(Build.Add<BaccaratInfoHud>(Build.Ui("InfoHud", canvas)));
             Build.Fill(Build.Add<BaccaratHud>(Build.Ui("Hud", canvas)));
             var myChips = Build.Ui("MyChips", canvas);

@@ -39,7 +39,8 @@ namespace Games.Tests
         [Fact]
         public void BootShowsTheTitleAndPlayJoinsTheTypedTable()
         {
-            Play("", url: "http://localhost/baccarat/?player=Ann");
+            LauncherProfile.CaptureFromPipe("Ann");                               // the launcher's name, none in the URL
+            Play("", url: "http://localhost/baccarat/");
             Assert.True(Until(() => Scene == "Title", 2));
             Host.Input.Type("roomCodeInput", " t9 ");
             Click("playButton");
@@ -47,6 +48,7 @@ namespace Games.Tests
             Assert.Equal("Game", Scene);
             Assert.Equal("T9", ScenarioServer.LastRoom.Options["code"]?.ToString());
             Assert.Equal("Ann", ScenarioServer.LastRoom.Options["name"]?.ToString());
+            Assert.Equal("Ann", PendingResult.Session.PlayerName);               // the name the reports carry
         }
 
         [Fact]

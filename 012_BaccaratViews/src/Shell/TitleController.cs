@@ -27,7 +27,7 @@ namespace Baccarat.Shell
 
         private void OnPlay()
         {
-            var launch = LauncherBridge.ReadSession();
+            var launch = Launch();
             // An empty code becomes "AUTO" in the session, which joins any open table.
             string code = roomCodeInput != null ? roomCodeInput.text.Trim().ToUpperInvariant() : "";
             PendingSession.Set(new LauncherSession(launch.PlayerName, LaunchMode.Pvp, code, launch.ServerEndpoint, launch.LauncherCurrentPoint));
@@ -36,8 +36,15 @@ namespace Baccarat.Shell
 
         private void OnExit()
         {
-            ResultReporter.ReportExit(LauncherBridge.ReadSession());
+            ResultReporter.ReportExit(Launch());
             Application.Quit();
+        }
+
+        /// <summary>起動情報。ランチャーが名前をくれていればその名前で (ゲームもその名前で入室する)。</summary>
+        private static LauncherSession Launch()
+        {
+            var s = LauncherBridge.ReadSession();
+            return LauncherProfile.IsActive ? new LauncherSession(LauncherProfile.PlayerName, s.Mode, s.RoomCode, s.ServerEndpoint, s.LauncherCurrentPoint) : s;
         }
     }
 }
