@@ -71,17 +71,21 @@ namespace Host
             Build.Add<Player>(Build.Go("Player"));
             Build.Add<InputControl>(Build.Go("InputControl"));
 
-            // HUD: turn banner, power gauge, pocketed-ball rows, hints, shot clock, badges, cut-in.
+            // HUD: turn banner, power gauge, pocketed-ball rows, hints, exit, shot clock, badges, cut-in.
             var canvas = Build.Canvas().transform;
             var gameUi = Build.Ui("GameUI", canvas);
             var banner = Build.Ui("Turn", gameUi.transform).AddComponent<Image>();
             var power = Build.Ui("Power", gameUi.transform, active: false).AddComponent<Image>();
             var powerBar = Build.Ui("PowerBar", power.transform).AddComponent<Image>();
             powerBar.fillAmount = 0f;
-            Build.Fill(Build.Add<InGameUI>(gameUi, ("m_Turn", banner), ("Text_Turn", Build.Text("TurnText", banner.transform)),
+            var inGameUi = Build.Fill(Build.Add<InGameUI>(gameUi, ("m_Turn", banner), ("Text_Turn", Build.Text("TurnText", banner.transform)),
                 ("m_Power", power), ("m_PowerBar", powerBar), ("m_Colors", new Sprite[0]),
                 ("m_1stPlayerBalls", Slots("MyBalls", gameUi.transform)), ("m_2ndPlayerBalls", Slots("YourBalls", gameUi.transform))));
-            Build.Fill(Build.Add<ShotClock>(Build.Ui("ShotClock", gameUi.transform)));
+            Build.Button("exitButton", gameUi.transform, "Exit").onClick.AddListener(inGameUi.BtnExitGame);
+            // The clock's bar holds its fill and its seconds, so hiding the bar hides both.
+            var clock = Build.Ui("ShotClock", gameUi.transform);
+            var bar = Build.Ui("barRoot", clock.transform);
+            Build.Add<ShotClock>(clock, ("barRoot", bar), ("fill", Build.Ui("fill", bar.transform).AddComponent<Image>()), ("label", Build.Text("label", bar.transform)));
             var badges = Build.Ui("Badges", canvas).transform;
             Build.Add<BilliardsBadgeDirector>(badges.gameObject, ("startBadge", Badge("StartBadge", badges, "start_label")),
                 ("yourTurnBadge", Badge("YourTurnBadge", badges, "your_turn")), ("opponentTurnBadge", Badge("OpponentTurnBadge", badges, "opponent_turn")));

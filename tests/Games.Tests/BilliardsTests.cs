@@ -109,7 +109,7 @@ namespace Games.Tests
             Assert.Equal("Ball10", Host.Input.Find("MyBalls/Slot1").GetComponent<Image>().sprite.name);
             Assert.True(Logged("[BilliardsEventMmfBinder] FirstImpact"));
             EngineLoop.Run(0.5f);
-            Assert.StartsWith("29.", Text("ShotClock/label"));   // a fresh 30 s for the next shot
+            Assert.StartsWith("29.", Text("ShotClock/barRoot/label"));   // a fresh 30 s for the next shot
         }
 
         [Fact]
@@ -155,7 +155,7 @@ namespace Games.Tests
             Assert.Equal(0f, Host.Input.Find("ShotClock/barRoot").GetComponent<CanvasGroup>().alpha);
             Gc.m_State = GameControl.State.Hitting;
             EngineLoop.Run(0.5f);
-            Assert.StartsWith("29.", Text("ShotClock/label"));
+            Assert.StartsWith("29.", Text("ShotClock/barRoot/label"));
             Assert.Equal(1f, Host.Input.Find("ShotClock/barRoot").GetComponent<CanvasGroup>().alpha);
         }
 
