@@ -150,6 +150,7 @@ namespace Host
 
             // Menu: language, leaving the session for the result, quitting.
             var menu = Build.Add<SlotMenuController>(Build.Ui("Menu", canvas), ("slot", slot));
+            slot.menuController = menu;
             var stake = Build.Add<SlotLauncherStake>(Build.Go("LauncherStake"));
             Build.Button("ExitButton", menu.transform, "EXIT").onClick.AddListener(stake.Finish);
             Build.Button("QuitButton", menu.transform, "QUIT").onClick.AddListener(menu.Quit);

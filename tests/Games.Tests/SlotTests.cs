@@ -64,7 +64,7 @@ namespace Games.Tests
         }
 
         [Fact]
-        public void ASpinTakesTheLauncherStakeStopsByHandAndPaysEveryWinningLine()
+        public void ASpinTakesTheLauncherStakeLocksTheMenuStopsByHandAndPaysEveryWinningLine()
         {
             var slot = Play(points: 300);
             Assert.True(WaitFor(() => SlotLauncherStake.LauncherMode));
@@ -72,6 +72,7 @@ namespace Games.Tests
             slot.ReelOutcomeOverride = _ => new[] { 0, 1, 4 };
             Click("SpinButton");
             Assert.Equal("STOP", Text("SpinText"));
+            Assert.Equal(new[] { false, false, false }, GameObject.Find("Menu").GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.interactable));
             EngineLoop.Run(0.9f);
             // Stopped by hand 1.3 s in: the last reel would otherwise run until 2.1 s.
             Click("SpinButton");
@@ -154,7 +155,7 @@ namespace Games.Tests
         }
 
         [Fact]
-        public void AwayFromTheLauncherTheStartingCoinsPlayAndATripleOutpaysItsPair()
+        public void AwayFromTheLauncherTheStartingCoinsPlayATripleOutpaysItsPairAndAPaidSpinGrowsTheJackpot()
         {
             var slot = Play();
             Assert.Equal((false, 100L), (SlotLauncherStake.LauncherMode, Coins));
@@ -163,6 +164,8 @@ namespace Games.Tests
             Assert.True(Until(() => !slot.IsSpinning));
             Assert.True(Logged("Cherry Cherry Cherry / J J K -> win 8 coins"));
             Assert.Equal(100 - 5 + 8, Coins);
+            // 10 % of the bet of 5.
+            Assert.Equal(500.5, slot.jackPot.Amount);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Mirelix
         [Tooltip("Coins per spin (Const) or percent of the total bet (Percent)")]
         [SerializeField] private float incValue = 10f;
 
-        public long Amount { get; private set; }
+        public double Amount { get; private set; }
 
         private void Awake()
         {
@@ -26,7 +26,7 @@ namespace Mirelix
 
         internal void Increase(long totalBet)
         {
-            Amount += incType == JackPotIncType.Const ? (long)incValue : (long)(totalBet * incValue / 100f);
+            Amount += incType == JackPotIncType.Const ? incValue : totalBet * incValue / 100.0;
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Mirelix
         /// </summary>
         internal long Take()
         {
-            long won = Amount;
+            long won = (long)Amount;
             Amount = startAmount;
             return won;
         }

@@ -23,6 +23,7 @@ namespace Mirelix
         [Tooltip("Pay table rows: icon id per reel (-1 = any), pay per line bet, free spins")]
         public List<PayLine> payTable = new List<PayLine>();
         public JackPot jackPot;
+        public SlotMenuController menuController;
         [SerializeField] private RNGType rngType = RNGType.MersenneTwister;
         [Tooltip("Seconds the first reel runs; each next reel runs reelStopDelay longer")]
         [SerializeField] private float mainRotateTime = 1.5f;
@@ -153,6 +154,7 @@ namespace Mirelix
             IsFreeSpin = free;
             IsNudge = nudgeReel >= 0;
             SetState(preSpinState);
+            if (menuController) menuController.SetControlActivity(false);
             StartSpinEvent?.Invoke();
             SetState(spinState);
             SpinReelsBeginEvent?.Invoke();
@@ -217,6 +219,8 @@ namespace Mirelix
             IsNudge = false;
             SetState(iddleState);
             controls.SpinEnded();
+            // A free or auto spin started by SpinEnded keeps the menu locked.
+            if (!IsSpinning && menuController) menuController.SetControlActivity(true);
         }
 
         private IEnumerator RunReels()
