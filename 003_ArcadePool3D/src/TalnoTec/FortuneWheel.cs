@@ -16,27 +16,15 @@ namespace TalnoTec
 
         public event Action<int, bool> SpinResultEvent;
 
-        private bool spinBlocked;
         private bool closeBlocked;
         private bool spinning;
 
         /// <summary>
-        /// Blocked buttons ignore the player; a wheel whose close is blocked closes itself after its spin.
+        /// A wheel whose close is blocked closes itself after its spin.
         /// </summary>
         public void SetBlocked(bool spinBlocked, bool closeBlocked)
         {
-            this.spinBlocked = spinBlocked;
             this.closeBlocked = closeBlocked;
-        }
-
-        public void SpinButtonClick()
-        {
-            if (!spinBlocked) Spin();
-        }
-
-        public void CloseButtonClick()
-        {
-            if (!closeBlocked && !spinning) Destroy(gameObject);
         }
 
         internal void Spin()
