@@ -44,8 +44,8 @@ namespace ArcadePool3D.Flow.Match
         /// <summary>オンライン対戦用。座席 1 はリモートプレイヤー。</summary>
         public static MatchContext CreateNetworked()
         {
-            // The networked context reports its mode as "MultiPlayer", not "OnlinePvp".
-            return new MatchContext("MultiPlayer",
+            // The networked context reports its mode as "OnlinePvp".
+            return new MatchContext("OnlinePvp",
                 new LocalPlayerAgent(0, "Player 1"),
                 new RemotePlayerAgent(1, "Opponent"));
         }
