@@ -32,7 +32,7 @@ namespace ArcadePool3D.Flow.Match
             {
                 // Only m_2ndPlayer is read, so this agent aims with the second player's group
                 // whatever its Seat is. Any other value, such as an unassigned group, makes every
-                // ball a target.
+                // ball except the black a target.
                 if (gc.m_2ndPlayer == "Solid")
                 {
                     if (ball.m_Type == Ball.BallType.Solid)
@@ -49,7 +49,8 @@ namespace ArcadePool3D.Flow.Match
                 }
                 else
                 {
-                    validBalls.Add(ball.transform);
+                    if (ball.m_Type != Ball.BallType.Black)
+                        validBalls.Add(ball.transform);
                 }
             }
 
