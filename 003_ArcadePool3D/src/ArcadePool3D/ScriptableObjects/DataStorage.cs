@@ -33,7 +33,9 @@ namespace ArcadePool3D.ScriptableObjects
 
         public void ResetSaveData()
         {
-            // This rewrites the current values and does not clear them.
+            // Restores the default values and saves them.
+            m_GameMode = "SinglePlayer";
+            m_Points = 0;
             SaveData();
         }
     }
