@@ -38,7 +38,7 @@ namespace Mirelix
         /// </summary>
         public static bool operator ==(LerpScale lS1, LerpScale lS2)
         {
-            if ((object)lS1 == null || (object)lS2 == null) return false;
+            if ((object)lS1 == null || (object)lS2 == null) return (object)lS1 == (object)lS2;
             // scale is compared exactly, while Unity's Vector3 == tolerates tiny differences in
             // offset.
             return lS1.scale == lS2.scale && lS1.offset == lS2.offset;
@@ -49,7 +49,7 @@ namespace Mirelix
         /// </summary>
         public static bool operator !=(LerpScale lS1, LerpScale lS2)
         {
-            if ((object)lS1 == null || (object)lS2 == null) return true;
+            if ((object)lS1 == null || (object)lS2 == null) return (object)lS1 != (object)lS2;
             return lS1.scale != lS2.scale || lS1.offset != lS2.offset;
         }
 
