@@ -13,6 +13,8 @@ namespace Mirelix
         // バナーが連続で発火しても重ならないよう、ShowBadgesSequential を Queue 化して直列実行する。
         private readonly Queue<KeyValuePair<string, GameObject[]>> bannerQueue = new Queue<KeyValuePair<string, GameObject[]>>();
         private bool bannerRunning;
+        // 表示中のバナー (または溜め用ブロッカー)。非アクティブ化で中断された時に片付ける。
+        private GameObject bannerCurrent;
         [Tooltip("Seconds before a spawned hit effect is destroyed.")]
         public float effectLifeSeconds = 1.2f;
         [Min(1)]
@@ -141,10 +143,12 @@ namespace Mirelix
             bannerRunning = true;
             while (bannerQueue.Count > 0)
             {
-                var item = bannerQueue.Dequeue();
+                var item = bannerQueue.Peek();
                 // Waiting on the nested coroutine makes banners run strictly one after another.
-                // The next item is dequeued only after the previous banner's BannerEnd.
+                // The item is dequeued only after its BannerEnd, so a banner cut off by a disable
+                // plays again when the queue restarts on enable.
                 yield return StartCoroutine(ShowBadgesSequential(item.Key, item.Value));
+                bannerQueue.Dequeue();
             }
             bannerRunning = false;
         }
@@ -218,6 +222,7 @@ namespace Mirelix
             {
                 // 溜めの間も次状態をブロックするための空オブジェクト。
                 current = new GameObject("BannerPreShowBlocker");
+                bannerCurrent = current;
                 // This empty object holds slot.ActivityObject for the lead-in, so the next state
                 // stays blocked before any badge exists. With a lead-in of 0 nothing blocks until
                 // the first badge is spawned.
@@ -235,6 +240,7 @@ namespace Mirelix
                 slot.ActivityObject = go;
                 var prev = current;
                 current = go;
+                bannerCurrent = go;
                 if (prev) Destroy(prev);
                 if (logEvents) Debug.Log("[BonusFX] badge prefab: " + prefab.name);
                 // The x10/x5 badge is the BonusGame phase beginning -> background -> glow.
@@ -255,6 +261,7 @@ namespace Mirelix
             // ActivityObject is cleared before BannerEnd fires, so handlers of BannerEnd see the
             // slot already unblocked.
             slot.ActivityObject = null;
+            bannerCurrent = null;
             BannerEnd?.Invoke(key);
             if (logEvents) Debug.Log("[BonusFX] banner end: " + key);
         }
@@ -401,6 +408,8 @@ namespace Mirelix
                 bonus.JackpotChanceStarted += OnJackpotChance;
                 bonus.JackpotWon += OnJackpotWon;
             }
+            // Resume any banners still queued when the component was disabled.
+            if (!bannerRunning && bannerQueue.Count > 0) StartCoroutine(RunBannerQueue());
         }
 
         private void OnDisable()
@@ -418,6 +427,19 @@ namespace Mirelix
                 bonus.BonusRoundStarted -= OnBonusRoundStarted;
                 bonus.JackpotChanceStarted -= OnJackpotChance;
                 bonus.JackpotWon -= OnJackpotWon;
+            }
+            // Deactivation stops the banner coroutines, so a disable of any kind stops them here; the
+            // running banner is cleaned up and the queue restarts with it on enable.
+            if (bannerRunning)
+            {
+                StopAllCoroutines();
+                bannerRunning = false;
+                if (bannerCurrent != null)
+                {
+                    if (slot != null && slot.ActivityObject == bannerCurrent) slot.ActivityObject = null;
+                    Destroy(bannerCurrent);
+                    bannerCurrent = null;
+                }
             }
         }
     }
