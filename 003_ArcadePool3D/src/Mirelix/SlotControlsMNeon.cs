@@ -20,12 +20,12 @@ namespace Mirelix{
 		int maxAutoSpins = int.MaxValue;
 		
 		[Header("OUTPUT:")]
-		TMP_Text LineBetSumText;
+		[SerializeField] TMP_Text LineBetSumText;
 		[SerializeField] TMP_Text TotalBetSumText;
 		[SerializeField] TMP_Text LinesCountText;	
 		[SerializeField] TMP_Text FreeSpinCountText;
-		TMP_Text AutoSpinsCountText;
-		TMP_Text balanceAmountText;
+		[SerializeField] TMP_Text AutoSpinsCountText;
+		[SerializeField] TMP_Text balanceAmountText;
 		[SerializeField] TMP_Text WinAmountText;
 		[SerializeField] string totalBetFieldPrefix = "";
 		[SerializeField] string freeSpinsCountPrefix = "";
