@@ -250,9 +250,9 @@ namespace Mirelix{
 		/// </summary>
 		public void ShowFortuneWheel(bool autoStart) {
 			// Unlike ShowFortuneWheel(), this does not set ActivityObject.
-			Instantiator.Create(autoStartMiniGame);
+			Instantiator.Create(autoStart);
 			if (Instantiator.MiniGame) {
-				Instantiator.MiniGame.SetBlocked(autoStartMiniGame, autoStartMiniGame);
+				Instantiator.MiniGame.SetBlocked(autoStart, autoStart);
 				
 				Instantiator.SpinResultEvent -= FortuneWheelWinHandler;
 				Instantiator.SpinResultEvent += FortuneWheelWinHandler;
@@ -282,9 +282,8 @@ namespace Mirelix{
 			Instantiator.Create(autoStartMiniGame);
 			Instantiator.MiniGame.SetBlocked(autoStartMiniGame, autoStartMiniGame);
 
-			Instantiator.SpinResultEvent +=  (coins,isBigWin)=> {
-				MPlayer.AddCoins(coins);
-			};
+			Instantiator.SpinResultEvent -= FortuneWheelWinHandler;
+			Instantiator.SpinResultEvent += FortuneWheelWinHandler;
 		}
 		
 		public void LineEvent_AAA() {
