@@ -164,7 +164,9 @@ namespace Baccarat.Adapters
                 };
                 // JoinOrCreate may throw; the catch below turns a failed join into an error plus a
                 // Disconnected result instead of leaving the session hanging.
-                room = await client.JoinOrCreate<BaccaratStateSchema>("baccarat", opts);
+                var joined = await client.JoinOrCreate<BaccaratStateSchema>("baccarat", opts);
+                if (disposeRequested) { try { joined.Leave(); } catch { } return; }
+                room = joined;
                 ownSessionId = room.SessionId;
                 Debug.Log($"[BaccaratSession] joined room id={room.RoomId} session={ownSessionId}");
                 AttachRoomHandlers();
@@ -289,13 +291,15 @@ namespace Baccarat.Adapters
             try
             {
                 reconnectCts?.Cancel();                    // 重连中又断 → 上一次还在跑的取消
-                reconnectCts = new System.Threading.CancellationTokenSource();
+                var cts = reconnectCts = new System.Threading.CancellationTokenSource();
                 // Reset before the new room exists, so the first snapshot after reconnect passes
                 // the prevPhase == "" check in OnStateChange and resyncs the FSM.
                 prevPhase = "";                            // 让重连后第一份 state 当作初次到场处理
                 // client is not cleared here; if Dispose ran meanwhile and nulled it, this throws
                 // and ends in the failure branch.
-                room = await client.Reconnect<BaccaratStateSchema>(token);
+                var rejoined = await client.Reconnect<BaccaratStateSchema>(token);
+                if (cts.IsCancellationRequested || disposeRequested) { try { rejoined.Leave(); } catch { } return; }
+                room = rejoined;
                 ownSessionId = room.SessionId;
                 AttachRoomHandlers();
                 // The flag is cleared before ReconnectEnd is published, so handlers read a
@@ -519,7 +523,7 @@ namespace Baccarat.Adapters
             if (phaseStr == "closed" && !finishedFired)
             {
                 finishedFired = true;
-                OnSessionFinished?.Invoke(new SessionResult(Chips, RoundIndex, isPvp: true,
+                OnSessionFinished?.Invoke(new SessionResult(self != null ? self.chips : Chips, RoundIndex, isPvp: true,
                     endReason: ClassifyEndReasonAtClose(self)));
             }
 
