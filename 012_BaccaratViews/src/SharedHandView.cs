@@ -173,8 +173,8 @@ namespace Baccarat.Views
                 if (bankerCards[i] != null) UnityEngine.Object.Destroy(bankerCards[i]);
             bankerCards.Clear();
 
-            // (前 round の持ち越し flag リーク防止): busy 通知済み flag も reset
-            lastNotifiedBusy = false;
+            // (前 round の持ち越し flag リーク防止): busy 通知済みなら drain を通知して reset
+            NotifyBusyIfNeeded(false);
         }
 
         /// <summary>server の final 手札を見て、未 enqueue の新カードを queue に積む。

@@ -42,8 +42,8 @@ namespace Baccarat.Adapters.Fsm
         internal IGameSession Session => session;
 
         /// <summary>
-        /// Entry point for server phase changes. Only a change away from Dealing is deferred, and
-        /// only while the deal queue is busy; every other change transitions immediately.
+        /// Entry point for server phase changes. A change away from Dealing, and any change after a
+        /// deferred one, is deferred only while the deal queue is busy; every other change transitions immediately.
         /// </summary>
         public void OnRawPhaseChange(RoundPhase prev, RoundPhase next)
         {
@@ -52,11 +52,11 @@ namespace Baccarat.Adapters.Fsm
             // 退避して、DealQueueDrained event 受信時に resume する。
             // 自然な流し込み順は保証される (= snapshot path で phase が飛んでも dealing 演出を最後まで
             // 再生してから次の outer に進む)。
-            if (dealQueueBusy && prev == RoundPhase.Dealing && next != RoundPhase.Dealing)
+            if (dealQueueBusy && ((prev == RoundPhase.Dealing && next != RoundPhase.Dealing) || pendingNextPhase != null))
             {
                 DebugLog?.Invoke($"[FSM] DEFER phase change {prev}→{next} (dealQueueBusy)");
                 // Example: Dealing→Showdown then Showdown→Intermission while busy. The second call
-                // has prev Showdown, so it is not deferred and transitions at once.
+                // finds a pending phase, so it is deferred too and replaces the pending one.
                 pendingNextPhase = next;
                 return;
             }
