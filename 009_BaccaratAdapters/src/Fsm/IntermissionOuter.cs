@@ -76,13 +76,14 @@ namespace Baccarat.Adapters.Fsm
         public override void ForceComplete(BaccaratPresentationFsm fsm)
         {
             // pending な BustOut を全 drain して End 相当として捨てる (= ForceComplete は teardown 用)。
-            while (pendingBustOuts > 0)
+            int remaining = pendingBustOuts;
+            pendingBustOuts = 0;
+            while (remaining > 0)
             {
-                // Uses seat -1 because the real seat is not tracked. The handler is re-entered
-                // here, which also decrements; combined with this loop's decrement, each iteration
-                // can drop the count by 2, and the guard stops it at zero.
+                // Uses seat -1 because the real seat is not tracked. The count is cleared before
+                // publishing, so a re-entered handler leaves it at zero and every End is sent.
                 fsm.Publish(new BustOutEnd(-1));
-                pendingBustOuts--;
+                remaining--;
             }
             inner = Inner.Complete;
         }
