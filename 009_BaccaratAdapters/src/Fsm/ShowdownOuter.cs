@@ -85,9 +85,9 @@ namespace Baccarat.Adapters.Fsm
                 case Inner.TotalReveal:    fsm.Publish(new TotalRevealEnd());    goto case Inner.WinnerBadge;
                 case Inner.WinnerBadge:    fsm.Publish(new WinnerBadgeEnd());    goto case Inner.CommissionCalc;
                 case Inner.CommissionCalc: fsm.Publish(new CommissionCalcEnd()); goto case Inner.PayoutFlight;
-                // The PayoutFlight case publishes ShowdownEnd itself, since the re-entrant handler
-                // runs before inner is set to Complete.
-                case Inner.PayoutFlight:   fsm.Publish(new PayoutFlightEnd());   fsm.Publish(new ShowdownEnd()); break;
+                // The PayoutFlight case publishes ShowdownEnd itself only when the handler has not
+                // already reached Complete and published it.
+                case Inner.PayoutFlight:   fsm.Publish(new PayoutFlightEnd());   if (inner != Inner.Complete) fsm.Publish(new ShowdownEnd()); break;
                 default: break;
             }
             inner = Inner.Complete;
