@@ -77,7 +77,7 @@ namespace Baccarat.Views
             rt.localScale = normal;
             // SetLink ties the sequence to the button's GameObject, so destroying the chip also
             // kills the tween instead of leaving it on a dead transform.
-            var seq = DOTween.Sequence().SetLink(rt.gameObject);
+            var seq = DOTween.Sequence().SetTarget(rt).SetLink(rt.gameObject);
             // With the defaults a selected chip dips from 1.15 to 1.15 × 0.82 ≈ 0.94 over 0.06 s,
             // then springs back over 0.32 s.
             seq.Append(rt.DOScale(normal * pressedScale, pressDuration).SetEase(Ease.OutQuad));
