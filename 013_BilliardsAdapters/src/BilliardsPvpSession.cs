@@ -39,7 +39,7 @@ namespace Billiards.Adapters
             public float z;
             public bool pocketed;
             /// <summary>
-            /// Never filled by Balls() or sent by SendShotClip, so it stays at the default all-zero
+            /// Never filled by Balls(), so it stays at the default all-zero
             /// quaternion unless a caller sets it.
             /// </summary>
             public UnityEngine.Quaternion rot;
@@ -272,6 +272,7 @@ namespace Billiards.Adapters
                         payloadBalls.Add(new Dictionary<string, object>
                         {
                             ["i"] = b.id, ["x"] = b.x, ["z"] = b.z, ["a"] = b.pocketed ? 0 : 1,
+                            ["qx"] = b.rot.x, ["qy"] = b.rot.y, ["qz"] = b.rot.z, ["qw"] = b.rot.w,
                         });
                     payloadFrames.Add(new Dictionary<string, object> { ["b"] = payloadBalls });
                 }
