@@ -35,6 +35,7 @@ namespace Blackjack.Views
         private GameObject backObject;
         private Tween flipTween;
         private Tween dealTween;
+        private Vector3 flipRestoreScale;
 
         /// <summary>
         /// face/back の GameObject を設定し、現在の表裏状態を反映する。
@@ -129,6 +130,7 @@ namespace Blackjack.Views
             // The current scale becomes the restore target. A flip started during a deal scale pop
             // reopens only to that partial scale.
             Vector3 targetScale = transform.localScale;
+            flipRestoreScale = targetScale;
             // Any axis component above 0.5 is collapsed to zero. With axis (0,0,1) and scale
             // (1,1,1), the squashed scale is (1,1,0).
             Vector3 squashedScale = new Vector3(
@@ -180,7 +182,10 @@ namespace Blackjack.Views
         private void KillFlip()
         {
             if (flipTween != null && flipTween.IsActive())
+            {
                 flipTween.Kill(false);
+                transform.localScale = flipRestoreScale;
+            }
             flipTween = null;
         }
 
