@@ -95,7 +95,8 @@ namespace FenmeLia.Shared.Views
             {
                 // Also searches inactive children, since the player may sit on a disabled child of
                 // the prefab.
-                var fb = go.GetComponent<MMF_Player>() ?? go.GetComponentInChildren<MMF_Player>(true);
+                var fb = go.GetComponent<MMF_Player>();
+                if (fb == null) fb = go.GetComponentInChildren<MMF_Player>(true);
                 if (fb != null) fb.PlayFeedbacks();
             }
             return go;
