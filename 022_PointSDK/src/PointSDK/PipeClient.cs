@@ -120,7 +120,8 @@ namespace PointSDK
             {
                 // The check and the set happen under the lock, so two concurrent Connect calls
                 // cannot both start a loop thread.
-                if (IsConnected || connecting) return;
+                var running = connectThread;
+                if (IsConnected || connecting || (running != null && running.IsAlive && cts != null && !cts.IsCancellationRequested)) return;
                 connecting = true;
             }
 
@@ -733,12 +734,19 @@ namespace PointSDK
 
             // CompleteAdding comes first so the blocked consumer ends, and any Enqueue that races
             // with this throws and answers with null.
-            try { writeQueue?.CompleteAdding(); }
+            var pendingQueue = writeQueue;
+            try { pendingQueue?.CompleteAdding(); }
             catch (Exception e)
             {
                 if (isReconnectPath) Debug.LogWarning("[DIAG] CleanupStream: CompleteAdding failed: " + e.Message);
             }
             writeQueue = null;
+            // Requests still waiting in the queue are answered with null so no caller waits forever.
+            if (pendingQueue != null)
+            {
+                while (pendingQueue.TryTake(out PipeRequest pending))
+                    pending.ResponseCallback?.Invoke(null);
+            }
 
             // Pending I/O is cancelled before the dispose calls below close the handle, since the
             // handle cannot be used once it is closed.
