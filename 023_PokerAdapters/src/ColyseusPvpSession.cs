@@ -307,6 +307,7 @@ namespace Poker.Adapters {
                     if (disposeRequested || ct.IsCancellationRequested) break;
                     var reclaimed = await client.Reconnect<PokerStateSchema>(token);
                     if (reclaimed == null) { attempt++; continue; }
+                    if (disposeRequested || ct.IsCancellationRequested) { _ = reclaimed.Leave(true); break; }
                     room = reclaimed;
                     ownSessionId = room.SessionId;
                     // AttachRoomHandlers disposes and recreates the EventBus subscriptions, so the
