@@ -31,6 +31,7 @@ namespace Poker.Adapters.Fsm
         /// </summary>
         int revealExpected;
         int revealComplete;
+        readonly HashSet<int> revealedSeats = new HashSet<int>();
 
         /// <summary>
         /// The ShowdownEnd / pot-distribute chain has closed. Prevents
@@ -86,8 +87,11 @@ namespace Poker.Adapters.Fsm
             {
                 // Remaining RevealEnd events go out before ShowdownEnd so listeners see reveals
                 // close in order.
-                if (isSkipPath) CompletePendingSkipPathRevealEnds(fsm);
-                FireShowdownEndAndPotChain(fsm);
+                if (isSkipPath && revealComplete < revealExpected)
+                {
+                    CompletePendingSkipPathRevealEnds(fsm);
+                    FireShowdownEndAndPotChain(fsm);
+                }
                 // FireShowdownEndAndPotChain leaves the chain open when a session exists, because
                 // it waits for chips-to-winner, so the end is published here instead.
                 if (!chainComplete)
@@ -146,6 +150,7 @@ namespace Poker.Adapters.Fsm
             // RevealEnd is forwarded for any seat, so a duplicate rank event for one seat still
             // advances the count.
             fsm.Publish(new RevealEnd(seat, rank, desc));
+            revealedSeats.Add(seat);
             revealComplete++;
             if (revealComplete >= revealExpected)
                 FireShowdownEndAndPotChain(fsm);
@@ -218,16 +223,15 @@ namespace Poker.Adapters.Fsm
         {
             var sess = fsm.Session;
             if (sess == null) return;
-            // Assumes the first revealComplete seats in the rebuilt list have already revealed;
-            // only the rest get RevealEnd here.
-            int start = revealComplete;
+            // Seats that have already revealed are skipped; only the rest get RevealEnd here.
             var seats = new List<int>(6);
             if (!sess.Folded) seats.Add(sess.MySeatIndex);
             foreach (var rp in sess.OtherPlayers)
                 if (!rp.Folded) seats.Add(rp.SeatIndex);
-            for (int i = start; i < seats.Count; i++)
+            for (int i = 0; i < seats.Count; i++)
             {
                 int seat = seats[i];
+                if (revealedSeats.Contains(seat)) continue;
                 HandRanking rank = seat == sess.MySeatIndex ? sess.HandRank : ResolveSeatHandRank(sess, seat);
                 string desc = seat == sess.MySeatIndex ? sess.HandDescription : ResolveSeatHandDesc(sess, seat);
                 fsm.Publish(new RevealEnd(seat, rank, desc));
@@ -271,6 +275,7 @@ namespace Poker.Adapters.Fsm
             isSkipPath = false;
             revealExpected = 0;
             revealComplete = 0;
+            revealedSeats.Clear();
             chainComplete = false;
             fsm.Publish(new PhaseEnter(RoundPhase.Intermission));
 
