@@ -288,17 +288,19 @@ namespace Poker.Views
             // them at y = 82, and its label 20 higher at y = 102.
             var btnYOrigin = 22f;
 
-            // MakeButton names each object "Btn_" plus the localized label. The resulting object
-            // name therefore depends on the current locale text.
+            // MakeButton names each object "Btn_" plus the localized label, so each name is reset
+            // to the fixed name that TryBindToScene looks up.
             refs.btnPlay = MakeButton(
                 refs.root.transform, L10n.T("btn_play"),
                 new Vector2(-100.0f, btnYOrigin),
                 handlers.onPlay);
+            refs.btnPlay.gameObject.name = "Btn_PLAY";
 
             refs.btnFold = MakeButton(
                 refs.root.transform, L10n.T("btn_fold"),
                 new Vector2(100.0f, btnYOrigin),
                 handlers.onFold);
+            refs.btnFold.gameObject.name = "Btn_FOLD";
 
             // Draw and Next share the centre position with each other. Callers are expected to
             // show only one of the overlapping buttons at a time.
@@ -306,11 +308,13 @@ namespace Poker.Views
                 refs.root.transform, L10n.T("btn_draw"),
                 new Vector2(0.0f, btnYOrigin),
                 handlers.onDraw);
+            refs.btnDraw.gameObject.name = "Btn_DRAW";
 
             refs.btnNext = MakeButton(
                 refs.root.transform, L10n.T("btn_next"),
                 new Vector2(0.0f, btnYOrigin),
                 handlers.onNext);
+            refs.btnNext.gameObject.name = "Btn_NEXT";
 
             BuildAmountSlider(refs.root.transform, new Vector2(0f, btnYOrigin + 60f), ref refs);
 
