@@ -108,10 +108,10 @@ namespace Poker.Views
             if (spawnedBadge == null) return;
 
             var t = spawnedBadge.transform;
-            // Resets the transform to sit at the card's origin with unit scale.
-            t.localPosition = Vector3.zero;
+            // Places the badge above the card's origin with the configured scale.
+            t.localPosition = new Vector3(0f, badgeYOffset, 0f);
             t.localRotation = Quaternion.identity;
-            t.localScale = Vector3.one;
+            t.localScale = Vector3.one * badgeScaleMultiplier;
         }
 
         private void HideSelectedBadge()
