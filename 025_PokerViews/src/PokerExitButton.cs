@@ -45,6 +45,7 @@ namespace Poker.Views
                 // handlers that would fire more than once per press.
                 exitButton.onClick.RemoveAllListeners();
                 exitButton.onClick.AddListener(OnExitClicked);
+                exitButton.interactable = true;
             }
             if (confirmYesButton != null)
             {
