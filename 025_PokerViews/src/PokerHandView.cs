@@ -422,6 +422,15 @@ namespace Poker.Views
                 if (captured != null)
                     UnityEngine.Object.Destroy(captured);
             });
+            // The slot is already empty, so the sequence destroys the card itself if it is killed
+            // before the slide completes.
+            var prevSeqKill = seq.onKill;
+            seq.OnKill(() =>
+            {
+                prevSeqKill?.Invoke();
+                if (captured != null)
+                    UnityEngine.Object.Destroy(captured);
+            });
         }
 
         public void DiscardAndReplace(int handIndex, Card replacement, Action onComplete = null)

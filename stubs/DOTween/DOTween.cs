@@ -28,7 +28,8 @@ namespace DG.Tweening
         internal bool active = true, started, completed, independent, inSequence;
         internal GameObject link;
         public object target;
-        internal TweenCallback onComplete, onKill, onUpdate, onStart;
+        internal TweenCallback onComplete, onUpdate, onStart;
+        public TweenCallback onKill;
 
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : delay + duration * loops;
 
