@@ -90,6 +90,8 @@ namespace Poker.Views
         [Tooltip("飛行中のアーク高さ (world unit、midpoint で +Y にこの分持ち上げる)。0 で直線。")]
         [SerializeField] private float chipsToWinnerArcHeight = 0.15f;
         private bool chipsToWinnerInFlight;
+        // 飛行中に来た ante 要求は ChipsToWinnerEnd の後で spawn する。
+        private bool anteDeferredForWinnerEnd;
 
         // 手番 seat の highlight。
         //   - 点灯: DrawTurnBegin / BetTurnBegin。前 actor が点灯中なら pendingHighlightSeat に保留。
@@ -553,6 +555,8 @@ namespace Poker.Views
             if (chipsToWinnerInFlight)
             {
                 UnityEngine.Debug.Log("[TableView] OnPhaseEnter(Dealing): SKIP cleanup — chipsToWinnerInFlight=true (ChipsToWinner anim still running; End handler will cleanup)");
+                anteDeferredForWinnerEnd = true;
+                return;
             }
             else
             {
@@ -568,6 +572,11 @@ namespace Poker.Views
             for (int s = 0; s < 6; s++) ClearPersistentBetChips(s);
             chipsToWinnerInFlight = false;
             UnityEngine.Debug.Log("[TableView] OnChipsToWinnerEnd: cleanup done, chipsToWinnerInFlight=false");
+            if (anteDeferredForWinnerEnd)
+            {
+                anteDeferredForWinnerEnd = false;
+                TrySpawnAnteForCurrentRound();
+            }
         }
 
         private void OnBetPlaceBegin(BetPlaceBegin evt)
@@ -587,6 +596,11 @@ namespace Poker.Views
             // The ante may start from AnteCollectBegin or from PhaseEnter(Dealing). The RoundIndex
             // guard makes the first one spawn and the second do nothing.
             if (session != null && anteSpawnedForRound == session.RoundIndex) return;
+            if (chipsToWinnerInFlight)
+            {
+                anteDeferredForWinnerEnd = true;
+                return;
+            }
             for (int s = 0; s < 6; s++) ClearPersistentBetChips(s);
             TrySpawnAnteForCurrentRound();
         }
