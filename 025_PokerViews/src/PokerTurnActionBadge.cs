@@ -134,6 +134,7 @@ namespace Poker.Views
         /// raise.
         /// </summary>
         private int prevRaisesThisRound;
+        private readonly Dictionary<int, int> tableBetAtTurnBegin = new Dictionary<int, int>(6);
 
         /// <summary>
         /// Bet フェーズの 1 ターンぶんの遅延安全策。 1 フレーム (<c>yield return null</c>) 待ってから
@@ -224,7 +225,8 @@ namespace Poker.Views
                 text = L10n.T("action_check");
                 color = new Color(0.55f, 0.85f, 0.85f);
             }
-            else if (currentBet == tableBet)
+            else if (currentBet == tableBet
+                     && !(tableBetAtTurnBegin.TryGetValue(seat, out int tableBetBefore) && tableBet > tableBetBefore))
             {
                 kind = ActionKind.Call;
                 text = string.Format(L10n.T("action_call_amount"), currentBet);
@@ -865,6 +867,7 @@ namespace Poker.Views
                 if (ev.Phase != RoundPhase.Bet) return;
                 betBadgeFiredForSeat.Clear();
                 betChipAnimInFlightSeats.Clear();
+                tableBetAtTurnBegin.Clear();
                 // Raise 検知用に prevRaisesThisRound を現在値で初期化。
                 prevRaisesThisRound = session?.RaisesThisRound ?? 0;
                 UnityEngine.Debug.Log(
@@ -874,6 +877,7 @@ namespace Poker.Views
             // 各 Bet turn 開始時に seat 単位の発火 flag を解放し、 次の TryFireBetBadge に新規発火を許可する。
             subs.Add(eventBus.Subscribe<BetTurnBegin>(ev =>
             {
+                tableBetAtTurnBegin[ev.Seat] = session?.TableCurrentBet ?? 0;
                 // Remove returns false when the seat had not fired, so the log only appears when a
                 // flag was really released. This lets the same seat get a new badge on each Bet
                 // turn.
