@@ -80,7 +80,7 @@ namespace Poker.Views.StateComponents
             });
 
             // The win/lose reveal drives the next step. WinLoseRevealEnd is published only after
-            // this player completes, or right away when no player is assigned.
+            // this player completes, or right away when no player is assigned or it does not start.
             Subscribe<WinLoseRevealBegin>(ev =>
             {
                 Log("WinLoseRevealBegin winners=[" + string.Join(",", ev.WinnerSeats ?? new int[0]) + "]");
@@ -92,10 +92,12 @@ namespace Poker.Views.StateComponents
                     mmfOnWinLoseRevealBegin.Events.TriggerMMFeedbacksEvents = true;
                     // MMF 完了時に WinLoseRevealEnd を publish する一度切りの listener。
                     UnityEngine.Events.UnityAction onComplete = null;
+                    bool completed = false;
                     // The handler removes itself before publishing, so a later reveal does not
                     // publish twice from an old listener.
                     onComplete = () =>
                     {
+                        completed = true;
                         mmfOnWinLoseRevealBegin.Events.OnComplete.RemoveListener(onComplete);
                         Log("WinLoseReveal MMF OnComplete → publishing WinLoseRevealEnd (event-driven)");
                         bus?.Publish(new WinLoseRevealEnd());
@@ -104,6 +106,7 @@ namespace Poker.Views.StateComponents
                     // play call is still caught.
                     mmfOnWinLoseRevealBegin.Events.OnComplete.AddListener(onComplete);
                     SafePlay(mmfOnWinLoseRevealBegin);
+                    if (!completed && !mmfOnWinLoseRevealBegin.IsPlaying) onComplete();
                 }
                 else
                 {
