@@ -37,6 +37,7 @@ namespace Roulette.Views
 
         int activeAmount = 5;
         bool bettingOpen;
+        bool betsCommitted;
 
         // (BetTypeCode, Target) → クリックで配置した合計（CLEAR で UndoBet するため）
         readonly Dictionary<(int, int), int> staked = new Dictionary<(int, int), int>();
@@ -888,7 +889,9 @@ namespace Roulette.Views
             // Accepts at most one bet per frame, so a single tap that reaches two overlapping spot
             // colliders in the same frame places only one chip.
             if (Time.frameCount == lastAcceptedBetFrame) return;
-            // A click goes through when either the local flag is open or the view still reports
+            // Once this round's bets are committed, no further clicks are taken.
+            if (betsCommitted) return;
+            // Otherwise a click goes through when either the local flag is open or the view still reports
             // the "betting" phase. The phase check covers the case where this controller was bound
             // before the BettingBegin event arrived.
             if (!bettingOpen)
@@ -941,7 +944,7 @@ namespace Roulette.Views
 
         void OnClearClicked()
         {
-            if (input == null) return;
+            if (input == null || betsCommitted) return;
             // Each key is undone with its summed amount, matching how the amounts were accumulated
             // in OnSpotClicked.
             foreach (var kv in staked) session.UndoBet(kv.Key.Item1, kv.Key.Item2, kv.Value);
@@ -953,17 +956,19 @@ namespace Roulette.Views
 
         void OnDoneClicked()
         {
-            if (input == null) return;
+            if (input == null || betsCommitted) return;
             // Commit and stop accepting further clicks for this round.
             session.CommitBets();
-            // Only the local flag closes here. The phase check in OnSpotClicked still decides
-            // while the view reports "betting".
+            // The committed flag also stops the phase check in OnSpotClicked from accepting
+            // clicks while the view still reports "betting".
             bettingOpen = false;
+            betsCommitted = true;
         }
 
         void OnBettingBegin()
         {
             bettingOpen = true;
+            betsCommitted = false;
             staked.Clear();
             localTotal = 0;
             ClearChipMarkers();
