@@ -108,10 +108,10 @@ namespace Roulette.Views
         {
             string resolvedEndpoint = s != null ? s.ServerEndpoint : endpoint;
             string resolvedRoom = s != null ? s.RoomCode : roomCode;
-            // A launcher session that is not Pvp still uses the Inspector mode, so only "pvp" or
-            // "solo" ever comes out.
-            resolvedMode = s != null && s.Mode == LaunchMode.Pvp
-                ? "pvp"
+            // A launcher session decides the mode itself; the Inspector mode applies only without one,
+            // so only "pvp" or "solo" ever comes out.
+            resolvedMode = s != null
+                ? (s.Mode == LaunchMode.Pvp ? "pvp" : "solo")
                 : (mode == "pvp" ? "pvp" : "solo");
             resolvedPlayerName = s != null ? s.PlayerName : playerName;
 
