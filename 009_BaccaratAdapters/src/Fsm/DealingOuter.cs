@@ -156,8 +156,9 @@ namespace Baccarat.Adapters.Fsm
                 case Inner.PlayerThirdDeal:   fsm.Publish(new PlayerThirdDealEnd());          goto case Inner.BankerThirdCheck;
                 case Inner.BankerThirdCheck:  fsm.Publish(new BankerThirdCheckEnd(false));    goto case Inner.BankerThirdDeal;
                 case Inner.BankerThirdDeal:   fsm.Publish(new BankerThirdDealEnd());          goto case Inner.Settle;
-                // Settle is forced with placeholder totals 0/0 and Player as the winner.
-                case Inner.Settle:            fsm.Publish(new SettleEnd(0, 0, WinningSide.Player)); fsm.Publish(new DealEnd()); break;
+                // Settle is forced with placeholder totals 0/0 and Player as the winner. DealEnd is
+                // published here only when the SettleEnd handler has not already reached Complete and published it.
+                case Inner.Settle:            fsm.Publish(new SettleEnd(0, 0, WinningSide.Player)); if (inner != Inner.Complete) fsm.Publish(new DealEnd()); break;
                 default: break;
             }
             inner = Inner.Complete;
