@@ -152,7 +152,9 @@ namespace Poker.Adapters {
                     ["name"] = playerName,
                     ["code"] = roomCode
                 };
-                room = await client.JoinOrCreate<PokerStateSchema>("poker", options);
+                var joined = await client.JoinOrCreate<PokerStateSchema>("poker", options);
+                if (disposeRequested) { _ = joined.Leave(true); return; }
+                room = joined;
                 ownSessionId = room.SessionId;
                 Debug.Log("[PokerSession] joined room id=" + room.RoomId + " session=" + ownSessionId);
                 AttachRoomHandlers();
@@ -753,7 +755,7 @@ namespace Poker.Adapters {
             // Session end on closed, fired once.
             if (phaseStr == "closed" && !finishedFired) {
                 finishedFired = true;
-                OnSessionFinished?.Invoke(new SessionResult(Chips, RoundIndex, true,
+                OnSessionFinished?.Invoke(new SessionResult(self != null ? self.chips : Chips, RoundIndex, true,
                     ClassifyEndReasonAtClose(self)));
             }
 
