@@ -709,11 +709,14 @@ namespace Blackjack.Adapters
                 BlackjackLog.Log($"PVP Connect: endpoint={endpoint} player={playerName} room={code}");
                 client = new ColyseusClient(endpoint);
                 // JoinOrCreate: pick any waiting room; if none, create one. Give the client a name + code.
-                room = await client.JoinOrCreate<BlackjackStateSchema>("blackjack", new Dictionary<string, object>
+                var joined = await client.JoinOrCreate<BlackjackStateSchema>("blackjack", new Dictionary<string, object>
                 {
                     { "name", playerName },
                     { "code", code },
                 });
+                // A room joined after a dispose is left at once.
+                if (disposed) { _ = joined.Leave(true); return; }
+                room = joined;
                 // The session id must be stored before any state change is handled, since self
                 // detection compares against it.
                 ownSessionId = room.SessionId;
@@ -796,8 +799,11 @@ namespace Blackjack.Adapters
         }
         public System.Threading.Tasks.Task DisposeAsync() => DisposeAsyncCore();
 
+        bool disposed;
+
         async System.Threading.Tasks.Task DisposeAsyncCore()
         {
+            disposed = true;
             // Chat is detached first, so its callbacks stop using the room before it is left.
             QuickChatRelay.Detach();
             if (room != null)
