@@ -32,10 +32,10 @@ namespace Poker.Adapters.Fsm
         int revealExpected;
         int revealComplete;
         /// <summary>
-        /// Seats are listed as own seat first and then OtherPlayers; CompletePendingRevealEnds uses
-        /// this order to know which seats are still unrevealed.
+        /// Seats are listed as own seat first and then OtherPlayers.
         /// </summary>
         readonly List<int> activeSeats = new List<int>(6);
+        readonly HashSet<int> revealedSeats = new HashSet<int>();
 
         public override string Name => "Showdown";
         public override string CurrentInnerName => inner.ToString();
@@ -249,6 +249,7 @@ namespace Poker.Adapters.Fsm
             // Only Inner.Revealing accepts per-seat RevealEnd.
             if (inner != Inner.Revealing) return;
             fsm.Publish(new RevealEnd(seat, rank, desc));
+            revealedSeats.Add(seat);
             revealComplete++;
             // revealExpected 0 means no seat list was built, e.g. no session, so the first rank
             // event ends the reveals.
@@ -271,11 +272,11 @@ namespace Poker.Adapters.Fsm
         {
             var sess = fsm.Session;
             if (sess == null) return;
-            // Seats from index revealComplete onward are assumed unrevealed; this holds only when
-            // reveals complete in activeSeats order.
-            for (int i = revealComplete; i < activeSeats.Count; i++)
+            // Seats that have already revealed are skipped; only the rest get RevealEnd here.
+            for (int i = 0; i < activeSeats.Count; i++)
             {
                 int seat = activeSeats[i];
+                if (revealedSeats.Contains(seat)) continue;
                 HandRanking rank = seat == sess.MySeatIndex ? sess.HandRank : ResolveSeatHandRank(sess, seat);
                 string desc = seat == sess.MySeatIndex ? sess.HandDescription : ResolveSeatHandDesc(sess, seat);
                 fsm.Publish(new RevealEnd(seat, rank, desc));
@@ -306,6 +307,7 @@ namespace Poker.Adapters.Fsm
             inner = fsm.Session != null ? Inner.DuelBadge : Inner.Revealing;
             revealComplete = 0;
             activeSeats.Clear();
+            revealedSeats.Clear();
             revealExpected = 0;
 
             // PhaseEnter is purely structural notification; Showdown.Inner
