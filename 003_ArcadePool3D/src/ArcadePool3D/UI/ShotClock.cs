@@ -85,7 +85,7 @@ namespace ArcadePool3D.UI
             if (InGameUI.Current != null)
                 InGameUI.Current.HidePower();
 
-            // 1st プレイヤーの色が割当済みならその色の球 (7 球落とし済みなら黒球も)、未割当なら全球が候補。
+            // 1st プレイヤーの色が割当済みならその色の球 (7 球落とし済みなら黒球も)、未割当なら黒球以外の全球が候補。
             var targets = new System.Collections.Generic.List<Transform>();
             foreach (var ball in gc.m_Balls)
             {
@@ -106,7 +106,8 @@ namespace ArcadePool3D.UI
                 }
                 else
                 {
-                    targets.Add(ball.transform);
+                    if (ball.m_Type != Ball.BallType.Black)
+                        targets.Add(ball.transform);
                 }
             }
 
