@@ -39,7 +39,9 @@ namespace Reversi.Views
             var countTransform = root.transform.Find("Count");
             if (countTransform != null) text = countTransform.GetComponent<TMP_Text>();
             // A Count text without a CanvasGroup gets one added, so every resolved text can fade.
-            if (text != null) group = text.GetComponent<CanvasGroup>() ?? text.gameObject.AddComponent<CanvasGroup>();
+            if (text == null) return;
+            group = text.GetComponent<CanvasGroup>();
+            if (group == null) group = text.gameObject.AddComponent<CanvasGroup>();
         }
 
         /// <summary>
