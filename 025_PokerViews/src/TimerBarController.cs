@@ -60,7 +60,9 @@ namespace Poker.Views
         {
             if (session == null || timerFill == null) return;
 
-            if (TryRenderSelfCountdown()) return;
+            // The local turn also resets the human tracker, so an opponent who acts again after it
+            // starts a fresh clock.
+            if (TryRenderSelfCountdown()) { otherHuman.Reset(); return; }
             // A negative CurrentActor means nobody is acting; the local seat is excluded because
             // its countdown is handled above.
             if (session.CurrentActor >= 0 && session.CurrentActor != session.MySeatIndex)
