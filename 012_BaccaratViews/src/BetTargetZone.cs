@@ -111,7 +111,7 @@ namespace Baccarat.Views
             transform.DOKill();
             transform.localScale = baseScale;
             // The link to the GameObject kills the sequence when the zone is destroyed.
-            var seq = DOTween.Sequence().SetLink(gameObject);
+            var seq = DOTween.Sequence().SetTarget(transform).SetLink(gameObject);
             seq.Append(transform.DOScale(baseScale * popPressedScale, popPressDuration).SetEase(Ease.OutQuad));
             seq.Append(transform.DOScale(baseScale, popReleaseDuration).SetEase(Ease.OutBack, popBackOvershoot));
         }
