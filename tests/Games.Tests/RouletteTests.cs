@@ -103,6 +103,17 @@ namespace Games.Tests
         }
 
         [Fact]
+        public void CommittedBetsTakeNoMoreChipsOrUndoWhileTheTableStillBets()
+        {
+            Start(@"{ ""room"": ""roulette"", ""sessionId"": ""me"",
+                ""state"": { ""phase"": ""betting"", ""roundIndex"": 1, ""players.$session"": { ""sessionId"": ""me"", ""chips"": 100 } } }");
+            ToBetting();
+            Click("high17"); Click("BetSpinButton"); Click("red"); Click("BetClearButton"); Click("BetSpinButton");
+            Assert.Equal(new[] { "{\"action\":\"betPlace\",\"betType\":0,\"target\":17,\"amount\":5}" }, Actions);
+            Assert.Single(ScenarioServer.LastRoom.Sent, m => m.Type == "betCommit");
+        }
+
+        [Fact]
         public void WinningChipsGoToTheSeatAndLosingChipsLeaveTheTable()
         {
             Start(@"{ ""room"": ""roulette"", ""sessionId"": ""me"",
