@@ -190,6 +190,32 @@ namespace Games.Tests
         }
 
         [Fact]
+        public void TheChipsOfTheClosingPatchAreTheFinalChips()
+        {
+            Play(Betting + """
+                , { "after": 0.5, "set": { "phase": "intermission" } },
+                  { "after": 0.5, "set": { "phase": "closed", "players.$session.chips": 130 } }
+                """);
+            Assert.True(Until(() => !string.IsNullOrEmpty(Text("outcomeText")), 4));
+            Assert.Equal("+30 pt (OpponentsAllBusted)", Text("outcomeText"));
+        }
+
+        [Theory]
+        [InlineData("", RoundPhase.Intermission)]
+        [InlineData(""", { "after": 0.2, "set": { "phase": "betting", "roundIndex": 2 }, "remove": [ "playerHand.*", "bankerHand.*" ] }""", RoundPhase.Betting)]
+        public void PhasesThatComeWhileCardsAreDealtWaitForTheDeal(string then, RoundPhase last)
+        {
+            Play($$"""
+                { "after": 0.1, "set": { "phase": "dealing", "roundIndex": 1 } },
+                { "onMessage": "dealingReady", "add": { "playerHand": [ {{C(0, 2)}}, {{C(1, 3)}} ], "bankerHand": [ {{C(3, 13)}}, {{C(0, 3)}} ] } },
+                { "after": 0.5, "set": { "phase": "showdown", "playerTotal": 5, "bankerTotal": 3, "winningSide": 1 } },
+                { "after": 0.2, "set": { "phase": "intermission" } } {{then}}
+                """);
+            Assert.True(Until(() => Game?.Fsm?.CurrentPhase == last));
+            Assert.True(Logged("resume deferred phase change →" + last));
+        }
+
+        [Fact]
         public void QuickChatSendsThePhraseAndShowsBobsAnswerAtHisSeat()
         {
             Play(Betting + ", { \"onMessage\": \"qc\", \"send\": [ { \"type\": \"qc\", \"payload\": { \"sid\": \"bob\", \"key\": \"qc_react_1\" } } ] }");
