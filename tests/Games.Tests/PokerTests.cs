@@ -172,6 +172,27 @@ namespace Games.Tests
             Assert.Equal("Wow!", Host.Input.Find("Bubble_seat_3").GetComponentInChildren<TMP_Text>().text);
         }
 
+        [Fact]
+        public void TheNextHandDealtWhileTheFoldedPotStillFliesKeepsItsAnteAndPaysThePotOnce()
+        {
+            Play(Table("""
+                { "after": 0.5, "set": { "phase": "dealing", "roundIndex": 1, "pot": 10,
+                    "players.$session": { "chips": 95, "totalBet": 5, "hand": [
+                      { "suit": 0, "rank": 14 }, { "suit": 1, "rank": 14 }, { "suit": 2, "rank": 7 }, { "suit": 3, "rank": 4 }, { "suit": 0, "rank": 9 } ] },
+                    "players.bob": { "chips": 95, "totalBet": 5 } } },
+                { "after": 8, "set": { "players.bob.folded": true } },
+                { "after": 1, "set": { "phase": "intermission", "winnerSeatsCsv": "0", "winnerAmountsCsv": "10",
+                    "players.$session": { "chips": 105, "totalBet": 0, "roundResult": 1, "roundDelta": 5, "handRank": 1, "handDescription": "Pair of Aces" },
+                    "players.bob.totalBet": 0 } },
+                { "after": 2.4, "set": { "phase": "dealing", "roundIndex": 2, "pot": 10,
+                    "players.$session": { "chips": 100, "totalBet": 5 }, "players.bob": { "chips": 90, "totalBet": 5, "folded": false } } }
+                """));
+            Assert.True(Until(() => Logged("OnChipsToWinnerEnd: cleanup done")));
+            EngineLoop.Run(1f);
+            lock (Debug.Lines) Assert.Single(Debug.Lines, l => l.StartsWith("[Flow") && l.Contains("PotDistributeBegin"));
+            Assert.Contains(UnityEngine.Object.FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None), r => r.name.StartsWith("Chip3D_"));
+        }
+
         // ---- rules the jobs rest on ----
 
         [Fact]
