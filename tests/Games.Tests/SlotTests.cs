@@ -79,7 +79,7 @@ namespace Games.Tests
             Assert.True(Logged("[Slot] K K J / Cherry Cherry RePlay / J J J -> win 16 coins"));
             Assert.Equal(300 - 5 + 6 + 10, Coins);
             EngineLoop.Run(1f);
-            Assert.Equal(("16", "SPIN"), (Text("WinAmountText"), Text("SpinText")));
+            Assert.Equal(("16", "SPIN", "311"), (Text("WinAmountText"), Text("SpinText"), Text("balanceAmountText")));
         }
 
         [Fact]
