@@ -23,18 +23,18 @@ namespace Poker.Views
         [SerializeField] private TMP_Text outcomeText;
         [SerializeField] private TMP_Text scoreText;
         [SerializeField] private TMP_Text modeText;
-        [SerializeField] private TMP_Text playerNameText;       // #303 ソロモード
-        [SerializeField] private TMP_Text launcherNameText;     // #744 LAUNCHER経由
-        [SerializeField] private TMP_Text currentPointText;     // #1215 結果画面「現在ポイント」表示
+        [SerializeField] private TMP_Text playerNameText;       // ソロモード
+        [SerializeField] private TMP_Text launcherNameText;     // LAUNCHER経由
+        [SerializeField] private TMP_Text currentPointText;     // 結果画面「現在ポイント」表示
         [SerializeField] private Button backButton;
         [SerializeField] private Button exitButton;
 
-        // #1073 ゲーム結果受取時の SDK earn: PointSDKPersistent の PointEarner を本 View で使う
+        // ゲーム結果受取時の SDK earn: PointSDKPersistent の PointEarner を本 View で使う
         private PointEarner pointEarner;
 
         private void Awake()
         {
-            // #1073 PointEarner を runtime で取得
+            // PointEarner を runtime で取得
             pointEarner = FindFirstObjectByType<PointEarner>();
             if (pointEarner == null)
             {
@@ -54,9 +54,9 @@ namespace Poker.Views
                 if (outcomeText != null) outcomeText.text = L10n.T("no_result");
                 if (scoreText != null)   scoreText.text = L10n.T("no_session_msg");
                 if (modeText != null)    modeText.text = "";
-                // #1215: currentPointText も隠す
+                // currentPointText も隠す
                 if (currentPointText != null) currentPointText.gameObject.SetActive(false);
-                // #303/#744: 結果が無いシナリオでは両方非表示
+                // 結果が無いシナリオでは両方非表示
                 if (playerNameText != null)   playerNameText.gameObject.SetActive(false);
                 if (launcherNameText != null) launcherNameText.gameObject.SetActive(false);
                 return;
@@ -81,8 +81,8 @@ namespace Poker.Views
                 scoreText.text = BuildScoreText(session, result);
             }
 
-            // #744 LAUNCHER経由: launcher 名を表示し、label 行は隠す
-            // #303 ソロモード: session.PlayerName から (無ければ空文字)
+            // LAUNCHER経由: launcher 名を表示し、label 行は隠す
+            // ソロモード: session.PlayerName から (無ければ空文字)
             if (LauncherProfile.IsActive && launcherNameText != null)
             {
                 if (playerNameText != null && playerNameText.gameObject.activeSelf)
@@ -100,7 +100,7 @@ namespace Poker.Views
                     : session.PlayerName;
             }
 
-            // #1215 結果画面に「現在ポイント」を表示。
+            // 結果画面に「現在ポイント」を表示。
             // LauncherCurrentPoint が渡された場合はその値と gain 加算後の見込み値を表示する。
             // 値が無い場合は currentPointText を非表示。
             if (currentPointText != null)
@@ -117,7 +117,7 @@ namespace Poker.Views
                 }
             }
 
-            // #1073 ゲーム結果受取時の SDK earn: 共通 SDK Scene (PointSDKPersistent) で gain を earn する。
+            // ゲーム結果受取時の SDK earn: 共通 SDK Scene (PointSDKPersistent) で gain を earn する。
             // 最終チップが開始時の 100 から変わっていなければ勝敗は未設定とする。
             int sdkGain = result.Gain;
             bool? isWin = null;
@@ -151,7 +151,7 @@ namespace Poker.Views
 
         private string BuildScoreText(LauncherSession session, SessionResult result)
         {
-            // CR P-2 対応 (#322 / #324): RoomCode 行は modeText へ移管したため scoreText は
+            // RoomCode 行は modeText へ移管したため scoreText は
             // 終了理由 + 最終チップ + 対局数 + 純利益だけを保持する純粋なスコア行に戻す。
             var pt = L10n.T("pt");
             var reason = BuildReasonLine(result.EndReason);
