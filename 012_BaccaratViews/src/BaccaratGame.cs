@@ -74,7 +74,7 @@ namespace Baccarat.Views
             // PendingSession に server endpoint があれば優先。Title 経由（local HTTP login → onLaunch /
             // 参加したルーム作成 → PendingSession.Set + endpoint 据え置き）と 入室直行 / DemoHub
             // （LauncherBridge が URL ?server= / Editor で endpoint を埋めてから onLaunch）の両経路を
-            // 当 PC の dev サーバーに集約する (Implementation_Task §3-2)。BaccaratGame.endpoint
+            // 当 PC の dev サーバーに集約する。BaccaratGame.endpoint
             // Inspector 値は最終 fallback。
             string effectiveEndpoint = string.IsNullOrEmpty(launcherSession.ServerEndpoint) ? endpoint : launcherSession.ServerEndpoint;
 

@@ -11,7 +11,7 @@ using XNode;
 namespace Poker.Views
 {
     /// <summary>
-    /// Phase 1 (state only) + 発火パルス対応。
+    /// State の強調 + 発火パルス対応。
     ///
     /// 操作:
     /// 1. Inspector の Graph に命名済 .asset を D&D

@@ -189,7 +189,7 @@ namespace Poker.Views
 
         private IEnumerator RunDuelBadgeChain()
         {
-            // 2026-05-24 v2: 「chip を置いてる間は bet 演出を出さない」要件対応。
+            // 「chip を置いてる間は bet 演出を出さない」要件対応。
             // chip 配置 Begin/End observer + bet action badge Begin/End observer の両方が
             // 揃うまで待ってから DuelBadge を Publish。
             yield return WaitForAllChipPlaceAnimEndsOrTimeout(chipPlaceAnimWaitTimeoutSec);

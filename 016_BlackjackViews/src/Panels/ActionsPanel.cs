@@ -263,7 +263,7 @@ namespace Blackjack.Views.Panels
                 splitPromptRoot.SetActive(splitPromptVisible);
             }
 
-            // req 処理中の decision 種別ごとの、可視ボタン側の提示完了 ack（E8 段階2-a、共通実装 ButtonReadyAcker）
+            // req 処理中の decision 種別ごとの、可視ボタン側の提示完了 ack（共通実装 ButtonReadyAcker）
             UpdateButtonReadyAck(insuranceVisible, splitPromptVisible, normalVisible);
 
             // Activeは「ゲーム状態としてその操作が可能か」。
@@ -282,7 +282,7 @@ namespace Blackjack.Views.Panels
         }
 
         /// <summary>
-        /// req 処理中の decision 種別ごとに、決定 UI の提示完了 ack を ButtonReadyAcker.Tick に委譲する（E8 段階2-a）。
+        /// req 処理中の decision 種別ごとに、決定 UI の提示完了 ack を ButtonReadyAcker.Tick に委譲する。
         /// - insurance: insurance プロンプト表示中かつ insurancePromptRoot が active
         /// - split:     split プロンプト表示中かつ splitPromptRoot が active
         /// - playerAction/handAdvance: 通常ボタン表示中、Hit ボタンの ButtonShowHide が表示完了
