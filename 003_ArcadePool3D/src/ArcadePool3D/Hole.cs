@@ -77,11 +77,11 @@ namespace ArcadePool3D
                     gc.Fsm?.Raise(BilliardsEventKey.CueScratch);
 
                     // 白を落としたら手球の速度を即座に止める。
-                    var legacyCueBodyStop = other.gameObject.GetComponent<MainBall>().m_Body;
-                    if (legacyCueBodyStop != null)
+                    var cueBody = other.gameObject.GetComponent<MainBall>().m_Body;
+                    if (cueBody != null)
                     {
-                        legacyCueBodyStop.linearVelocity = Vector3.zero;
-                        legacyCueBodyStop.angularVelocity = Vector3.zero;
+                        cueBody.linearVelocity = Vector3.zero;
+                        cueBody.angularVelocity = Vector3.zero;
                     }
 
                     // オンラインはリモート再生中でなければリセットする。

@@ -123,15 +123,15 @@ namespace ArcadePool3D
 
         void RaiseShot()
         {
-            var go = GameControl.m_Current;
+            var gc = GameControl.m_Current;
             // The flag is set before the null check, so the first-impact wait starts even without
             // a state machine.
             AwaitingFirstImpact = true;
-            if (go == null || go.Fsm == null) return;
+            if (gc == null || gc.Fsm == null) return;
             // On the first ball, FIRST_STRIKE is raised before CUE_STRIKE.
-            if (go.isFirstBall)
-                go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.BreakShot);
-            go.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.ShotTaken);
+            if (gc.isFirstBall)
+                gc.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.BreakShot);
+            gc.Fsm.Raise(Billiards.Adapters.BilliardsEventKey.ShotTaken);
         }
     }
 }

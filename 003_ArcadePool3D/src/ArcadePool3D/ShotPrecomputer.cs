@@ -151,8 +151,8 @@ namespace ArcadePool3D
                 // Cue ball scratch: put the cue ball back at the respawn spot and record that frame
                 if (res.cueScratched)
                 {
-                    var gsN = GameControl.m_Current;
-                    Vector3 respawn = gsN != null ? gsN.CueRespawnSpot() : mainBegin;
+                    var gc = GameControl.m_Current;
+                    Vector3 respawn = gc != null ? gc.CueRespawnSpot() : mainBegin;
                     if (!hb.gameObject.activeSelf) hb.gameObject.SetActive(true);
                     hb.m_Body.linearVelocity = Vector3.zero;
                     hb.m_Body.angularVelocity = Vector3.zero;

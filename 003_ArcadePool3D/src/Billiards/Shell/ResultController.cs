@@ -48,8 +48,8 @@ namespace Billiards.Shell
                 outcomeText.text = result.LocalWon ? L10n.T("win_label") : L10n.T("lose_label");
             if (scoreText != null)
             {
-                string ptKr = L10n.T("pt");
-                scoreText.text = $"{L10n.T("net_gain")}  +{result.Gain} {ptKr}";
+                string pt = L10n.T("pt");
+                scoreText.text = $"{L10n.T("net_gain")}  +{result.Gain} {pt}";
             }
 
             if (LauncherProfile.IsActive && launcherNameText != null)
@@ -76,10 +76,10 @@ namespace Billiards.Shell
                 if (currentPointText == null) return;
                 if (!currentPointText.gameObject.activeSelf)
                     currentPointText.gameObject.SetActive(true);
-                string ptKr = L10n.T("pt");
+                string pt = L10n.T("pt");
                 currentPointText.text = sdkGain > 0
-                    ? $"{before} → {before + sdkGain} {ptKr}"
-                    : $"{before} {ptKr}";
+                    ? $"{before} → {before + sdkGain} {pt}"
+                    : $"{before} {pt}";
             }, matchWon: result.LocalWon);
         }
 

@@ -66,8 +66,8 @@ namespace ArcadePool3D.Flow.Rules
             }
 
             // PvP: 結果は常に Win 扱いにし、手番でない側を勝者ラベルにする。
-            string shooter = gc.m_Turn == 0 ? L10n.T("opponent") : L10n.T("you");
-            Finish(ctx, localWon: true, winnerLabel: shooter);
+            string winner = gc.m_Turn == 0 ? L10n.T("opponent") : L10n.T("you");
+            Finish(ctx, localWon: true, winnerLabel: winner);
         }
 
         private void ResolveByColor(GameContext ctx, bool single, bool firstPlayerCleared)
