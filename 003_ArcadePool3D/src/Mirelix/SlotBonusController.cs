@@ -31,9 +31,9 @@ namespace Mirelix
             // Returns false until Build has run, and always returns false unless there are exactly
             // three reels.
             if (!ready || positions == null || positions.Length < 2 || reels != 3 || idSeven < 0) return false;
-            foreach (var pays in lineRows)
+            foreach (var lineRow in lineRows)
             {
-                if (Sym(0, positions[0], pays[0]) == idSeven && Sym(1, positions[1], pays[1]) == idSeven) return true;
+                if (Sym(0, positions[0], lineRow[0]) == idSeven && Sym(1, positions[1], lineRow[1]) == idSeven) return true;
             }
             return false;
         }
@@ -458,9 +458,9 @@ namespace Mirelix
         {
             totalPay = 0;
             totalFs = 0;
-            foreach (var pays in lineRows)
+            foreach (var lineRow in lineRows)
             {
-                int s0 = Sym(0, pos[0], pays[0]), s1 = Sym(1, pos[1], pays[1]), s2 = Sym(2, pos[2], pays[2]);
+                int s0 = Sym(0, pos[0], lineRow[0]), s1 = Sym(1, pos[1], lineRow[1]), s2 = Sym(2, pos[2], lineRow[2]);
                 totalPay += LinePay(s0, s1, s2, out int fs); totalFs += fs;
             }
             jackpotCells = 0;
@@ -472,7 +472,7 @@ namespace Mirelix
         private bool LandedSymbolLine(int symId)
         {
             if (symId < 0 || !ready || slot == null || slot.slotGroupsBeh == null) return false;
-            foreach (var pays in lineRows)
+            foreach (var lineRow in lineRows)
             {
                 bool ok = true;
                 for (int r = 0; r < reels; r++)
@@ -480,8 +480,8 @@ namespace Mirelix
                     var rc = slot.slotGroupsBeh[r].RayCasters;
                     // A line counts only if every reel has a symbol object at that row. A missing
                     // raycaster fails the line instead of throwing.
-                    if (rc == null || pays[r] >= rc.Length || rc[pays[r]] == null) { ok = false; break; }
-                    var sym = rc[pays[r]].Symbol;
+                    if (rc == null || lineRow[r] >= rc.Length || rc[lineRow[r]] == null) { ok = false; break; }
+                    var sym = rc[lineRow[r]].Symbol;
                     if (sym == null || sym.IconID != symId) { ok = false; break; }
                 }
                 if (ok) return true;
@@ -510,17 +510,17 @@ namespace Mirelix
         {
             if (s < 0 || reels != 3) return null;
             int[] p = new int[3];
-            foreach (var pays in lineRows)
+            foreach (var lineRow in lineRows)
             {
                 for (p[0] = 0; p[0] < len; p[0]++)
                     for (p[1] = 0; p[1] < len; p[1]++)
                         for (p[2] = 0; p[2] < len; p[2]++)
                         {
-                            if (Sym(0, p[0], pays[0]) == s && Sym(1, p[1], pays[1]) == s && Sym(2, p[2], pays[2]) == s)
+                            if (Sym(0, p[0], lineRow[0]) == s && Sym(1, p[1], lineRow[1]) == s && Sym(2, p[2], lineRow[2]) == s)
                             {
                                 Evaluate(p, out int pay, out int fs, out int jp);
                                 // Rejects results that would also grant free spins or show three
-                                // or more jackpots, so the forced role pays only its stated
+                                // or more jackpots, so the forced role lineRow only its stated
                                 // amount.
                                 if (fs == 0 && jp < 3 && pay == targetPay) return new[] { p[0], p[1], p[2] };
                             }
@@ -534,13 +534,13 @@ namespace Mirelix
         {
             if (idCherry < 0 || reels != 3) return null;
             int[] p = new int[3];
-            foreach (var pays in lineRows)
+            foreach (var lineRow in lineRows)
             {
                 for (p[0] = 0; p[0] < len; p[0]++)
                     for (p[1] = 0; p[1] < len; p[1]++)
                         for (p[2] = 0; p[2] < len; p[2]++)
                         {
-                            if (Sym(0, p[0], pays[0]) == idCherry && Sym(1, p[1], pays[1]) == idCherry && Sym(2, p[2], pays[2]) != idCherry)
+                            if (Sym(0, p[0], lineRow[0]) == idCherry && Sym(1, p[1], lineRow[1]) == idCherry && Sym(2, p[2], lineRow[2]) != idCherry)
                             {
                                 Evaluate(p, out int pay, out int fs, out int jp);
                                 if (fs == 0 && jp < 3 && pay == 6) return new[] { p[0], p[1], p[2] };
