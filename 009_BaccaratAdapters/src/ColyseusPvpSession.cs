@@ -584,7 +584,7 @@ namespace Baccarat.Adapters
         /// Starts at 100, matching the base that SessionResult.Gain subtracts, until the first
         /// patch carrying self arrives.
         /// </summary>
-        public int Chips { get; private set; } = 100;
+        public int Chips { get; private set; } = GameConstants.InitialChips;
         public string SelfName { get; private set; } = "";
 
         // 自己的下注（本客户端实时更新，跨 sid diff 由 prevBets 做）
@@ -637,7 +637,7 @@ namespace Baccarat.Adapters
             };
             // Per-side cap of 50 and the current chip count; the outer clamp keeps the result in
             // 0..50. Example: 30 bet and 12 chips give min(20, 12) = 12.
-            return Mathf.Clamp(Mathf.Min(50 - betting, Chips), 0, 50);
+            return Mathf.Clamp(Mathf.Min(GameConstants.MaxBetPerSide - betting, Chips), 0, GameConstants.MaxBetPerSide);
         }
 
         // ---------------- Events ----------------

@@ -17,7 +17,7 @@ namespace Baccarat.Adapters
         /// Only net gain above 100 counts; a session ending at or below 100 chips reports 0, for
         /// example 140 chips gives 40.
         /// </summary>
-        public override int Gain => Math.Max(0, FinalChips - 100);
+        public override int Gain => Math.Max(0, FinalChips - GameConstants.InitialChips);
 
         /// <summary>
         /// The end reason is optional and defaults to Unknown.

@@ -38,7 +38,7 @@ namespace Baccarat.Boundary
                 playerName = session.PlayerName,
                 mode = session.Mode == LaunchMode.Pvp ? "pvp" : "cpu",
                 finalChips = result.FinalChips,
-                gain = ((SessionResultBase)result).Gain,
+                gain = result.Gain,
                 roundsPlayed = result.RoundsPlayed,
                 playedAt = System.DateTime.UtcNow.ToString("o")
             };

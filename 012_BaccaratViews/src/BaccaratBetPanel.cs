@@ -62,10 +62,10 @@ namespace Baccarat.Views
         {
             var session = game != null ? game.Session : null;
             if (session == null || !session.IsBettingOpen) return;
-            int okubi = Mathf.Min(Amount, session.MaxBetIncrement(side));
-            if (okubi <= 0) return;
+            int placeAmount = Mathf.Min(Amount, session.MaxBetIncrement(side));
+            if (placeAmount <= 0) return;
             lastSide = side;
-            session.RequestBetPlace(side, okubi);
+            session.RequestBetPlace(side, placeAmount);
         }
 
         private void UndoLast()

@@ -215,10 +215,10 @@ namespace Baccarat.Views
             int others = 0;
             if (s != null)
             {
-                var others_ = s.OtherPlayers;
-                for (int i = 0; i < others_.Count; i++)
+                var otherPlayers = s.OtherPlayers;
+                for (int i = 0; i < otherPlayers.Count; i++)
                 {
-                    var o = others_[i];
+                    var o = otherPlayers[i];
                     if (o == null) continue;
                     int v = side == BettingSide.Player ? o.BetPlayer : side == BettingSide.Banker ? o.BetBanker : side == BettingSide.Tie ? o.BetTie : 0;
                     others += v;

@@ -74,9 +74,9 @@ namespace Baccarat.Views
 
             // The remote chip reuses the local player's currently selected chip sprite, not one
             // matching the remote bet amount; it is tinted with remoteTint.
-            var sprite = chipSelector != null ? chipSelector.SelectedImage : null;
-            if (animator != null && sprite != null && sprite.sprite != null)
-                animator.PlaceChip(side, sprite.sprite, remoteTint);
+            var chipImage = chipSelector != null ? chipSelector.SelectedImage : null;
+            if (animator != null && chipImage != null && chipImage.sprite != null)
+                animator.PlaceChip(side, chipImage.sprite, remoteTint);
         }
     }
 }

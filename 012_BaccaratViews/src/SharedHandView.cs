@@ -305,12 +305,12 @@ namespace Baccarat.Views
             // Every Banker index-1 card (B2) is dealt face down, whether or not it ends the round.
             // When it is not final, it flips after dramaWaitSeconds and not through the event
             // chain.
-            bool isBanker3rdFaceDown = pc.IsBanker && pc.Index == 1;
+            bool isBankerSecondCard = pc.IsBanker && pc.Index == 1;
             // This must be evaluated after the Dequeue in ProcessQueue and after EnqueueNewCards
             // on this frame. The check reads an empty queue and fully enqueued hands, so a card
             // the server sends later cannot make an earlier card count as final.
             bool isFinalCard = IsFinalCardOfRound(pc, s);
-            bool faceDown = isBanker3rdFaceDown || isFinalCard;
+            bool faceDown = isBankerSecondCard || isFinalCard;
             var go = CreateCard(parent, pc.Card, faceDown: faceDown);
             pool.Add(go);
 
