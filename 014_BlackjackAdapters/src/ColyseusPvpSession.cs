@@ -181,8 +181,8 @@ namespace Blackjack.Adapters
                     // projections below line up with the server.
                     var cs = selfSchema.splitHand[0];
                     var preSplitCard = new Card(
-                        (Suit)(int)cs.suit,
-                        (Rank)(int)cs.rank);
+                        (Suit)cs.suit,
+                        (Rank)cs.rank);
                     // 把 Player 的第二张（即拆出的那张）移到 split 第一张
                     Player.RemoveAt(1);
                     splitHand.Add(preSplitCard);
@@ -313,14 +313,14 @@ namespace Blackjack.Adapters
             for (int i = 0; i < p.hand.Count; i++)
             {
                 var c = p.hand[i];
-                view.Hand.Add(new Card((Suit)(int)c.suit, (Rank)(int)c.rank));
+                view.Hand.Add(new Card((Suit)c.suit, (Rank)c.rank));
             }
             // mirror splitHand for other players
             view.SplitHand.Clear();
             for (int i = 0; i < p.splitHand.Count; i++)
             {
                 var c = p.splitHand[i];
-                view.SplitHand.Add(new Card((Suit)(int)c.suit, (Rank)(int)c.rank));
+                view.SplitHand.Add(new Card((Suit)c.suit, (Rank)c.rank));
             }
             view.SplitBet = p.splitBet;
             view.SplitIsStanding = p.splitIsStanding;
@@ -353,7 +353,7 @@ namespace Blackjack.Adapters
             for (int i = 0; i < newCount; i++)
             {
                 var c = source[i];
-                var card = new Card((Suit)(int)c.suit, (Rank)(int)c.rank);
+                var card = new Card((Suit)c.suit, (Rank)c.rank);
                 target.Add(card);
                 if (i >= prevCount) onAdded?.Invoke(card);
             }
@@ -371,7 +371,7 @@ namespace Blackjack.Adapters
             for (int i = 0; i < newDealerCount; i++)
             {
                 var c = state.dealer[i];
-                var card = new Card((Suit)(int)c.suit, (Rank)(int)c.rank);
+                var card = new Card((Suit)c.suit, (Rank)c.rank);
                 Dealer.Add(card);
                 // Dealer cards follow the same rule: events only for new indices, each carrying
                 // its face-up flag at the moment it is dealt.
@@ -494,7 +494,7 @@ namespace Blackjack.Adapters
         /// <summary>
         /// This value is shown until the first schema containing our own player arrives.
         /// </summary>
-        public int Chips { get; private set; } = 100;
+        public int Chips { get; private set; } = GameConstants.InitialChips;
 
         // my pending decision (server is authoritative; UI mirrors via these fields)
         public string MyDecisionType { get; private set; } = "";

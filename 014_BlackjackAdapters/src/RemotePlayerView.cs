@@ -48,7 +48,7 @@ namespace Blackjack.Adapters
         /// Only chips above the starting 100 count as gain; ending with 80 gives 0, ending with 140
         /// gives 40.
         /// </summary>
-        public override int Gain => System.Math.Max(0, FinalChips - 100);
+        public override int Gain => System.Math.Max(0, FinalChips - GameConstants.InitialChips);
 
         public SessionResult(int finalChips, int roundsPlayed, bool isPvp)
         {

@@ -135,9 +135,9 @@ namespace Blackjack.Views
             // equal the starting 100.
             var sdkGain = result.Gain;
             bool? won = null;
-            if (result.FinalChips != 100)
+            if (result.FinalChips != GameConstants.InitialChips)
             {
-                won = result.FinalChips > 100;
+                won = result.FinalChips > GameConstants.InitialChips;
             }
             StartCoroutine(ResultPointEarn.EarnWhenConnected(
                 pointEarner,

@@ -491,10 +491,10 @@ namespace Blackjack.Views
                 {
                     // ★ スプリット中でハンドがまだ standing していなければ pending にして、
                     // 次ハンドへの移行 (AdvanceHandThenTick) で発火させる。
-                    bool isHandIdxAttached = session != null && session.IsHandStanding(handIdx);
+                    bool isHandStanding = session != null && session.IsHandStanding(handIdx);
                     // On a split hand that is not yet standing, the Nice21 badge is held back.
                     // AdvanceHandThenTick plays it once the camera reaches that hand.
-                    if (isSplit && !isHandIdxAttached)
+                    if (isSplit && !isHandStanding)
                     {
                         splitNice21Pending[handIdx] = true;
                     }
@@ -589,7 +589,7 @@ namespace Blackjack.Views
 
             initialDealCardsRendered++;
             Pub(new DealerDrawEnd(faceUp, !isDealerTurnDraw));
-            bool cameraSyncDone = false;
+            bool closedInitialDeal = false;
 
             // ★ ディーラーターンの FaceUp 配布後、ディーラーの BUST / Nice21 badge を出す。
             if (faceUp & isDealerTurnDraw && session != null && !dealerResultBadgeFired)
@@ -627,13 +627,13 @@ namespace Blackjack.Views
                 initialDealCompleteFired = true;
                 // ★ 配布後に Double/Split の初期 enabled 決定を再評価する。
                 actionsPanel?.MarkInitialDealComplete();
-                cameraSyncDone = true;
+                closedInitialDeal = true;
                 EmitVisualComplete(RoundPhase.InitialDeal);
                 Pub(new InitialDealEnd());
             }
 
             // The button-appear wait applies only to the coroutine that closed the initial deal.
-            if (cameraSyncDone && _buttonAppearAnimDuration > 0f) yield return new WaitForSeconds(_buttonAppearAnimDuration);
+            if (closedInitialDeal && _buttonAppearAnimDuration > 0f) yield return new WaitForSeconds(_buttonAppearAnimDuration);
         }
 
         /// <summary>
@@ -841,45 +841,26 @@ namespace Blackjack.Views
             var tp = timingProfile;
             // Every cached value comes wholly from the profile when one is assigned, otherwise
             // wholly from the Inspector fields. Values are never mixed field by field.
-            var src = tp != null ? tp.betLockToDealDelay  : betLockToDealDelay;  _betLockToDealDelay  = src;
-            src = tp != null ? tp.initialCardDealInterval : initialCardDealInterval;
-            _initialCardDealInterval = src;
-            src = tp != null ? tp.initialDealStaggerInterval : initialDealStaggerInterval;
-            _initialDealStaggerInterval = src;
-            src = tp != null ? tp.hitStandAppearDelay     : hitStandAppearDelay;
-            _hitStandAppearDelay     = src;
-            src = tp != null ? tp.buttonAppearAnimDuration : buttonAppearAnimDuration;
-            _buttonAppearAnimDuration = src;
-            src = tp != null ? tp.hitCardRevealDelay      : hitCardRevealDelay;
-            _hitCardRevealDelay      = src;
-            src = tp != null ? tp.bustBadgeAppearDelay    : bustBadgeAppearDelay;
-            _bustBadgeAppearDelay    = src;
-            src = tp != null ? tp.bustBadgeAnimationDuration : bustBadgeAnimationDuration;
-            _bustBadgeAnimationDuration = src;
-            src = tp != null ? tp.splitBustHoldDuration   : splitBustHoldDuration;
-            _splitBustHoldDuration   = src;
-            src = tp != null ? tp.splitDoubleHoldDuration : splitDoubleHoldDuration;
-            _splitDoubleHoldDuration = src;
-            src = tp != null ? tp.advancingHandDuration   : advancingHandDuration;
-            _advancingHandDuration   = src;
-            src = tp != null ? tp.standToHoleRevealDelay  : standToHoleRevealDelay;
-            _standToHoleRevealDelay  = src;
-            src = tp != null ? tp.holeRevealHoldDuration  : holeRevealHoldDuration;
-            _holeRevealHoldDuration  = src;
-            src = tp != null ? tp.dealerDrawInterval      : dealerDrawInterval;
-            _dealerDrawInterval      = src;
-            src = tp != null ? tp.dealerEndToResultDelay  : dealerEndToResultDelay;
-            _dealerEndToResultDelay  = src;
-            src = tp != null ? tp.instantOverlayHoldDuration : instantOverlayHoldDuration;
-            _instantOverlayHoldDuration = src;
-            src = tp != null ? tp.showdownHoldDuration    : showdownHoldDuration;
-            _showdownHoldDuration    = src;
-            src = tp != null ? tp.betAnimationStartDelay  : betAnimationStartDelay;
-            _betAnimationStartDelay  = src;
-            src = tp != null ? tp.cardSweepStartDelay     : cardSweepStartDelay;
-            _cardSweepStartDelay     = src;
-            src = tp != null ? tp.onEnterAppearDelay     : onEnterAppearDelay;
-            _onEnterAppearDelay      = src;
+            _betLockToDealDelay = tp != null ? tp.betLockToDealDelay : betLockToDealDelay;
+            _initialCardDealInterval = tp != null ? tp.initialCardDealInterval : initialCardDealInterval;
+            _initialDealStaggerInterval = tp != null ? tp.initialDealStaggerInterval : initialDealStaggerInterval;
+            _hitStandAppearDelay = tp != null ? tp.hitStandAppearDelay : hitStandAppearDelay;
+            _buttonAppearAnimDuration = tp != null ? tp.buttonAppearAnimDuration : buttonAppearAnimDuration;
+            _hitCardRevealDelay = tp != null ? tp.hitCardRevealDelay : hitCardRevealDelay;
+            _bustBadgeAppearDelay = tp != null ? tp.bustBadgeAppearDelay : bustBadgeAppearDelay;
+            _bustBadgeAnimationDuration = tp != null ? tp.bustBadgeAnimationDuration : bustBadgeAnimationDuration;
+            _splitBustHoldDuration = tp != null ? tp.splitBustHoldDuration : splitBustHoldDuration;
+            _splitDoubleHoldDuration = tp != null ? tp.splitDoubleHoldDuration : splitDoubleHoldDuration;
+            _advancingHandDuration = tp != null ? tp.advancingHandDuration : advancingHandDuration;
+            _standToHoleRevealDelay = tp != null ? tp.standToHoleRevealDelay : standToHoleRevealDelay;
+            _holeRevealHoldDuration = tp != null ? tp.holeRevealHoldDuration : holeRevealHoldDuration;
+            _dealerDrawInterval = tp != null ? tp.dealerDrawInterval : dealerDrawInterval;
+            _dealerEndToResultDelay = tp != null ? tp.dealerEndToResultDelay : dealerEndToResultDelay;
+            _instantOverlayHoldDuration = tp != null ? tp.instantOverlayHoldDuration : instantOverlayHoldDuration;
+            _showdownHoldDuration = tp != null ? tp.showdownHoldDuration : showdownHoldDuration;
+            _betAnimationStartDelay = tp != null ? tp.betAnimationStartDelay : betAnimationStartDelay;
+            _cardSweepStartDelay = tp != null ? tp.cardSweepStartDelay : cardSweepStartDelay;
+            _onEnterAppearDelay = tp != null ? tp.onEnterAppearDelay : onEnterAppearDelay;
         }
     }
 }

@@ -52,9 +52,9 @@ namespace Blackjack.Views.Panels
         [Tooltip("Hit/Double 押下後、orchestrator のカード配布アニメ完了までボタンを完全に hide するため参照する。未割当時は実行時に scene 内から取得。")]
         [SerializeField] private RoundOrchestrator orchestrator;
 
-        /// <summary>決定 UI の提示 ack。共通実装 ButtonReadyAcker（E8）。</summary>
+        /// <summary>決定 UI の提示 ack。共通実装 ButtonReadyAcker。</summary>
         private readonly ButtonReadyAcker _acker =
-            new ButtonReadyAcker(6f);
+            new ButtonReadyAcker(ButtonReadyAcker.DefaultWatchdogSec);
 
         private IGameSession session;
         private bool actionPending;
@@ -294,18 +294,18 @@ namespace Blackjack.Views.Panels
             if (session == null) return;
             // A null decision type falls to the default branch, so no ack is sent for it.
             string decType = session.MyDecisionType ?? "";
-            bool isFinished;
+            bool isHandledHere;
             bool isShown;
             bool gateOpen;
             switch (decType)
             {
                 case "insurance":
-                    isFinished = true;
+                    isHandledHere = true;
                     isShown = insuranceVisible;
                     gateOpen = insuranceVisible && insurancePromptRoot != null && insurancePromptRoot.activeSelf;
                     break;
                 case "split":
-                    isFinished = true;
+                    isHandledHere = true;
                     isShown = splitVisible;
                     gateOpen = splitVisible && splitPromptRoot != null && splitPromptRoot.activeSelf;
                     break;
@@ -313,7 +313,7 @@ namespace Blackjack.Views.Panels
                 case "handAdvance":
                 {
                     // playerAction / handAdvance 共通。
-                    isFinished = true;
+                    isHandledHere = true;
                     isShown = normalVisible;
                     // For playerAction and handAdvance, the ack waits until the Hit button's show
                     // animation has fully finished. If the Hit button has no ButtonShowHide, the
@@ -322,7 +322,7 @@ namespace Blackjack.Views.Panels
                     break;
                 }
                 default:
-                    isFinished = false;
+                    isHandledHere = false;
                     isShown = false;
                     gateOpen = false;
                     break;
@@ -331,7 +331,7 @@ namespace Blackjack.Views.Panels
             // straight to the session without closing the reveal; it is used only when Bind has
             // not set the callback.
             _acker.Tick(Time.unscaledTime, session.MyDecisionId ?? "", session.MyDecisionStartedAtMs,
-                isFinished, isShown, gateOpen,
+                isHandledHere, isShown, gateOpen,
                 _sendAckAndPublish ?? new System.Action<string>(session.SendButtonReady));
         }
 

@@ -132,7 +132,7 @@ namespace Blackjack.Views.Panels
         // bet1 ボタンの ButtonShowHide。IsFullyShown を ack 送出の条件に使う。
         private ButtonShowHide _bet1ButtonShowHide;
         private BlackjackEventBus bus;
-        private readonly ButtonReadyAcker _acker = new ButtonReadyAcker(6f);
+        private readonly ButtonReadyAcker _acker = new ButtonReadyAcker(ButtonReadyAcker.DefaultWatchdogSec);
         private System.Action<string> _sendAckAndPublish;
 
         /// <summary>
@@ -489,14 +489,14 @@ namespace Blackjack.Views.Panels
             // Outside betting, interactable flags and the ack are left as they were.
             if (!inBet) return;
 
-            // Local bet = Chips - CurrentBet として各額ボタンの押下可否を更新する。
-            int localBet = session.Chips - session.CurrentBet;
+            // 残りチップ (Chips - CurrentBet) で各額ボタンの押下可否を更新する。
+            int availableChips = session.Chips - session.CurrentBet;
 
-            SetActable(bet1Button, localBet >= 1);
-            SetActable(bet5Button, localBet >= 5);
-            SetActable(bet10Button, localBet >= 10);
-            SetActable(bet25Button, localBet >= 25);
-            SetActable(bet50Button, localBet >= 50);
+            SetActable(bet1Button, availableChips >= 1);
+            SetActable(bet5Button, availableChips >= 5);
+            SetActable(bet10Button, availableChips >= 10);
+            SetActable(bet25Button, availableChips >= 25);
+            SetActable(bet50Button, availableChips >= 50);
             SetActable(clearBetButton, session.CurrentBet > 0);
             // ConfirmBet は CurrentBet>=1 の時のみ。Chips 残数には依存しない。
             SetActable(confirmBetButton, session.CurrentBet >= 1);

@@ -65,7 +65,7 @@ namespace Blackjack.Views.Panels
         private void Update()
         {
             if (session == null) return;
-            // P2b-fix: 退出ボタンは Betting 中のみ表示・操作可能。
+            // 退出ボタンは Betting 中のみ表示・操作可能。
             // 他フェーズでは完全に非表示（操作ボタンが現れていない状態でボタンが中途半端に残ると誤押下を招くため）。
             bool showExit = session.Phase == GamePhase.Betting;
             // The exit button is shown and interactable only during Betting, and both are
