@@ -141,7 +141,7 @@ public static class PipeProtocol
     public const string TYPE_USE_POINTS = "use_points";
     public const string TYPE_REPORT_MATCH_RESULT = "report_match_result";
 
-    // 内部 / レガシー（v3: subscribe は送らない、points_updated は通知として受けない）
+    // 内部 / レガシー（subscribe は送らない、points_updated は通知として受けない）
     public const string TYPE_SUBSCRIBE = "subscribe";
     /// <summary>
     /// These type strings must stay byte-identical to the launcher's. Matching is exact and

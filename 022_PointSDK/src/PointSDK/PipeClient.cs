@@ -86,10 +86,10 @@ namespace PointSDK
         // メインスレッド（Unity）に返すコールバック用キュー
         private readonly ConcurrentQueue<Action> callbackQueue = new ConcurrentQueue<Action>();
 
-        // G8: Connect と Disconnect の競合を防ぐためのロック
+        // Connect と Disconnect の競合を防ぐためのロック
         private readonly object connectLock = new object();
 
-        // T1-G8: 再接続ループスレッドのハンドル。
+        // 再接続ループスレッドのハンドル。
         // CleanupStream から Join して、孤児スレッドが writeQueue / connecting の
         // 制御を奪う race を防ぐ。
         private Thread connectThread;
@@ -128,7 +128,7 @@ namespace PointSDK
             // A new source is created for each Connect. ConnectLoopSync reads cts.Token once when
             // it starts.
             cts = new CancellationTokenSource();
-            // T1-G8: スレッドハンドルを保持して、Dispose 時に Join できるようにする。
+            // スレッドハンドルを保持して、Dispose 時に Join できるようにする。
             // 孤児スレッドが writeQueue / connecting を作り替えて TryEnqueue 経由で
             // 次接続の writeQueue に要求が流れ込む race を防ぐ。
             connectThread = new Thread(ConnectLoopSync) { IsBackground = true, Name = "PipeClient-Connect" };
@@ -304,7 +304,7 @@ namespace PointSDK
         [Obsolete("v3: push 通知を廃止したため subscribe は送らない。呼び出しても何もしない。")]
         private void SubscribeInternal()
         {
-            // v3: Launcher 側は points_updated 通知を送出しないため、Subscribe を送らない。
+            // Launcher 側は points_updated 通知を送出しないため、Subscribe を送らない。
         }
 
         // ──────────────────── Connection handling ────────────────────
@@ -633,9 +633,9 @@ namespace PointSDK
                         req.ResponseCallback?.Invoke(null);
                         break;
                     }
-                    catch (ObjectDisposedException ode2)
+                    catch (ObjectDisposedException ode)
                     {
-                        Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} write ODE: {ode2.Message}");
+                        Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} write ODE: {ode.Message}");
                         req.ResponseCallback?.Invoke(null);
                         break;
                     }
@@ -658,15 +658,15 @@ namespace PointSDK
                         {
                             string raw;
                             try { raw = reader.ReadLine(); }
-                            catch (IOException io2)
+                            catch (IOException io)
                             {
-                                Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} read IOException: {io2.Message}");
+                                Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} read IOException: {io.Message}");
                                 brokeLoopDueToReadFailure = true;
                                 break;
                             }
-                            catch (ObjectDisposedException ode3)
+                            catch (ObjectDisposedException ode)
                             {
-                                Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} read ODE: {ode3.Message}");
+                                Debug.LogWarning($"[DIAG] WriteReadLoopSync: #{currentIteration} read ODE: {ode.Message}");
                                 brokeLoopDueToReadFailure = true;
                                 break;
                             }
@@ -765,7 +765,7 @@ namespace PointSDK
             reader = null;
             pipeStream = null;
 
-            // T1-G8: 再接続ループスレッドが未終了のままだと、後続の Connect() が
+            // 再接続ループスレッドが未終了のままだと、後続の Connect() が
             // 新しい writeQueue を作り替えている間にも孤児スレッドがループを回し続け、
             // 次接続の writeQueue に要求が流れ込む race になる。
             // Join（最大 500ms）で終了を待つ。自スレッド Join は deadlock を避けるためにスキップする。
