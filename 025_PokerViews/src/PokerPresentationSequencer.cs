@@ -117,10 +117,10 @@ namespace Poker.Views
                 new PostMatchingDelayBegin(postMatchingDelaySec),
                 new PostMatchingDelayEnd(),
                 postMatchingDelaySec);
-            // 🔴2026-05-25 EVENT-DRIVEN 化: 標準 DurationSec 固定待ち廃止、prefab の
+            // EVENT-DRIVEN 化: 標準 DurationSec 固定待ち廃止、prefab の
             // BadgePrefabEndEmitter (endType=StartIntro) が StartIntroEnd を publish したら shorten
             // fallback: prefab 未設定なら StartIntroSec 後に publish
-            // (ユーザー要望「可能な限り event driven で実現したい」 2026-05-25)
+            // (ユーザー要望「可能な限り event driven で実現したい」)
             startIntroEndObserved = false;
             bus?.Publish(new StartIntroBegin(startIntroSec));
             yield return WaitForBadgeEndOrTimeout(
@@ -141,7 +141,7 @@ namespace Poker.Views
                 new PostDealDelayBegin(postDealDelaySec),
                 new PostDealDelayEnd(),
                 postDealDelaySec);
-            // 🔴2026-05-25 EVENT-DRIVEN 化: prefab の CardSelectIntro Emitter (endType=
+            // EVENT-DRIVEN 化: prefab の CardSelectIntro Emitter (endType=
             // CardSelectIntro) が CardSelectIntroEnd を publish したら shorten。未配線時は
             // cardSelectIntroSec 経過で publish。その後 DrawButtonReveal を開始する。
             cardSelectIntroEndObserved = false;
@@ -161,16 +161,16 @@ namespace Poker.Views
         // BetTimeIntro を Publish する。pendingDrawAnimSeats set で判定。timeout 上限で deadlock を防ぐ。
         private IEnumerator RunBetIntroChain()
         {
-            // 🔴 2026-05-24 v9: event-driven — draw exchange animation の DrawDiscardBegin /
+            // event-driven — draw exchange animation の DrawDiscardBegin /
             // DrawReplaceEnd pair が揃うまで待つ。
             yield return WaitForDrawAnimEndsOrTimeout(drawAnimEndWaitTimeoutSec);
-            // 🔴 2026-05-27 v9: event-driven — 各 seat の TurnEndDisplayBegin/End pair が揃うまで待つ。
+            // event-driven — 各 seat の TurnEndDisplayBegin/End pair が揃うまで待つ。
             yield return WaitForAllTurnEndDisplaysOrTimeout(turnEndDisplayWaitTimeoutSec);
             // This grace keeps the STAY/EXCHANGE badge visible before BetTimeIntroBegin sweeps it.
             // At 0 the badge disappears at once.
             if (turnEndPostActionBadgeGraceSec > 0.0f)
                 yield return new WaitForSeconds(turnEndPostActionBadgeGraceSec);
-            // 2026-05-25 EVENT-DRIVEN 化:
+            // EVENT-DRIVEN 化:
             //   BetTimeIntroBegin の表示時間を BetTimeIntroEnd event の受領で短縮。
             //   prefab の BadgePrefabEndEmitter (endType=BetTimeIntro) が EmitEnd を OnComplete から
             //   呼ぶと event が publish される → while loop 抜け。Fallback で Publish は残置。
@@ -194,7 +194,7 @@ namespace Poker.Views
             // 揃うまで待ってから DuelBadge を Publish。
             yield return WaitForAllChipPlaceAnimEndsOrTimeout(chipPlaceAnimWaitTimeoutSec);
             yield return WaitForAllBetActionBadgeEndsOrTimeout(betActionBadgeWaitTimeoutSec);
-            // 2026-05-25 EVENT-DRIVEN 化: prefab の DuelBadge Emitter (endType=DuelBadge) が
+            // EVENT-DRIVEN 化: prefab の DuelBadge Emitter (endType=DuelBadge) が
             // DuelBadgeEnd を publish したら shorten。未配線時は duelBadgeSec 経過で publish。
             duelBadgeEndObserved = false;
             bus?.Publish(new DuelBadgeBegin(duelBadgeSec));
@@ -229,7 +229,7 @@ namespace Poker.Views
             // HandRankReveal Begin を確実に publish してから WinLoseReveal を開始することで handRank の表示を保証する。
             handRankRevealEndObserved = false;
             bus?.Publish(new HandRankRevealBegin(handRankRevealSec));
-            // 🔴2026-05-25 EVENT-DRIVEN 化: Rank Badge prefab の OnComplete で
+            // EVENT-DRIVEN 化: Rank Badge prefab の OnComplete で
             // HandRankRevealEnd が publish されたら shorten、
             // 観測できない場合は固定 handRankRevealSec で fallback。
             float elapsed = 0f;
@@ -370,7 +370,7 @@ namespace Poker.Views
 
         private void OpenMatchingDisplay()
         {
-            // 2026-05-24 v7 (BR fix 3-3): idempotent — 既に open 済みなら Publish をスキップ
+            // idempotent — 既に open 済みなら Publish をスキップ
             if (matchingDisplayOpen) return;
             matchingDisplayOpen = true;
             bus?.Publish(new MatchingDisplayBegin());
@@ -392,7 +392,7 @@ namespace Poker.Views
             subs.Add(bus.Subscribe<DealEnd>(OnDealEnd));
             subs.Add(bus.Subscribe<RevealEnd>(OnRevealEnd));
             subs.Add(bus.Subscribe<ShowdownBegin>(OnShowdownBeginObserved));
-            // 2026-05-23: bet phase 突入時に draw anim 終了を待つため、draw exchange Begin/End を observe して
+            // bet phase 突入時に draw anim 終了を待つため、draw exchange Begin/End を observe して
             // pendingDrawAnimSeats に add/remove する
             subs.Add(bus.Subscribe<DrawDiscardBegin>(ev => pendingDrawAnimSeats.Add(ev.Seat)));
             subs.Add(bus.Subscribe<DrawReplaceEnd>(ev   => pendingDrawAnimSeats.Remove(ev.Seat)));
@@ -413,7 +413,7 @@ namespace Poker.Views
             subs.Add(bus.Subscribe<ChipPlaceAnimBegin>(ev => pendingChipPlaceAnimSeats.Add(ev.Seat)));
             subs.Add(bus.Subscribe<ChipPlaceAnimEnd>(ev   => pendingChipPlaceAnimSeats.Remove(ev.Seat)));
             subs.Add(bus.Subscribe<WinLoseRevealEnd>(_ => winLoseRevealEndObservedThisRound = true));
-            // 2026-05-25 EVENT-DRIVEN 化: Intro / Badge prefab の End event observer register
+            // EVENT-DRIVEN 化: Intro / Badge prefab の End event observer register
             // (prefab の BadgePrefabEndEmitter + MMF OnComplete から publish される)
             subs.Add(bus.Subscribe<StartIntroEnd>(_ => startIntroEndObserved = true));
             subs.Add(bus.Subscribe<CardSelectIntroEnd>(_ => cardSelectIntroEndObserved = true));

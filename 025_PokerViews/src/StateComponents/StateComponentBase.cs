@@ -60,7 +60,7 @@ namespace Poker.Views.StateComponents
             // any handlers.
             bus = sess.EventBus;
 
-            // ★ 2026-05-24: scene/prefab 上の serialized 値が false のままで log が出ない問題対策。
+            // scene/prefab 上の serialized 値が false のままで log が出ない問題対策。
             if (forceLogEnabledAtBind && !logEnabled)
             {
                 // This overrides the serialized Inspector value at every bind. Logging can only
