@@ -29,7 +29,7 @@ namespace Poker.Adapters {
         int lastCurrentActor = -1;
 
         public Hand Player { get; } = new Hand();
-        public int Chips { get; private set; } = 100;
+        public int Chips { get; private set; } = GameConstants.InitialChips;
 
         public string HandDescription { get; private set; } = "";
         public string SelfName { get; private set; } = "";
@@ -556,8 +556,8 @@ namespace Poker.Adapters {
             // During draw only a full 5-card hand is compared, and not while the draw animation is running.
             if (phaseStr == "draw" || prevPhaseAtEntry == "draw") {
                 bool fullHand = Player.Cards.Count == 5;
-                bool dealAnimInFlight = fsm?.IsDrawAnimInFlight ?? false;
-                if (!dealAnimInFlight && fullHand) {
+                bool drawAnimInFlight = fsm?.IsDrawAnimInFlight ?? false;
+                if (!drawAnimInFlight && fullHand) {
                     var changed = new List<int>(5);
                     var newCards = new List<Card>(5);
                     for (int i = 0; i < Player.Cards.Count; i++) {

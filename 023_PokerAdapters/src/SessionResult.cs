@@ -20,7 +20,7 @@ namespace Poker.Adapters
         /// Only chips above 100 count as gain. Example: 130 final chips gives 30, while 100 or 70
         /// gives 0.
         /// </summary>
-        public override int Gain => System.Math.Max(0, FinalChips - 100);
+        public override int Gain => System.Math.Max(0, FinalChips - GameConstants.InitialChips);
 
         /// <summary>
         /// The end reason defaults to Unknown when the caller cannot tell why the session ended.

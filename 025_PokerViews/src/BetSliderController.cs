@@ -94,12 +94,12 @@ namespace Poker.Views
             // session first.
             if (isMyBet)
             {
-                string bid = session.MyDecisionId ?? "";
+                string decisionId = session.MyDecisionId ?? "";
                 // Resets only when a new bet decision id shows up, so the slider is not moved back
                 // every frame.
-                if (bid != lastBetDecisionId)
+                if (decisionId != lastBetDecisionId)
                 {
-                    lastBetDecisionId = bid;
+                    lastBetDecisionId = decisionId;
                     if (amountSlider != null) amountSlider.value = 0f;
                     RefreshLabel();
                 }

@@ -44,7 +44,7 @@ namespace Poker.Views
         private string lastAutoFiredDecisionId = "";
 
         // 責務: 決定要求を 1 件ずつ Ack する (bet/draw/handAdvance)。
-        private readonly ButtonReadyAcker readyAcker = new ButtonReadyAcker(6f);
+        private readonly ButtonReadyAcker readyAcker = new ButtonReadyAcker(ButtonReadyAcker.DefaultWatchdogSec);
 
         private void Start()
         {

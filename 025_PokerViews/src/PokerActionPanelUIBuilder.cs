@@ -188,12 +188,12 @@ namespace Poker.Views
                     // A sorting order of 100 draws this canvas above overlay canvases that use the
                     // default order of 0.
                     hostCanvas.sortingOrder = 100;
-                    var ovrRT = overlayGo.AddComponent<CanvasScaler>();
-                    ovrRT.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-                    ovrRT.referenceResolution = new Vector2(1280, 720);
+                    var scaler = overlayGo.AddComponent<CanvasScaler>();
+                    scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+                    scaler.referenceResolution = new Vector2(1280, 720);
                     // A match of 1 scales by height only: at 1920x1080 the UI scales by 1080/720 =
                     // 1.5 whatever the width.
-                    ovrRT.matchWidthOrHeight = 1f;
+                    scaler.matchWidthOrHeight = 1f;
                     overlayGo.AddComponent<GraphicRaycaster>();
                 }
             }

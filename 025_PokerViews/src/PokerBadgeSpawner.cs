@@ -170,10 +170,10 @@ namespace Poker.Views
                 // Scans every GameObject in the scene on each singleton spawn, so the cost grows
                 // with scene size; the None sort mode skips ordering because order does not matter
                 // for a destroy pass.
-                var sceneRoots = FindObjectsByType<GameObject>(FindObjectsSortMode.None);
-                for (int i = 0; i < sceneRoots.Length; i++)
+                var sceneObjects = FindObjectsByType<GameObject>(FindObjectsSortMode.None);
+                for (int i = 0; i < sceneObjects.Length; i++)
                 {
-                    var go = sceneRoots[i];
+                    var go = sceneObjects[i];
                     if (go == null) continue;
                     // Matching is by name only: every scene object called "<prefab name>(Clone)"
                     // is destroyed, including clones spawned under other cues, by other spawners,

@@ -669,8 +669,8 @@ namespace Poker.Views
         {
             // The card is spawned at its final slot and then hidden. It is moved to the deck
             // position before it is shown again, so it never appears for a frame at its slot.
-            var prefab_card = SpawnCardAt(card, handIndex, animate: false);
-            if (prefab_card == null)
+            var cardWrapper = SpawnCardAt(card, handIndex, animate: false);
+            if (cardWrapper == null)
             {
                 // If no prefab can be spawned, the card still counts as landed, so the counters
                 // waiting on landings can still finish.
@@ -678,7 +678,7 @@ namespace Poker.Views
                 return;
             }
 
-            prefab_card.SetActive(false);
+            cardWrapper.SetActive(false);
 
             Vector3 finalLocal = CardLocalPosition(handIndex);
             Vector3 finalWorld = anchor.TransformPoint(finalLocal);
@@ -686,13 +686,13 @@ namespace Poker.Views
                 ? dealerOrigin.position
                 : finalWorld + Vector3.up * 0.5f;
 
-            prefab_card.transform.position = origin;
-            prefab_card.SetActive(true);
+            cardWrapper.transform.position = origin;
+            cardWrapper.SetActive(true);
 
             eventBus?.Publish(new DealCardBegin(physicalSeatIndex, handIndex, card));
             // This move tween is not part of currentSeq and is not linked to the card. Killing the
             // sequence later leaves this tween running.
-            prefab_card.transform
+            cardWrapper.transform
                 .DOMove(finalWorld, dealDuration)
                 .SetEase(Ease.OutQuad)
                 .OnComplete(() =>

@@ -265,9 +265,9 @@ namespace Poker.Views
             if (view == null) return;
 
             while (playerIndex >= lastHandsSeat.Count) lastHandsSeat.Add(new List<Card>(HandSize));
-            var seat = lastHandsSeat[playerIndex];
-            while (seat.Count <= handIdx) seat.Add(default);
-            if (handIdx >= 0 && handIdx < seat.Count) seat[handIdx] = card;
+            var hand = lastHandsSeat[playerIndex];
+            while (hand.Count <= handIdx) hand.Add(default);
+            if (handIdx >= 0 && handIdx < hand.Count) hand[handIdx] = card;
 
             // The card is recorded in lastHandsSeat before this return, so redraws later in the
             // round patch the right slots even when nothing was shown yet.

@@ -37,7 +37,7 @@ namespace Poker.Views
 
         [Header("Bet Chip Pile (賭けチップは終了まで残置)")]
         [Tooltip("ante (server auto-deduct) 1 人あたりの chip 数。Server の ANTE_AMOUNT (=5) と一致させる。")]
-        [SerializeField] private int anteAmount = 5;
+        [SerializeField] private int anteAmount = GameConstants.AnteAmount;
         [Tooltip("賭けチップ pile の中心 Y (seat 中心からのオフセット)。chipsText (y=0) より下、betText (y=-18) 付近。")]
         [SerializeField] private float chipBetStackY = -22f;
         [Tooltip("賭けチップ pile の横方向ジッタ (±px)。tight にすると山積み、広げると散らばる。")]
@@ -305,8 +305,7 @@ namespace Poker.Views
                     // 次 frame に ChipPlaceAnimBegin が乗ったかを確認:
                     //   - BET/RAISE/ALLIN → chip drop 中、ChipPlaceAnimEnd 待ち
                     //   - CHECK/FOLD      → chip 演出なし、即 OnDrawAnimComplete で消灯
-                    int seat = ev.Seat;
-                    StartCoroutine(BetTurnEndDeferredSafetyCheck(seat));
+                    StartCoroutine(BetTurnEndDeferredSafetyCheck(ev.Seat));
                 });
                 chipPlaceAnimBeginSubForHighlight?.Dispose();
                 chipPlaceAnimBeginSubForHighlight = session.EventBus.Subscribe<ChipPlaceAnimBegin>(ev =>
@@ -765,14 +764,12 @@ namespace Poker.Views
             if (amount <= 0) return;
             if (!SeatsBuilt) return;
 
-            int amount_ = amount;
-            int seat_ = seat;
             Minigame.Shell.Fsm.EventBus busStamp = session?.EventBus;
             // Begin is published before any chip spawns, so ChipPlaceAnimEnd can never come before
             // it. If spawning fails, End follows right away, in the same call.
             busStamp?.Publish(new ChipPlaceAnimBegin(seat, amount));
             SpawnPersistentBetChipsCore(seat, amount, () => {
-                busStamp?.Publish(new ChipPlaceAnimEnd(seat_, amount_));
+                busStamp?.Publish(new ChipPlaceAnimEnd(seat, amount));
             });
         }
 

@@ -121,8 +121,8 @@ namespace Poker.Views
             // 最終チップが開始時の 100 から変わっていなければ勝敗は未設定とする。
             int sdkGain = result.Gain;
             bool? isWin = null;
-            if (result.FinalChips != 100)
-                isWin = result.FinalChips > 100;
+            if (result.FinalChips != GameConstants.InitialChips)
+                isWin = result.FinalChips > GameConstants.InitialChips;
 
             StartCoroutine(ResultPointEarn.EarnWhenConnected(pointEarner, sdkGain, "Poker net profit", before =>
             {

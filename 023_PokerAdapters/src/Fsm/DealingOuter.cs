@@ -84,7 +84,7 @@ namespace Poker.Adapters.Fsm
         /// <summary>ante collection chain: AnteCollectBegin → N ×
         /// AntePlayerCharged → AnteCollectEnd. Seats are taken from the Session
         /// (own seat plus other players that have not folded and have a bet).</summary>
-        const int kAnteAmount = 5;
+        const int kAnteAmount = GameConstants.AnteAmount;
 
         /// <summary>
         /// Every seat is charged kAnteAmount and carries the whole pot, e.g. pot 15 with three
