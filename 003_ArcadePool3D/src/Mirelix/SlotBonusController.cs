@@ -520,7 +520,7 @@ namespace Mirelix
                             {
                                 Evaluate(p, out int pay, out int fs, out int jp);
                                 // Rejects results that would also grant free spins or show three
-                                // or more jackpots, so the forced role lineRow only its stated
+                                // or more jackpots, so the forced role pays only its stated
                                 // amount.
                                 if (fs == 0 && jp < 3 && pay == targetPay) return new[] { p[0], p[1], p[2] };
                             }
