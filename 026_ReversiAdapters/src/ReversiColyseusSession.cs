@@ -319,7 +319,7 @@ namespace Reversi.Adapters
             // example, "3,x,70,12" gives [3, 12].
             foreach (var part in csv.Split(','))
             {
-                if (int.TryParse(part, out var cell) && cell >= 0 && cell < 64)
+                if (int.TryParse(part, out var cell) && BoardIndex.IsValidCell(cell))
                     cells.Add(cell);
             }
             return cells;
@@ -359,9 +359,9 @@ namespace Reversi.Adapters
 
         static byte[] SnapshotBoard(ReversiStateSchema state)
         {
-            var cells = new byte[64];
+            var cells = new byte[BoardIndex.CellCount];
             // A board shorter than 64 cells leaves the remaining cells at 0.
-            for (int i = 0; i < 64 && i < state.board.Count; i++)
+            for (int i = 0; i < BoardIndex.CellCount && i < state.board.Count; i++)
                 cells[i] = state.board[i];
             return cells;
         }

@@ -18,7 +18,7 @@ namespace Reversi.Adapters.Fsm
             DiscPlacing, FlipAnimating, PassDisplay, TurnSettle, Complete
         }
 
-        /// <summary>flip 配列処理中に DiscFlipBegin で登録される cell 集合。ForceComplete で対応する DiscFlipEnd を発火して un-close pair を防ぐ (新 v2 pattern)。</summary>
+        /// <summary>flip 配列処理中に DiscFlipBegin で登録される cell 集合。ForceComplete で対応する DiscFlipEnd を発火して un-close pair を防ぐ。</summary>
         private readonly List<int> pendingFlips = new List<int>(20);
 
         private Inner _inner;
@@ -99,7 +99,7 @@ namespace Reversi.Adapters.Fsm
             _chainOpen = true; _chainCount = count; _inner = Inner.FlipAnimating;
         }
 
-        /// <summary>flip 個別の Open 追跡 — un-close pair 防止 (新 v2 pattern)。</summary>
+        /// <summary>flip 個別の Open 追跡 — un-close pair 防止。</summary>
         public override void OnDiscFlipBegin(ReversiPresentationFsm fsm, int cell) => pendingFlips.Add(cell);
         /// <summary>
         /// Removes one matching entry only; a cell added twice needs two Ends before it leaves the

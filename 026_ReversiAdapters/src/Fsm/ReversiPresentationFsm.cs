@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Reversi.Adapters.Fsm
 {
     /// <summary>
-    /// Reversi standalone 演出 FSM の中核 (v2 pattern 準拠)。Outer-only。
+    /// Reversi standalone 演出 FSM の中核。Outer-only。
     /// シーン非依存、純粋な FSM。
     /// </summary>
     public sealed class ReversiPresentationFsm : PresentationFsmBase<ReversiPresentationFsm, ReversiOuterStateBase, ReversiPhase>

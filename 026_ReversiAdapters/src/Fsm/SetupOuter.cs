@@ -18,7 +18,7 @@ namespace Reversi.Adapters.Fsm
             _inner = Inner.StartBadge;
             // Opens a new round before any Setup event, so scene subscribers tagged by GameIndex
             // see this round's setup.
-            fsm.BeginNewRound();                         // 新 round 開始 (v2 pattern)
+            fsm.BeginNewRound();                         // 新 round 開始
             fsm.Publish(new PhaseEnter(ReversiPhase.Setup));
             fsm.Publish(new StartBadgeBegin());
         }

@@ -49,7 +49,7 @@ namespace Reversi.Views
             if (!armed || board == null || board.ChessHolder == null) return;
 
             Vector2 screen;
-            bool release;
+            bool pressed;
             Touchscreen ts = Touchscreen.current;
             Mouse mouse = Mouse.current;
             // A touch that is held or just began takes priority over the mouse; otherwise the
@@ -57,13 +57,12 @@ namespace Reversi.Views
             if (ts != null && (ts.primaryTouch.press.isPressed || ts.primaryTouch.press.wasPressedThisFrame))
             {
                 screen = ts.primaryTouch.position.ReadValue();
-                release = ts.primaryTouch.press.wasPressedThisFrame;
+                pressed = ts.primaryTouch.press.wasPressedThisFrame;
             }
             else if (mouse != null)
             {
                 screen = mouse.position.ReadValue();
-                // Despite the name, the move is sent on the press frame, not on release.
-                release = mouse.leftButton.wasPressedThisFrame;
+                pressed = mouse.leftButton.wasPressedThisFrame;
             }
             else
             {
@@ -78,7 +77,7 @@ namespace Reversi.Views
                 board.Selector.SetVisible(true);
                 // May send the same cell again on every new press; the sender decides whether the
                 // move is legal.
-                if (release) placeSender?.Invoke(cell);
+                if (pressed) placeSender?.Invoke(cell);
             }
             else
             {

@@ -34,7 +34,7 @@ namespace Reversi.Views
         private GameObject selectorPrefab;
 
         /// <summary>論理 cell → 実体。</summary>
-        private readonly Dictionary<int, DiscView> discs = new Dictionary<int, DiscView>(64);
+        private readonly Dictionary<int, DiscView> discs = new Dictionary<int, DiscView>(BoardIndex.CellCount);
 
         /// <summary>
         /// Hints are never reused. ShowHints destroys the whole list and rebuilds it every time.
@@ -159,14 +159,14 @@ namespace Reversi.Views
         public void SyncSnapshot(byte[] board)
         {
             // A null or short array leaves the current board untouched rather than clearing it.
-            if (board == null || board.Length < 64)
+            if (board == null || board.Length < BoardIndex.CellCount)
             {
                 return;
             }
 
             this.ClearHints();
             this.ClearDiscs();
-            for (int cell = 0; cell < 64; cell++)
+            for (int cell = 0; cell < BoardIndex.CellCount; cell++)
             {
                 // Zero means empty; any other byte is cast straight to DiscColor, so the snapshot
                 // values must match the enum.

@@ -17,11 +17,11 @@ namespace Reversi.Views
 
         public void Run(int color, bool isOpponent)
         {
-            DiscColor winningColor = ToDiscColor(color);
-            this.Bus.Publish(new TurnBegin(winningColor, isOpponent));
-            this.Bus.Publish(new TurnIntroBegin(winningColor));
-            this.Bus.Publish(new TurnIntroEnd(winningColor));
-            this.Bus.Publish(new PassBadgeBegin(winningColor));
+            DiscColor passColor = ToDiscColor(color);
+            this.Bus.Publish(new TurnBegin(passColor, isOpponent));
+            this.Bus.Publish(new TurnIntroBegin(passColor));
+            this.Bus.Publish(new TurnIntroEnd(passColor));
+            this.Bus.Publish(new PassBadgeBegin(passColor));
 
             // Only 1 maps to black; every other value, including 0, uses the white label.
             string key = color == 1 ? "black_label" : "white_label";
@@ -32,8 +32,8 @@ namespace Reversi.Views
             // this as a pass.
             this.Presenter.Badge.ShowTransient(passText, PassBadgeHoldSec, () =>
             {
-                this.Bus.Publish(new PassBadgeEnd(winningColor));
-                this.Bus.Publish(new TurnEnd(winningColor, true));
+                this.Bus.Publish(new PassBadgeEnd(passColor));
+                this.Bus.Publish(new TurnEnd(passColor, true));
             });
         }
     }

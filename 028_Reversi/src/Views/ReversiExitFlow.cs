@@ -97,13 +97,13 @@ namespace Reversi.Views
 
             bool draw = session.LastWinningColor == 3;      // 3 = 引き分け
 
-            string reason = draw
+            string outcome = draw
                 ? "draw"
                 : (session.LastMyColor != 0 && session.LastWinningColor == session.LastMyColor ? "win" : "lose");
 
             // Anything other than 2, including 0, is reported as black.
             string myColor = session.LastMyColor == 2 ? "white" : "black";
-            return new ReversiSessionResult(reason, myColor, session.LastBlackCount, session.LastWhiteCount, session.LastGamesWon, session.LastChips, session.GamesPlayedCount);
+            return new ReversiSessionResult(outcome, myColor, session.LastBlackCount, session.LastWhiteCount, session.LastGamesWon, session.LastChips, session.GamesPlayedCount);
         }
     }
 }

@@ -77,7 +77,7 @@ namespace Reversi.Views
             Subscribe<ColorAnnounceBegin>(_ =>
             {
                 // A null session counts as no colour.
-                var myColor = Session?.MyColor ?? 0;
+                var myColor = Session?.MyColor ?? ColorNone;
                 if (myColor == ColorNone)
                 {
                     Bus.Publish(new ColorAnnounceEnd()); // 自色未配布（保険）
