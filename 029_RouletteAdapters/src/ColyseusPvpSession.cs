@@ -99,7 +99,7 @@ public sealed class ColyseusPvpSession : IGameSession
         this.bus = bus;
         this.fsm = fsm;
         // Empty arguments fall back to defaults, and any mode other than "pvp" becomes "solo".
-        this.endpoint = string.IsNullOrEmpty(endpoint) ? "ws://localhost:2567" : endpoint;
+        this.endpoint = string.IsNullOrEmpty(endpoint) ? GameConstants.DefaultEndpoint : endpoint;
         this.playerName = string.IsNullOrEmpty(playerName) ? "You" : playerName;
         this.mode = (mode == "pvp") ? "pvp" : "solo";
         this.roomCode = roomCode ?? "";

@@ -16,7 +16,7 @@ namespace Roulette.Views
     public sealed class RouletteGame : MonoBehaviour
     {
         [Header("Editor fallback session")]
-        [SerializeField] private string endpoint = "ws://localhost:2567";
+        [SerializeField] private string endpoint = GameConstants.DefaultEndpoint;
         [SerializeField] private string mode = "solo";
         [SerializeField] private string roomCode = "";
         [SerializeField] private string playerName = "You";

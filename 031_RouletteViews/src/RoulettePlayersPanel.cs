@@ -172,17 +172,17 @@ namespace Roulette.Views
             var seat = new GameObject(string.Format("Seat_{0}", seatIndex + 1),
                 typeof(RectTransform), typeof(CanvasRenderer), typeof(Image), typeof(Outline));
             seat.transform.SetParent(parent, false);
-            var bg = seat.GetComponent<RectTransform>();
+            var rect = seat.GetComponent<RectTransform>();
 
             bool leftSide = seatIndex < LeftSeatCount;
             int sideIndex = leftSide ? seatIndex : seatIndex - LeftSeatCount;
             int sideCount = leftSide ? LeftSeatCount : RightSeatCount;
             float y = ((sideCount - 1) * 0.5f * 72f) - (sideIndex * 72f);
 
-            bg.anchorMin = bg.anchorMax = new Vector2(leftSide ? 0f : 1f, 0.5f);
-            bg.pivot = new Vector2(leftSide ? 0f : 1f, 0.5f);
-            bg.sizeDelta = new Vector2(210f, 58f);
-            bg.anchoredPosition = new Vector2(leftSide ? 18f : -18f, y);
+            rect.anchorMin = rect.anchorMax = new Vector2(leftSide ? 0f : 1f, 0.5f);
+            rect.pivot = new Vector2(leftSide ? 0f : 1f, 0.5f);
+            rect.sizeDelta = new Vector2(210f, 58f);
+            rect.anchoredPosition = new Vector2(leftSide ? 18f : -18f, y);
 
             var image = seat.GetComponent<Image>();
             image.color = new Color(0.03f, 0.035f, 0.035f, 0.72f);

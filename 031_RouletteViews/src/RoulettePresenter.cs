@@ -76,7 +76,7 @@ namespace Roulette.Views
             // Optional test hook only — off by default.
             if (!autoBetForTesting || session == null) return;
             // IGameSession.PlaceBet(type, target, amount)
-            session.PlaceBet(7 /* RED */, 0, 10);
+            session.PlaceBet((int)Roulette.Logic.BetType.Red, 0, 10);
             Debug.Log("[RoulettePresenter] autoBetForTesting placed 10 on RED.");
         }
 

@@ -117,8 +117,8 @@ namespace Roulette.Views
             int sdkGain = result.Gain;
             bool? won = null;
             // won stays null at exactly 100 chips. For example, 130 gives true and 80 gives false.
-            if (result.FinalChips != 100)
-                won = result.FinalChips > 100;
+            if (result.FinalChips != Roulette.Adapters.GameConstants.InitialChips)
+                won = result.FinalChips > Roulette.Adapters.GameConstants.InitialChips;
             // When the callback fires, its baseline replaces the session's and the row is re-shown
             // even if it was hidden earlier. A zero gain shows the flat format.
             StartCoroutine(ResultPointEarn.EarnWhenConnected(pointEarner, sdkGain, "Roulette net profit", before =>

@@ -18,7 +18,7 @@ namespace Roulette.Views
         {
             var id = GameIdentity.Active;
             string type = id != null ? id.resultMessageType : "roulette-result";
-            int initialChips = id != null ? id.initialChips : 100;
+            int initialChips = id != null ? id.initialChips : Roulette.Adapters.GameConstants.InitialChips;
             // Gain is never negative; with 100 initial chips, ending at 80 reports 0 and ending at
             // 130 reports 30.
             int gain = Mathf.Max(0, finalChips - initialChips);

@@ -12,7 +12,7 @@ namespace Roulette.Views
         public string PlayerName;
 
         // Gain = FinalChips - 100, never below 0.
-        public override int Gain => System.Math.Max(0, FinalChips - 100);
+        public override int Gain => System.Math.Max(0, FinalChips - Roulette.Adapters.GameConstants.InitialChips);
         /// <summary>
         /// The comparison is exact and case-sensitive, so any other spelling, such as "PvP", counts
         /// as not PvP.
