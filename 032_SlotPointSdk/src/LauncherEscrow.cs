@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Slot.PointSdk
 {
     /// <summary>
-    /// ミラー計上方式（A3）の「引き出し」側: Slot 開始（＝掛け金確定）時に **掛け金ぶん** だけ
+    /// ミラー計上方式の「引き出し」側: Slot 開始（＝掛け金確定）時に **掛け金ぶん** だけ
     /// Launcher から消費（ポイントを Slot 側ウォレットに引き出す）。
     /// 終了時の払い戻しと勝敗記録は <see cref="ResultPointEarner.SettleEscrow"/> が行う。
     ///

@@ -7,7 +7,7 @@ namespace Slot.PointSdk
     /// <summary>
     /// Slot 結果画面で生成され、セッション結果を Launcher のポイントに反映する。
     ///
-    /// ミラー計上方式（A3）: ゲーム開始時に掛け金を引き出し済みなので、
+    /// ミラー計上方式: ゲーム開始時に掛け金を引き出し済みなので、
     ///   SettleEscrow(finalCoins, net) … ReportMatchResult(net>0) + EarnPoints(finalCoins)。
     /// 差分方式:
     ///   SettleNet(net) … 残高取得 → ReportMatchResult(net>0) → net>0 なら EarnPoints(net)。
