@@ -129,6 +129,20 @@ namespace Games.Tests
         }
 
         [Fact]
+        public void AnNpcOnTheFirstSeatAimsAtTheFirstSeatsColour()
+        {
+            StartSolo();
+            Shoot(1);                                              // the break: solids for the first seat
+            new NpcPlayerAgent(0, "CPU").BeginTurn(new ArcadePool3D.Flow.GameContext { Control = Gc });
+            EngineLoop.Run(1.5f);                                  // aimed, not yet shot
+            var aim = Stick.m_Current.transform.forward.normalized;
+            var from = MainBall.m_Current.transform.position;
+            var target = Gc.m_Balls.Where(b => b.gameObject.activeSelf && b.m_Type != ArcadePool3D.Ball.BallType.Black)
+                .OrderByDescending(b => Vector3.Dot((b.transform.position - from).normalized, aim)).First();
+            Assert.Equal(ArcadePool3D.Ball.BallType.Solid, target.m_Type);
+        }
+
+        [Fact]
         public void AScratchHandsOverTheTableWithTheCueBallBackInHand()
         {
             StartSolo();

@@ -28,19 +28,19 @@ namespace ArcadePool3D.Flow.Match
         {
             GameControl gc = ctx.Control;
             List<Transform> validBalls = new List<Transform>();
+            string group = Seat == 0 ? gc.m_1stPlayer : gc.m_2ndPlayer;
             foreach (Ball ball in gc.m_Balls)
             {
-                // Only m_2ndPlayer is read, so this agent aims with the second player's group
-                // whatever its Seat is. Any other value, such as an unassigned group, makes every
-                // ball except the black a target.
-                if (gc.m_2ndPlayer == "Solid")
+                // The agent aims with its own seat's group. Any other value, such as an unassigned
+                // group, makes every ball except the black a target.
+                if (group == "Solid")
                 {
                     if (ball.m_Type == Ball.BallType.Solid)
                         validBalls.Add(ball.transform);
                     else if (gc.m_SolidsInHole == 7 && ball.m_Type == Ball.BallType.Black)
                         validBalls.Add(ball.transform);
                 }
-                else if (gc.m_2ndPlayer == "Stripe")
+                else if (group == "Stripe")
                 {
                     if (ball.m_Type == Ball.BallType.Stripe)
                         validBalls.Add(ball.transform);
