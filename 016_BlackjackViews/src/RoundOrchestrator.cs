@@ -415,6 +415,7 @@ namespace Blackjack.Views
                     // The round-start intro is published only by the batch's first card, and it
                     // lasts exactly the bet-lock delay that every batch card waits out.
                     Pub(new RoundStartIntroBegin(_betLockToDealDelay));
+                    StartCoroutine(EmitRoundStartVisualComplete());
                 }
                 // Example: with bet-lock delay 2 s and stagger 0.1 s, batch cards 0 to 3 start at
                 // 2.0, 2.1, 2.2 and 2.3 s, even when all four arrive in the same frame.
@@ -739,15 +740,13 @@ namespace Blackjack.Views
             actionsPanel?.ResetForNewRound();
             // ★ RoundBegin — canonical entry event。
             Pub(new RoundBegin(roundIndex));
-
-            StartCoroutine(EmitRoundStartVisualComplete());
         }
 
         /// <summary>ベット確定 → 配布までの演出時間が経過したら RoundStart の演出完了を通知する。</summary>
         System.Collections.IEnumerator EmitRoundStartVisualComplete()
         {
-            // Same delay as the round-start intro of the first batch card, so RoundStartIntroEnd
-            // lines up with the start of the deal.
+            // Started with the round-start intro of the first batch card and as long, so
+            // RoundStartIntroEnd follows its Begin and lines up with the start of the deal.
             if (_betLockToDealDelay > 0f) yield return new WaitForSeconds(_betLockToDealDelay);
             EmitVisualComplete(RoundPhase.RoundStart);
             Pub(new RoundStartIntroEnd());

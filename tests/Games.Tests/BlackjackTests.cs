@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Blackjack.Adapters;
 using Blackjack.Views;
 using Colyseus;
 using Minigame.Shell.Boundary;
@@ -50,11 +52,18 @@ namespace Games.Tests
         {
             Play(Path.Combine(Host.Program.RepoRoot, "host", "scenarios", "blackjack.json"));
             Assert.True(Until(() => Shown("bet10Button")));
+            var game = UnityEngine.Object.FindAnyObjectByType<BlackjackGame>();
+            var bus = ((IGameSession)typeof(BlackjackGame).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game)).EventBus;
+            var intro = new System.Collections.Generic.List<string>();
+            bus.Subscribe<RoundStartIntroBegin>(_ => intro.Add("Begin"));
+            bus.Subscribe<RoundStartIntroEnd>(_ => intro.Add("End"));
+            EngineLoop.Run(3f);                                    // the bet takes longer than the 2 s bet-lock delay
             Click("bet10Button");
             Click("clearBetButton");
             Click("bet25Button");
             Click("confirmBetButton");
             Assert.True(Until(() => Shown("hitButton")));
+            Assert.Equal(new[] { "Begin", "End" }, intro);        // the intro ends after it begins, with the deal
             // The dealer's total counts the up card only while the hole card is down.
             Assert.Equal(("16", "9", "Bob", "75"), (Text("PlayerTotal"), Text("DealerTotal"), Text("Seat1NameText"), Text("chipsText")));
             Assert.True(Shown("doubleButton"));
