@@ -94,11 +94,14 @@ namespace Games.Tests
                 """, state: ", \"players.$session.betBanker\": 25, \"players.$session.chips\": 75");
             Assert.True(Until(() => Game?.EventBus != null, 2));
             Game.EventBus.Subscribe<PayoutAwarded>(e => awards.Add((e.Seat, e.Delta)));
+            var badges = new List<WinningSide>();
+            Game.EventBus.Subscribe<WinnerBadgeBegin>(e => badges.Add(e.Side));
             Assert.True(Until(() => Text("bankerTotalLabel") == "3", 15));       // K + 3 before the third card
             Assert.True(Until(() => Sent("showdownReady").Length == 1, 40));
             Assert.Equal("7", Text("playerTotalLabel"));
             Assert.Equal("8", Text("bankerTotalLabel"));
             Assert.Equal(WinningSide.Banker, Game.Session.WinningSide);
+            Assert.Equal(new[] { WinningSide.Banker }, badges);                 // the badge names the winner
             Assert.Equal("+23", Text("chipResultLabel"));                         // banker pays 1:1 less the commission
             Assert.Equal("CHIPS: 123", Text("myChipLabel"));
             Assert.Equal(new[] { (0, 23) }, awards);                              // the winner's chips fly to their stack

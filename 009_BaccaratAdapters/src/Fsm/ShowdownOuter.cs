@@ -51,8 +51,7 @@ namespace Baccarat.Adapters.Fsm
         {
             if (inner != Inner.TotalReveal) return;
             inner = Inner.WinnerBadge;
-            // The badge side is always Player here; the actual winner is not passed through.
-            fsm.Publish(new WinnerBadgeBegin(WinningSide.Player));
+            fsm.Publish(new WinnerBadgeBegin(fsm.Session.WinningSide));
         }
         public override void OnWinnerBadgeEnd(BaccaratPresentationFsm fsm)
         {
